@@ -1,0 +1,88 @@
+using System.Collections.Generic;
+using UnityEngine;
+using R = GiftForPlayerOne.OneShot.RabbitSprite;
+
+namespace GiftForPlayerOne.OneShot
+{
+    /// 兔子的表情提示：随兔子当前 x 解析进行中的那条情绪，掉落区另有规则。
+    public static class LegacyPerformanceCues
+    {
+        public struct Cue { public float x; public R.Feeling feeling; public string anchor; public string note; }
+
+        public static List<Cue> Build()
+        {
+            // Positions come from OneShotDirector.A by anchor name, with these numbers as
+            // fallbacks.
+            float prim = bv("TRG_PrimarySchoolStart", 110), mid = bv("TRG_MiddleSchoolStart", 300),
+                  high = bv("TRG_HighSchoolStart", 520), college = bv("TRG_CollegeLostStart", 800),
+                  trans = bv("B_TransitionStart", 1050), abyssIn = bv("TRG_AbyssReached", 1216),
+                  abyssOut = bv("Trophy Trip", 1277.6f), create = bv("TRG_CreateStart", 1410),
+                  asc = bv("TRG_AscendingStart", 1518), reality = bv("TRG_RealityEnter", 1607),
+                  grad = bv("TRG_GraduationStart", 1854);
+            var cues = new List<Cue>();
+            void C(float x, R.Feeling f, string anchor, string note = null)
+                => cues.Add(new Cue { x = x, feeling = f, anchor = anchor, note = note });
+
+            // 门外：笑
+            C(bv("CUE_KinderOutdoor", 57), R.Feeling.Happy, "CUE_KinderOutdoor", "the door opens: outdoors");
+            // Starts 3 units before the door anchor so the face settles before reaching it.
+            C(bv("CUE_Door", 94) - 3, R.Feeling.Normal, "CUE_Door", "the kindergarten door");
+            C(prim, R.Feeling.Happy, "TRG_PrimarySchoolStart", "它笑得很开心，无拘无束");
+            // 中学
+            C(mid, R.Feeling.Normal, "TRG_MiddleSchoolStart");
+            // 可能性：惊喜
+            C(bv("CUE_Possibility", mid + 64), R.Feeling.Amazed, "CUE_Possibility", "surprised, excited, still running");
+            // Several later cues add offsets to anchor positions; those offsets apply whether the
+            // anchor resolved or the fallback was used.
+            C(bv("CUE_PossibilityMore", mid + 110) + 32, R.Feeling.Frown, "CUE_PossibilityMore", "too much; brows knit");
+            C(bv("CUE_Watched", mid + 138), R.Feeling.Timid, "CUE_Watched", "head down, sliding forward small");
+            C(bv("CUE_CompanionMeet", mid + 190) + 2, R.Feeling.Happy, "CUE_CompanionMeet", "she meets the companion");
+            C(bv("CUE_CompanionWave", mid + 230) + 6, R.Feeling.Normal, "CUE_CompanionWave");
+            // 高中：开场平静
+            C(high, R.Feeling.Normal, "TRG_HighSchoolStart");
+            C(bv("CUE_HighLoop4", high + 150), R.Feeling.Tired, "CUE_HighLoop4", "smaller, tired steps");
+            C(bv("CUE_Rally", high + 250), R.Feeling.Normal, "CUE_Rally");
+            // 考试
+            C(bv("CUE_ExamHall", college - 45), R.Feeling.Tired, "CUE_ExamHall", "the exam");
+            C(bv("CUE_GateRun", college - 32), R.Feeling.Sprint, "CUE_GateRun", "exam over: everyone runs for the gate");
+            C(college, R.Feeling.Normal, "TRG_CollegeLostStart");
+            // 逃离与深渊
+            C(trans, R.Feeling.Sprint, "B_TransitionStart", "filling the empty by running (intensity still grows with distance in the director)");
+            C(abyssIn, R.Feeling.Normal, "TRG_AbyssReached");
+            // 台上：开心
+            C(abyssIn + 10, R.Feeling.Happy, "TRG_AbyssReached", "the stage");
+            C(abyssOut + 1, R.Feeling.Normal, "Trophy Trip", "after the trophy");
+            // 创造：惊奇
+            C(create, R.Feeling.Amazed, "TRG_CreateStart");
+            // 升华：明亮
+            C(asc, R.Feeling.Happy, "TRG_AscendingStart");
+            // 回家
+            C(reality, R.Feeling.Normal, "TRG_RealityEnter");
+            C(grad, R.Feeling.Happy, "TRG_GraduationStart");
+            // Sorting makes Resolve's last-match-wins mean greatest x not beyond the runner, even
+            // where offsets reorder entries.
+            cues.Sort((a, b) => a.x.CompareTo(b.x));
+            return cues;
+        }
+
+        /// 掉落区向外扩出的判定范围（没有掉落区时为空）
+        public static Rect FallingArea(Rect fallZone)
+            => fallZone.width <= 0f ? new Rect()
+               : Rect.MinMaxRect(fallZone.xMin - 1f, fallZone.yMin - 1f, fallZone.xMax + 6f, -1.5f);
+
+        /// 解析到 x 为止的最后一条情绪（最后遇见的提示生效）；处在掉落区判定范围内时低头往下看。
+        public static R.Feeling Resolve(List<Cue> cues, Rect fallZone, Vector2 p)
+        {
+            // Before the first cue, or with an empty list, the feeling is Normal.
+            R.Feeling f = R.Feeling.Normal;
+            foreach (var c in cues)
+                if (p.x >= c.x) f = c.feeling;
+            // Matches FallingArea's bounds but uses strict inequalities in y, so the two can
+            // disagree on the edges.
+            bool fall = fallZone.width > 0f && p.x >= fallZone.xMin - 1f && p.x <= fallZone.xMax + 6f
+                        && p.y < -1.5f && p.y > fallZone.yMin - 1f;
+            return fall ? R.Feeling.LookDown : f;
+        }
+        internal static float bv(string n, float f) => OneShotDirector.A(n, f);
+    }
+}
