@@ -6,7 +6,9 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 using GiftForPlayerOne;
+using GiftForPlayerOne.OneShot;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
@@ -51,9 +53,11 @@ public static class Program
         }
     }
 
+    /// <summary>The whole scene: the core one, with OneShotDirector beside the player.</summary>
     public static void BuildScene()
     {
         BuildCoreScene();
+        new GameObject("OneShot").AddComponent<OneShotDirector>();
     }
 
     /// <summary>The core scene: camera rig, a long ground, the player, the stage director.</summary>
@@ -90,7 +94,28 @@ public static class Program
         StageRuntimeController stage = Object.FindAnyObjectByType<StageRuntimeController>();
         SpeedMomentumController momentum = motor != null ? motor.GetComponent<SpeedMomentumController>() : null;
         Vector3 p = motor != null ? motor.transform.position : Vector3.zero;
-        return string.Format(CultureInfo.InvariantCulture, "t={0:0.0} x={1:0.00} y={2:0.00} speed={3:0.00} grounded={4} stage={5}",
-            Time.time, p.x, p.y, momentum != null ? momentum.CurrentSpeed : 0f, motor != null && motor.IsGrounded, stage != null ? stage.CurrentStage.ToString() : "-");
+        return string.Format(CultureInfo.InvariantCulture, "t={0:0.0} x={1:0.00} y={2:0.00} speed={3:0.00} grounded={4} stage={5}{6}",
+            Time.time, p.x, p.y, momentum != null ? momentum.CurrentSpeed : 0f, motor != null && motor.IsGrounded, stage != null ? stage.CurrentStage.ToString() : "-", StoryTexts());
+    }
+
+    // The texts the story overlay shows now: non-empty labels whose groups are not faded out.
+    private static string StoryTexts()
+    {
+        StoryUI story = OneShotDirector.Instance != null ? OneShotDirector.Instance.Story : null;
+        if (story == null) return "";
+        var shown = story.GetComponentsInChildren<UnityEngine.UI.Text>()
+            .Where(t => t.enabled && !string.IsNullOrWhiteSpace(t.text) && Visible(t.transform))
+            .Select(t => Regex.Replace(t.text, "<[^>]*>", "").Replace("\n", " / ").Trim());
+        return string.Concat(shown.Select(s => " | " + s));
+    }
+
+    private static bool Visible(Transform t)
+    {
+        for (; t != null; t = t.parent)
+        {
+            CanvasGroup group = t.GetComponent<CanvasGroup>();
+            if (group != null && group.alpha <= 0.01f) return false;
+        }
+        return true;
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using GiftForPlayerOne.Runtime;
 using UnityEngine;
 using UnityEngine.InputSystem;
 
@@ -489,7 +488,7 @@ namespace GiftForPlayerOne.OneShot
             // while she is not gowned.
             string g = profile.Stage switch
                 {
-                    StageId.KindergartenOutdoor => "kinder",
+                    StageId.Kindergarten => "kinder",
                     StageId.PrimarySchool => "primary",
                     StageId.MiddleSchool => "middle",
                     StageId.HighSchool => "high",
@@ -542,7 +541,7 @@ namespace GiftForPlayerOne.OneShot
 
         private void OnKnockdown(PlayerControlState state)
         {
-            if (state != PlayerControlState.Knockdown || motor == null) return;
+            if (state != PlayerControlState.KnockedDown || motor == null) return;
             float x = motor.Body.position.x;
             // The lying flag blocks a second trophy fall while one is running. It is never
             // cleared, so the trophy fall can only happen once.

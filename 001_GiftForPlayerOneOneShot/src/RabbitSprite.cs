@@ -158,7 +158,7 @@ namespace GiftForPlayerOne.OneShot
             Vector2 v = motor.Body.linearVelocity;
             bool grounded = motor.IsGrounded;
             // Down when the pose asks for it or when she is knocked down.
-            bool down = ForcedPose == "down" || (knockdown != null && knockdown.State == PlayerControlState.Collapsed);
+            bool down = ForcedPose == "down" || (knockdown != null && knockdown.State == PlayerControlState.KnockedDown);
             // Below 0.25 units/s the last facing is kept, so she does not flip while stopping.
             if (Mathf.Abs(v.x) > 0.25f)
                 facing = Mathf.Sign(v.x);

@@ -19,7 +19,8 @@ namespace UnityEngine
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
-        public float aspect => (float)Screen.width / Screen.height;
+        // The viewport rect's own width over height, in pixels, as Unity keeps it by default.
+        public float aspect => Screen.width * rect.width / (Screen.height * Mathf.Max(1e-6f, rect.height));
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);

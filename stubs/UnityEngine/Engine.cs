@@ -87,8 +87,10 @@ namespace UnityEngine
             }
             Broadcast("Update");
             RunCoroutines(false);
+            ParticleSystem.StepAll(Time.deltaTime);
             Broadcast("LateUpdate");
             RunCoroutines(true);
+            AudioSource.StepAll(Time.unscaledDeltaTime);
             ProcessDestroys();
             Action load = pendingLoad;
             pendingLoad = null;

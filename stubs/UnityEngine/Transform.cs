@@ -20,6 +20,8 @@ namespace UnityEngine
         public int childCount => children.Count;
         public Transform root => parentTransform == null ? this : parentTransform.root;
         public Transform GetChild(int index) => children[index];
+        public int GetSiblingIndex() => parentTransform != null ? parentTransform.children.IndexOf(this)
+            : Engine.Objects.Where(g => g.transform.parentTransform == null).Select(g => g.transform).ToList().IndexOf(this);
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
         public Vector3 position
@@ -84,6 +86,7 @@ namespace UnityEngine
         }
 
         public Vector3 TransformVector(Vector3 v) => TransformPoint(v) - TransformPoint(Vector3.zero);
+        public Vector3 InverseTransformVector(Vector3 v) => InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero);
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
         public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 

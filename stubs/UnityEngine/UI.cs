@@ -86,7 +86,33 @@ namespace UnityEngine
         }
     }
 
+    public static class RectTransformUtility
+    {
+        // Overlay canvases only (the camera is null there): the canvas fills the screen, its centre
+        // at the screen's centre, and each child's pivot sits at its anchors plus anchoredPosition.
+        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
+        {
+            localPoint = screenPoint - ScreenPivot(rect);
+            return true;
+        }
+
+        private static Vector2 ScreenPivot(RectTransform r)
+        {
+            RectTransform p = r.parent as RectTransform;
+            if (p == null || r.GetComponent<Canvas>() != null) return new Vector2(Screen.width, Screen.height) * 0.5f;
+            Rect pr = p.rect;
+            Vector2 anchor = new Vector2(Mathf.Lerp(r.anchorMin.x, r.anchorMax.x, r.pivot.x), Mathf.Lerp(r.anchorMin.y, r.anchorMax.y, r.pivot.y));
+            return ScreenPivot(p) + pr.min + Vector2.Scale(pr.size, anchor) + r.anchoredPosition;
+        }
+    }
+
     public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+    public enum HorizontalWrapMode { Wrap, Overflow }
+    public enum VerticalWrapMode { Truncate, Overflow }
+
+    public sealed class Font : Object { }
 
     public sealed class Canvas : Behaviour
     {
@@ -100,19 +126,46 @@ namespace UnityEngine.UI
     public abstract class Graphic : MonoBehaviour
     {
         public virtual Color color { get; set; } = Color.white;
+        public bool raycastTarget { get; set; } = true;
         public RectTransform rectTransform => transform as RectTransform;
     }
 
     public class Text : Graphic
     {
         public string text { get; set; } = "";
+        public Font font { get; set; }
+        public FontStyle fontStyle { get; set; }
+        public TextAnchor alignment { get; set; }
+        public HorizontalWrapMode horizontalOverflow { get; set; }
+        public VerticalWrapMode verticalOverflow { get; set; }
+        public bool supportRichText { get; set; } = true;
         public int fontSize { get; set; } = 14;
         public float lineSpacing { get; set; } = 1f;
         // One line of fontSize per text line, as a layout would measure it.
         public float preferredHeight => (string.IsNullOrEmpty(text) ? 0 : text.Split('\n').Length) * fontSize * lineSpacing * 1.15f;
     }
 
-    public class Image : Graphic { }
+    public class Image : Graphic
+    {
+        public Sprite sprite { get; set; }
+    }
+
+    public class CanvasScaler : MonoBehaviour
+    {
+        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
+        public ScaleMode uiScaleMode { get; set; }
+        public Vector2 referenceResolution { get; set; } = new Vector2(800f, 600f);
+        public float matchWidthOrHeight { get; set; }
+    }
+
+    // Outline is a Shadow drawn on four sides, as in Unity, so GetComponent<Shadow> can find either.
+    public class Shadow : MonoBehaviour
+    {
+        public Color effectColor { get; set; } = new Color(0f, 0f, 0f, 0.5f);
+        public Vector2 effectDistance { get; set; } = new Vector2(1f, -1f);
+    }
+
+    public class Outline : Shadow { }
 
     public class Button : MonoBehaviour
     {
