@@ -166,6 +166,9 @@ namespace GiftForPlayerOne.OneShot
                     // frame after the pop.
                     break;
             }
+            // Without repeat a finished reaction leaves it done, so later touches are ignored
+            // (Wobble, Hop and Flare set t back to -1, and it reacted on every touch).
+            if (!repeat && t < 0) done = true;
         }
     }
 }

@@ -35,7 +35,7 @@ namespace GiftForPlayerOne
             // Only marked as triggered when a controller was found, so other colliders do not use
             // up the single shot.
             triggered = true;
-
+            momentum.SetMomentum(targetMomentum);
         }
     }
 }

@@ -37,6 +37,7 @@ namespace UnityEngine
             Time.Reset();
             Physics2D.gravity = new Vector2(0f, -9.81f);
             InputSystem.InputSystem.Reset();
+            RenderSettings.Reset(); Rendering.GraphicsSettings.Reset(); Shader.ResetGlobals();
             RunRuntimeInitializers();
         }
 
@@ -282,7 +283,6 @@ namespace UnityEngine
                 foreach (Component c in go.components.ToList())
                 {
                     if (c.destroyed || !type.IsInstanceOfType(c)) continue;
-                    if (inactive == FindObjectsInactive.Exclude && c is Behaviour b && !b.enabled && !(c is MonoBehaviour)) continue;
                     yield return c;
                 }
             }

@@ -25,6 +25,14 @@ namespace UnityEngine
         public static float fogEndDistance { get; set; } = 300f;
         public static Rendering.AmbientMode ambientMode { get; set; } = Rendering.AmbientMode.Skybox;
         public static Color ambientLight { get; set; } = new Color(0.21f, 0.23f, 0.26f, 1f);
+
+        // The settings belong to the scene: a new one starts from the defaults.
+        internal static void Reset()
+        {
+            fog = false; fogMode = FogMode.ExponentialSquared; fogColor = new Color(0.5f, 0.5f, 0.5f, 1f);
+            fogStartDistance = 0f; fogEndDistance = 300f;
+            ambientMode = Rendering.AmbientMode.Skybox; ambientLight = new Color(0.21f, 0.23f, 0.26f, 1f);
+        }
     }
 }
 

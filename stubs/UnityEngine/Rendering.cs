@@ -27,6 +27,8 @@ namespace UnityEngine
         public static void SetGlobalVector(string name, Vector4 value) => SetGlobalVector(PropertyToID(name), value);
         public static Vector4 GetGlobalVector(int id) => globalVectors.TryGetValue(id, out Vector4 v) ? v : Vector4.zero;
         public static Vector4 GetGlobalVector(string name) => GetGlobalVector(PropertyToID(name));
+        // Globals live for a play session; a new scene starts without them.
+        internal static void ResetGlobals() => globalVectors.Clear();
     }
 
     public class Material : Object

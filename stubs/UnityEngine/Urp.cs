@@ -12,6 +12,8 @@ namespace UnityEngine.Rendering
         // The host sets the project's pipeline asset here; with none set there is none, as without URP.
         public static RenderPipelineAsset defaultRenderPipeline { get; set; }
         public static RenderPipelineAsset currentRenderPipeline => defaultRenderPipeline;
+        // Each play session starts without one until the host sets it.
+        internal static void Reset() => defaultRenderPipeline = null;
     }
 
     public abstract class VolumeParameter

@@ -20,6 +20,16 @@ namespace GiftForPlayerOne.Tests
 
         private static T Find<T>(string name) => GameObject.Find(name).GetComponent<T>();
 
+        // Runs frames until done, failing past the limit instead of hanging.
+        private static void Until(System.Func<bool> done, float seconds = 30f)
+        {
+            for (int left = Mathf.RoundToInt(seconds * 60f); !done(); left--)
+            {
+                Assert.True(left > 0, "timed out");
+                Engine.Frame();
+            }
+        }
+
         /// <summary>A canvas with the dialogue panel and its choice panel, wired as the prefab is.</summary>
         private static DialogueUIController DialoguePanel()
         {
@@ -92,7 +102,7 @@ namespace GiftForPlayerOne.Tests
             // A framing zone lifts and pulls back the rig while she is inside.
             var zone = Box("Framing", new Vector2(her.position.x + 9f, 2f), new Vector2(16f, 6f), true)
                 .Add<CameraFramingZone2D>("perspectiveRig", rig, "followFallback", follow.GetComponent<CameraFollow2D>());
-            while (!zone.PlayerInside) Engine.Frame();
+            Until(() => zone.PlayerInside);
             Seconds(1.5f);
             Assert.InRange(rig.FramingHeight, 1.5f, 3f);
             Assert.True(main.transform.position.z < -18f);
@@ -105,9 +115,10 @@ namespace GiftForPlayerOne.Tests
             Seconds(0.8f);
             Assert.True(zone.PlayerInside);
             Assert.InRange(follow.transform.position.y - her.position.y, 3f, 3.5f);
+            Assert.InRange(follow.transform.position.x - her.position.x, 0f, 1.1f);
 
             // Leaving restores the runner framing: 3 ahead, 1.5 up.
-            while (zone.PlayerInside) Engine.Frame();
+            Until(() => !zone.PlayerInside);
             Seconds(1f);
             Assert.InRange(follow.transform.position.y - her.position.y, 1.2f, 1.8f);
             Assert.InRange(follow.transform.position.x - her.position.x, 2f, 3.1f);
@@ -184,7 +195,7 @@ namespace GiftForPlayerOne.Tests
                 .Add<NarrativeSequenceTrigger2D>("sequence", sequence, "onTriggered", onTriggered);
 
             // She runs into the trigger: input locks, and the first line shows a frame later.
-            while (!runner.IsRunning) Engine.Frame();
+            Until(() => runner.IsRunning);
             Assert.Equal(1, fired);
             Assert.False(input.GameplayInputEnabled);
             Engine.Frame();
@@ -234,10 +245,10 @@ namespace GiftForPlayerOne.Tests
             Assert.False(trigger.TryTrigger(her));
             runtime.ApplyStage(ScriptableObject.CreateInstance<StageProfile>().Set("stage", StageId.HighSchool));
             Assert.True(trigger.TryTrigger(her));
-            Assert.False(trigger.TryTrigger(her));
             Assert.False(runner.TryRun(Sequence()));
             Seconds(1.2f);
             Assert.False(runner.IsRunning);
+            Assert.False(trigger.TryTrigger(her));
             Assert.True(runner.TryRun(Sequence()));
         }
 
@@ -300,7 +311,7 @@ namespace GiftForPlayerOne.Tests
             // Reaching the graduation trigger starts the ending.
             Box("Graduation", new Vector2(3f, 1f), new Vector2(1f, 3f), true)
                 .Add<NarrativeStageTrigger2D>("stage", StageId.Graduation, "graduationSequence", ending);
-            while (!ending.Started) Engine.Frame();
+            Until(() => ending.Started);
             Assert.False(line1.enabled);
 
             // The frame shrinks to the upper part, the panel fills the rest, and the credits roll.
@@ -312,17 +323,17 @@ namespace GiftForPlayerOne.Tests
             Seconds(1.5f);
             float scroll = ((RectTransform)GameObject.Find("Content").transform).anchoredPosition.y;
             Assert.InRange(scroll, 100f, 500f);
-            while (!ending.CreditsFinished) Engine.Frame();
+            Until(() => ending.CreditsFinished);
             Assert.False(ending.CameraReleased);
 
             // She runs out of the still frame with input locked.
-            while (!ending.CameraReleased) Engine.Frame();
+            Until(() => ending.CameraReleased);
             Vector3 still = main.transform.position;
             Assert.False(main.GetComponent<PerspectiveCameraRig2D>().enabled);
             Seconds(0.5f);
             Assert.Equal(3f, motor.Body.linearVelocity.x, 0);
             Assert.False(input.GameplayInputEnabled);
-            while (!ending.PlayerLeftFrame) Engine.Frame();
+            Until(() => ending.PlayerLeftFrame);
             Assert.True(main.WorldToViewportPoint(motor.transform.position).x > 1.08f);
             Assert.Equal(still, main.transform.position);
 
@@ -408,7 +419,7 @@ namespace GiftForPlayerOne.Tests
             Assert.False(plant.activeSelf);
 
             // Her touch flares it and reveals the plant.
-            while (!memory.Touched) Engine.Frame();
+            Until(() => memory.Touched);
             Assert.Same(memory, Assert.Single(touched));
             Assert.True(plant.activeSelf);
             Engine.Frame();
@@ -467,17 +478,17 @@ namespace GiftForPlayerOne.Tests
             Assert.Equal(new Vector3(12f, 0.8f, 0f), pencil.transform.position);
 
             // The vanishing one keeps pace beside her, swaying, until the release line.
-            while (her.position.x < 6f) Engine.Frame();
+            Until(() => her.position.x >= 6f);
             Vector3 p = bird.transform.position;
             Assert.InRange(p.x - her.position.x, -3.5f, -0.5f);
             Assert.Equal(her.position.y, p.y, 0);
             Assert.Equal(1.2f, p.z, 1);
-            while (her.position.x < 8.1f) Engine.Frame();
+            Until(() => her.position.x >= 8.1f);
             Assert.False(bird.activeSelf);
 
             // The leading one runs ahead up to the release line, where she catches it and carries it.
             Assert.InRange(pencil.transform.position.x - her.position.x, 0.2f, 2f);
-            while (!lead.Carried) Engine.Frame();
+            Until(() => lead.Carried);
             Assert.InRange(her.position.x, 13.1f, 13.3f);
             Assert.Equal(0.45f, pencil.transform.localScale.x, 3);
             Seconds(1f);
@@ -496,7 +507,7 @@ namespace GiftForPlayerOne.Tests
             var lead = pencil.Add<PaceCompanion>("player", her, "release", PaceCompanion.Release.Lead,
                 "startAnchor", start, "releaseAnchor", release, "releaseX", 100f);
             Assert.Equal(3.8f, pencil.transform.position.x, 3);
-            while (!lead.Carried && her.position.x < 20f) Engine.Frame();
+            Until(() => lead.Carried, 3f);
             Assert.InRange(her.position.x, 6.1f, 6.3f);
         }
 
@@ -556,7 +567,7 @@ namespace GiftForPlayerOne.Tests
 
             // The safe one she clears with a held jump taken a little before it.
             Box("Crate", new Vector2(8f, 0.75f), new Vector2(1f, 1.5f));
-            while (motor.transform.position.x < 5.5f) Engine.Frame();
+            Until(() => motor.transform.position.x >= 5.5f);
             Press(Key.Space);
             Seconds(1.5f);
             Assert.True(motor.transform.position.x > 9f);

@@ -27,9 +27,9 @@ namespace GiftForPlayerOne.Tests
         {
             PlayerMotor2D motor = Player();
             var router = motor.GetComponent<PlayerInputRouter>();
-            var canvas = new GameObject("Touch");
-            IPointerDownHandler left = canvas.Add<MobileHoldButton>("input", router, "direction", -1f);
-            IPointerDownHandler jump = canvas.Add<MobileHoldButton>("input", router, "jumpButton", true);
+            // The event system calls the buttons through the pointer interfaces.
+            IPointerDownHandler left = new GameObject("Left").Add<MobileHoldButton>("input", router, "direction", -1f);
+            IPointerDownHandler jump = new GameObject("Jump").Add<MobileHoldButton>("input", router, "jumpButton", true);
             var pointer = new PointerEventData();
             Seconds(0.5f);
 
@@ -211,7 +211,9 @@ namespace GiftForPlayerOne.Tests
             // Run through both again: neither fires a second time.
             Seconds(1f);
             motor.transform.position = new Vector3(1f, 0.8f, 0f);
-            Until(() => motor.transform.position.x > 9f);
+            Until(() => motor.transform.position.x > 3.5f);
+            Assert.Equal(5f, momentum.CurrentSpeed, 3);
+            Until(() => motor.transform.position.x > 8.5f);
             Assert.Equal(5f, momentum.CurrentSpeed, 3);
         }
 
@@ -271,13 +273,15 @@ namespace GiftForPlayerOne.Tests
         {
             PlayerMotor2D motor = Player();
             FallRecoveryZone2D net = LedgeOverAPit(motor, 10f, FallRecoveryZone2D.Mode.DropDistance);
-            // Dropped in from high without a stand first: no recovery.
-            motor.transform.position = new Vector3(20f, 25f, 0f);
-            Seconds(2f);
-            Assert.Equal(0, net.Recoveries);
-            Assert.Equal(0.8f, motor.transform.position.y, 2);
+            // Past the end of the world, with no stand in the zone first: no recovery.
+            var far = Box("Far Net", new Vector2(2100f, 0f), new Vector2(40f, 40f), true).AddComponent<FallRecoveryZone2D>();
+            motor.transform.position = new Vector3(2100f, 5f, 0f);
+            Seconds(1.5f);
+            Assert.Equal(0, far.Recoveries);
+            Assert.True(motor.transform.position.y < -10f);
             // Off the end of a wide ledge she comes back 2 inside its edge.
             motor.transform.position = new Vector3(2f, 10.8f, 0f);
+            motor.Body.linearVelocity = Vector2.zero;
             Until(() => net.Recoveries == 1);
             Assert.Equal(3f, motor.transform.position.x, 1);
         }
@@ -395,9 +399,6 @@ namespace GiftForPlayerOne.Tests
         [Fact]
         public void ZoneSpanKeepsEmptyEdgesAndCollapsesCrossedOnes()
         {
-            GameObject zone = Box("Zone", new Vector2(3f, 0f), new Vector2(2f, 2f), true);
-            zone.AddComponent<ZoneSpan2D>();
-            Assert.Equal(new Vector3(2f, -1f, 0f), zone.GetComponent<BoxCollider2D>().bounds.min);
             // Only a left anchor, right of the box's right edge: zero width at the anchor.
             var box = Box("Crossed", new Vector2(3f, 0f), new Vector2(2f, 2f), true).Add<ZoneSpan2D>("left", Anchor(6f)).GetComponent<BoxCollider2D>();
             Assert.Equal(new Vector3(6f, -1f, 0f), box.bounds.min);

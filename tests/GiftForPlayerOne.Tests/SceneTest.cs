@@ -27,6 +27,25 @@ namespace GiftForPlayerOne.Tests
             return UnityEngine.Object.FindAnyObjectByType<PlayerMotor2D>();
         }
 
+        /// <summary>The example's whole scene: the core one with OneShotDirector.</summary>
+        protected static OneShot.OneShotDirector OneShotScene()
+        {
+            Program.BuildScene();
+            return OneShot.OneShotDirector.Instance;
+        }
+
+        /// <summary>Any key ends the opening; runs until the overlay says it is done. The opening
+        /// looks for the key only on the frames it resumes, so the key is tapped until it is done.</summary>
+        protected void SkipOpening(OneShot.OneShotDirector director)
+        {
+            Engine.Frame();
+            for (int i = 0; i < 600 && !director.Story.OpeningDone; i++)
+            {
+                Press(Key.Enter);
+                Release(Key.Enter);
+            }
+        }
+
         protected static void Seconds(float s) => Engine.Run(s);
 
         protected void Press(Key key) { keyboard.SetKey(key, true); Engine.Frame(); }
