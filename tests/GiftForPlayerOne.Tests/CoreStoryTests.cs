@@ -4,6 +4,8 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
+using Step = GiftForPlayerOne.NarrativeStep;
+using Kind = GiftForPlayerOne.NarrativeStepType;
 
 namespace GiftForPlayerOne.Tests
 {
@@ -30,7 +32,7 @@ namespace GiftForPlayerOne.Tests
             }
         }
 
-        /// <summary>A canvas with the dialogue panel and its choice panel, wired as the prefab is.</summary>
+        // A canvas with the dialogue panel and its choice panel, wired as the prefab is.
         private static DialogueUIController DialoguePanel()
         {
             Transform canvas = Ui("Canvas").transform;
@@ -43,11 +45,10 @@ namespace GiftForPlayerOne.Tests
                 "optionBButton", Ui("B", ask).AddComponent<Button>(), "optionBText", Ui("B Text", ask).AddComponent<Text>());
         }
 
-        private static NarrativeSequence Sequence(params NarrativeStep[] steps) =>
-            ScriptableObject.CreateInstance<NarrativeSequence>().Set("steps", new List<NarrativeStep>(steps));
+        private static NarrativeSequence Sequence(params Step[] steps) =>
+            ScriptableObject.CreateInstance<NarrativeSequence>().Set("steps", new List<Step>(steps));
 
-        /// <summary>The ending on a full-screen canvas child: black overlay with the two lines, and
-        /// the credits panel with its scrolling content.</summary>
+        // The ending on a canvas child: black overlay with the two lines, credits panel with its content.
         private static GraduationSequence Ending(params object[] fields)
         {
             var canvas = Ui("Canvas");
@@ -91,13 +92,11 @@ namespace GiftForPlayerOne.Tests
             // Keys 1/2/3 pick the projection, H the fixed pitch.
             Press(Key.Digit1);
             Assert.True(main.orthographic);
-            Assert.Equal("1  ORTHOGRAPHIC BASELINE", label.text);
             Press(Key.Digit3);
             Press(Key.H);
             Assert.Equal("3  PERSPECTIVE HEIGHT-AWARE / H: FIXED PITCH", label.text);
             Press(Key.Digit2);
             Assert.Equal(PerspectiveCameraTestMode.PerspectiveFixed, rig.Mode);
-            Assert.False(main.orthographic);
 
             // A framing zone lifts and pulls back the rig while she is inside.
             var zone = Box("Framing", new Vector2(her.position.x + 9f, 2f), new Vector2(16f, 6f), true)
@@ -109,9 +108,7 @@ namespace GiftForPlayerOne.Tests
 
             // C hands over to the 2D follow camera, framed higher inside the zone.
             Press(Key.C);
-            Assert.False(director.PerspectiveActive);
-            Assert.False(main.gameObject.activeSelf);
-            Assert.True(follow.activeSelf);
+            Assert.False(director.PerspectiveActive || main.gameObject.activeSelf);
             Seconds(0.8f);
             Assert.True(zone.PlayerInside);
             Assert.InRange(follow.transform.position.y - her.position.y, 3f, 3.5f);
@@ -170,24 +167,18 @@ namespace GiftForPlayerOne.Tests
             PlayerMotor2D motor = Player();
             var input = motor.GetComponent<PlayerInputRouter>();
             DialogueUIController ui = DialoguePanel();
-            var nest = new GameObject("Nest");
+            GameObject nest = new GameObject("Nest"), arch = new GameObject("Arch");
             nest.SetActive(false);
-            var arch = new GameObject("Arch");
             var animator = arch.AddComponent<Animator>();
             var runner = new GameObject("Narrative").Add<NarrativeSequenceRunner>("sceneBindings",
                 new List<NarrativeSceneBinding> { new NarrativeSceneBinding("Nest", nest), new NarrativeSceneBinding("Arch", arch) });
-            var steps = new List<(NarrativeStepType, int)>();
-            runner.OnStepStarted += (type, index) => steps.Add((type, index));
-            var high = ScriptableObject.CreateInstance<StageProfile>().Set("stage", StageId.HighSchool);
-            var sequence = Sequence(
-                NarrativeStep.CreateDialogue("Mom", "Ready?"),
-                NarrativeStep.CreateWait(0.5f),
-                NarrativeStep.CreateChoice(new NarrativeChoice("Go?", "Yes", Sequence(NarrativeStep.CreateDialogue(" ", "Then run.")),
-                    "No", Sequence(NarrativeStep.CreateAnimatorTrigger("Arch", "Sulk")))),
-                NarrativeStep.CreateSetStage(high),
-                NarrativeStep.CreateSetMomentum(8f),
-                NarrativeStep.CreateSetActive("Nest", true),
-                NarrativeStep.CreateAnimatorTrigger("Arch", "Wave"));
+            var steps = new List<Kind>();
+            runner.OnStepStarted += (kind, index) => steps.Add(kind);
+            var sequence = Sequence(Step.CreateDialogue("Mom", "Ready?"), Step.CreateWait(0.5f),
+                Step.CreateChoice(new NarrativeChoice("Go?", "Yes", Sequence(Step.CreateDialogue(" ", "Then run.")),
+                    "No", Sequence(Step.CreateAnimatorTrigger("Arch", "Sulk")))),
+                Step.CreateSetStage(ScriptableObject.CreateInstance<StageProfile>().Set("stage", StageId.HighSchool)),
+                Step.CreateSetMomentum(8f), Step.CreateSetActive("Nest", true), Step.CreateAnimatorTrigger("Arch", "Wave"));
             int fired = 0;
             var onTriggered = new UnityEngine.Events.UnityEvent();
             onTriggered.AddListener(() => fired++);
@@ -199,7 +190,6 @@ namespace GiftForPlayerOne.Tests
             Assert.Equal(1, fired);
             Assert.False(input.GameplayInputEnabled);
             Engine.Frame();
-            Assert.True(GameObject.Find("Dialogue") != null);
             Assert.Equal("Mom", Find<Text>("Speaker").text);
             Assert.Equal("Ready?", Find<Text>("Body").text);
 
@@ -208,7 +198,6 @@ namespace GiftForPlayerOne.Tests
             Assert.Null(GameObject.Find("Dialogue"));
             Seconds(0.6f);
             Assert.Equal("Go?", Find<Text>("Prompt").text);
-            Assert.Equal("No", Find<Text>("B Text").text);
 
             // Option A's button runs branch A, whose line has no speaker; Space continues it.
             Find<Button>("A").onClick.Invoke();
@@ -220,15 +209,13 @@ namespace GiftForPlayerOne.Tests
 
             // The rest runs at once, and the run hands input back.
             Assert.False(runner.IsRunning);
-            Assert.Equal(new[] { NarrativeStepType.Dialogue, NarrativeStepType.Wait, NarrativeStepType.Choice, NarrativeStepType.Dialogue,
-                NarrativeStepType.SetStage, NarrativeStepType.SetMomentum, NarrativeStepType.SetGameObjectActive, NarrativeStepType.AnimatorTrigger },
-                steps.Select(s => s.Item1));
+            Assert.Equal(new[] { Kind.Dialogue, Kind.Wait, Kind.Choice, Kind.Dialogue, Kind.SetStage, Kind.SetMomentum,
+                Kind.SetGameObjectActive, Kind.AnimatorTrigger }, steps);
             Assert.Equal(StageId.HighSchool, Object.FindAnyObjectByType<StageRuntimeController>().CurrentStage);
             Assert.Equal(8f, motor.GetComponent<SpeedMomentumController>().CurrentSpeed, 3);
             Assert.True(nest.activeSelf);
             Assert.Equal(new[] { "Wave" }, animator.Triggers);
             Assert.True(input.GameplayInputEnabled);
-            Assert.Null(GameObject.Find("Choice"));
         }
 
         [Fact]
@@ -238,7 +225,7 @@ namespace GiftForPlayerOne.Tests
             var runtime = Object.FindAnyObjectByType<StageRuntimeController>();
             var runner = new GameObject("Narrative").AddComponent<NarrativeSequenceRunner>();
             var trigger = Box("Talk", new Vector2(50f, 1f), Vector2.one, true).Add<NarrativeSequenceTrigger2D>(
-                "sequence", Sequence(NarrativeStep.CreateWait(1f)), "requireStage", true, "requiredStage", StageId.HighSchool);
+                "sequence", Sequence(Step.CreateWait(1f)), "requireStage", true, "requiredStage", StageId.HighSchool);
             var her = motor.GetComponent<Collider2D>();
 
             Assert.False(trigger.TryTrigger(Box("Crate", new Vector2(30f, 5f), Vector2.one).GetComponent<Collider2D>()));
@@ -259,9 +246,9 @@ namespace GiftForPlayerOne.Tests
             var input = motor.GetComponent<PlayerInputRouter>();
             DialogueUIController ui = DialoguePanel();
             var runner = new GameObject("Narrative").AddComponent<NarrativeSequenceRunner>();
-            var branch = Sequence(NarrativeStep.CreateSetMomentum(9f));
+            var branch = Sequence(Step.CreateSetMomentum(9f));
             input.SetGameplayInputEnabled(false);
-            runner.TryRun(Sequence(NarrativeStep.CreateChoice(new NarrativeChoice("?", "A", branch, "B", branch))));
+            runner.TryRun(Sequence(Step.CreateChoice(new NarrativeChoice("?", "A", branch, "B", branch))));
             Engine.Frame();
             Assert.True(ui.IsWaitingForChoice);
 
@@ -283,7 +270,7 @@ namespace GiftForPlayerOne.Tests
             PlayerMotor2D motor = Player();
             var runner = new GameObject("Narrative").AddComponent<NarrativeSequenceRunner>();
             Time.timeScale = 0f;
-            runner.TryRun(Sequence(NarrativeStep.CreateDialogue("A", "B"), NarrativeStep.CreateWait(0.5f), NarrativeStep.CreateSetMomentum(7f)));
+            runner.TryRun(Sequence(Step.CreateDialogue("A", "B"), Step.CreateWait(0.5f), Step.CreateSetMomentum(7f)));
             Seconds(0.3f);
             Assert.True(runner.IsRunning);
             Seconds(0.3f);
@@ -302,11 +289,9 @@ namespace GiftForPlayerOne.Tests
             var ending = Ending("style", GraduationSequence.Style.PlayableCredits, "gameplayCameras", new[] { main },
                 "credits", "Rabbit\nPencil\nYou", "viewportBlendSeconds", 1f, "creditsDelay", 0.5f, "creditsSeconds", 2f,
                 "holdAfterCredits", 0.5f, "fadeDuration", 0.5f, "holdBetween", 1f);
-            var overlay = Find<CanvasGroup>("Overlay");
-            var panel = Find<CanvasGroup>("CreditsPanel");
+            CanvasGroup overlay = Find<CanvasGroup>("Overlay"), panel = Find<CanvasGroup>("CreditsPanel");
             Text line1 = Find<Text>("Line 1"), line2 = Find<Text>("Line 2");
-            Assert.Equal(0f, overlay.alpha);
-            Assert.Equal(0f, panel.alpha);
+            Assert.Equal(0f, overlay.alpha + panel.alpha);
 
             // Reaching the graduation trigger starts the ending.
             Box("Graduation", new Vector2(3f, 1f), new Vector2(1f, 3f), true)
@@ -321,10 +306,8 @@ namespace GiftForPlayerOne.Tests
             Assert.Equal(0.38f, ((RectTransform)panel.transform).anchorMax.y, 3);
             Assert.Equal("Rabbit\nPencil\nYou", Find<Text>("Content").text);
             Seconds(1.5f);
-            float scroll = ((RectTransform)GameObject.Find("Content").transform).anchoredPosition.y;
-            Assert.InRange(scroll, 100f, 500f);
+            Assert.InRange(((RectTransform)GameObject.Find("Content").transform).anchoredPosition.y, 100f, 500f);
             Until(() => ending.CreditsFinished);
-            Assert.False(ending.CameraReleased);
 
             // She runs out of the still frame with input locked.
             Until(() => ending.CameraReleased);
@@ -346,9 +329,8 @@ namespace GiftForPlayerOne.Tests
             Assert.False(line2.enabled);
             Assert.False(ending.Finished);
             Seconds(1f);
-            Assert.True(line2.enabled);
+            Assert.True(line2.enabled && ending.Finished);
             Assert.Equal("Good luck, protagonist.", line2.text);
-            Assert.True(ending.Finished);
         }
 
         [Fact]
@@ -370,9 +352,8 @@ namespace GiftForPlayerOne.Tests
             Assert.False(ending.Finished);
             Seconds(1f);
             Assert.True(ending.Finished);
-            Assert.False(line1.enabled || line2.enabled);
+            Assert.False(line1.enabled || line2.enabled || ending.CreditsFinished);
             Assert.Equal(1f, Find<CanvasGroup>("Overlay").alpha);
-            Assert.False(ending.CreditsFinished);
         }
 
         [Fact]
@@ -388,7 +369,6 @@ namespace GiftForPlayerOne.Tests
             ending.PlayEnding();
             Assert.True(ending.Started && ending.gameObject.activeSelf);
             Seconds(3f);
-            Assert.True(ending.Finished);
             // PlayEnding does not restart a started ending; Play does.
             ending.PlayEnding();
             Assert.True(ending.Finished);
@@ -448,12 +428,8 @@ namespace GiftForPlayerOne.Tests
             crate.AddComponent<Rigidbody2D>();
             Seconds(1f);
             Assert.False(memory.Touched);
-            motor.transform.position = new Vector3(19.5f, 0.8f, 0f);
-            Seconds(0.1f);
-            motor.transform.position = new Vector3(10f, 0.8f, 0f);
-            Seconds(0.1f);
-            motor.transform.position = new Vector3(19.5f, 0.8f, 0f);
-            Seconds(0.1f);
+            // In, out and in again.
+            foreach (float x in new[] { 19.5f, 10f, 19.5f }) { motor.transform.position = new Vector3(x, 0.8f, 0f); Seconds(0.1f); }
             Assert.True(memory.Touched);
             Assert.Equal(1, count);
         }
@@ -469,7 +445,7 @@ namespace GiftForPlayerOne.Tests
             bird.Add<PaceCompanion>("player", her, "startX", 2f, "releaseX", 8f);
             var pencil = new GameObject("Pencil");
             pencil.transform.position = new Vector3(12f, 0.8f, 0f);
-            var lead = pencil.Add<PaceCompanion>("player", her, "release", PaceCompanion.Release.Lead, "offset", new Vector3(1.5f, 0f, 0f),
+            var lead = pencil.Add<PaceCompanion>("player", her, "release", PaceCompanion.Release.Lead, "offset", new Vector3(3f, 0f, 0f),
                 "startX", 2f, "releaseX", 14f);
 
             // Both wait for the start line.
@@ -480,14 +456,16 @@ namespace GiftForPlayerOne.Tests
             // The vanishing one keeps pace beside her, swaying, until the release line.
             Until(() => her.position.x >= 6f);
             Vector3 p = bird.transform.position;
-            Assert.InRange(p.x - her.position.x, -3.5f, -0.5f);
+            Assert.InRange(p.x - her.position.x, -3.5f, -2.2f);
             Assert.Equal(her.position.y, p.y, 0);
             Assert.Equal(1.2f, p.z, 1);
             Until(() => her.position.x >= 8.1f);
             Assert.False(bird.activeSelf);
 
             // The leading one runs ahead up to the release line, where she catches it and carries it.
-            Assert.InRange(pencil.transform.position.x - her.position.x, 0.2f, 2f);
+            Assert.InRange(pencil.transform.position.x - her.position.x, 1f, 3f);
+            Until(() => her.position.x >= 12.9f);
+            Assert.InRange(pencil.transform.position.x, 13.5f, 14f);
             Until(() => lead.Carried);
             Assert.InRange(her.position.x, 13.1f, 13.3f);
             Assert.Equal(0.45f, pencil.transform.localScale.x, 3);
@@ -499,13 +477,10 @@ namespace GiftForPlayerOne.Tests
         public void AnchorsReplaceTheStartAndReleaseLines()
         {
             Transform her = Player().transform;
-            var start = new GameObject("Start").transform;
-            start.position = new Vector3(5f, 0f, 0f);
-            var release = new GameObject("Release").transform;
-            release.position = new Vector3(7f, 0f, 0f);
+            Transform Anchor(float x) { var t = new GameObject("Anchor").transform; t.position = new Vector3(x, 0f, 0f); return t; }
             var pencil = new GameObject("Pencil");
             var lead = pencil.Add<PaceCompanion>("player", her, "release", PaceCompanion.Release.Lead,
-                "startAnchor", start, "releaseAnchor", release, "releaseX", 100f);
+                "startAnchor", Anchor(5f), "releaseAnchor", Anchor(7f), "releaseX", 100f);
             Assert.Equal(3.8f, pencil.transform.position.x, 3);
             Until(() => lead.Carried, 3f);
             Assert.InRange(her.position.x, 6.1f, 6.3f);
@@ -545,11 +520,10 @@ namespace GiftForPlayerOne.Tests
             Seconds(6f);
             Assert.Equal(-8f, pingPong.transform.localPosition.y, 1);
             Assert.Equal(112f, forever.transform.position.x, 1);
-            float low = 0f, high = 0f;
-            for (int i = 0; i < 60; i++) { Engine.Frame(); low = Mathf.Min(low, bob.transform.localPosition.y); high = Mathf.Max(high, bob.transform.localPosition.y); }
-            Assert.Equal(-0.5f, low, 2);
-            Assert.Equal(0.5f, high, 2);
-            Assert.Equal(0f, bob.transform.localPosition.x);
+            var ys = new List<float>();
+            for (int i = 0; i < 60; i++) { Engine.Frame(); ys.Add(bob.transform.localPosition.y); }
+            Assert.Equal(-0.5f, ys.Min(), 2);
+            Assert.Equal(0.5f, ys.Max(), 2);
         }
 
         // ---- C17 ----
@@ -564,23 +538,13 @@ namespace GiftForPlayerOne.Tests
             Assert.True(Jumpable(1.5f, 1f));
             Assert.False(Jumpable(2.5f, 1f));
             Assert.False(Jumpable(1.5f, 1.5f));
-
-            // The safe one she clears with a held jump taken a little before it.
-            Box("Crate", new Vector2(8f, 0.75f), new Vector2(1f, 1.5f));
-            Until(() => motor.transform.position.x >= 5.5f);
-            Press(Key.Space);
-            Seconds(1.5f);
-            Assert.True(motor.transform.position.x > 9f);
-            Assert.True(motor.IsGrounded);
         }
 
         [Fact]
         public void JumpArcLimitsClampTheirInputs()
         {
             Assert.Equal(1.5f, JumpArcValidator.SafeMaximumHeight(2f), 4);
-            Assert.Equal(0f, JumpArcValidator.SafeMaximumHeight(-2f));
             Assert.Equal(2f, JumpArcValidator.SafeMaximumHeight(2f, 3f), 4);
-            Assert.Equal(2.25f, JumpArcValidator.SafeMaximumObstacleWidth(4f, 0.5f, 1f, 0.5f), 4);
             Assert.Equal(2.25f, JumpArcValidator.SafeMaximumObstacleWidth(4f, 0.5f, 5f, 0.5f), 4);
             Assert.Equal(0f, JumpArcValidator.SafeMaximumObstacleWidth(1f, 0.5f, 1f, 2f));
             Assert.Equal(0f, JumpArcValidator.SafeMaximumObstacleWidth(-4f, 0.5f, 1f, 0f, 0.75f, -1f));

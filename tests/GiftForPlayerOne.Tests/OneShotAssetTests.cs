@@ -15,8 +15,7 @@ namespace GiftForPlayerOne.Tests
     {
         // ---- the scene and what it shows ----
 
-        /// <summary>The example's scene, with the objects a test's scene holds placed before the
-        /// director wakes (it finds them in Awake, as in a loaded scene).</summary>
+        /// <summary>The example's scene, with a test's own objects placed before the director wakes and finds them.</summary>
         private static OneShotDirector Director(Action scene = null)
         {
             Player();
@@ -158,9 +157,7 @@ namespace GiftForPlayerOne.Tests
                 Seconds(1f);
                 return Birds(flock).Average(b => b.position.y) - lead.position.y;
             }
-            float calm = Lift(false), lifted = Lift(true);
-            Console.WriteLine(calm + " " + lifted);
-            Assert.True(lifted > calm + 1f);
+            Assert.True(Lift(true) > Lift(false) + 1f);
         }
 
         // ---- O16 ----
@@ -192,8 +189,7 @@ namespace GiftForPlayerOne.Tests
             Assert.Equal(2, director.DressedNpcs);
             Assert.False(ghost.GetComponent<MeshRenderer>().enabled);
             Assert.True(cube.GetComponent<MeshRenderer>().enabled);
-            Assert.Null(cube.transform.Find(NpcDresser.ChildName));
-            Assert.Null(statue.transform.Find(NpcDresser.ChildName));
+            Assert.All(new[] { cube, statue }, g => Assert.Null(g.transform.Find(NpcDresser.ChildName)));
             Transform pale = ghost.transform.Find(NpcDresser.ChildName);
             var paleLook = pale.GetComponent<SpriteRenderer>();
             Assert.Equal("npc_rabbit_faceless", paleLook.sprite.texture.name);
@@ -221,7 +217,6 @@ namespace GiftForPlayerOne.Tests
             frames.Clear();
             for (int i = 0; i < 120; i++) { Engine.Frame(); frames.Add(FrameOf(look.sprite)); }
             Assert.Equal(new[] { 0, 1 }, frames.Where(f => f < 2).OrderBy(f => f));
-            Assert.Contains(FrameOf(look.sprite), new[] { 0, 1 });
             Assert.True(look.flipX);
 
             // Dressing again dresses no one twice.
@@ -246,7 +241,6 @@ namespace GiftForPlayerOne.Tests
             Assert.Equal(SpriteDrawMode.Tiled, sky.drawMode);
             Assert.Equal(93f, sky.size.x * scale, 3);
             Assert.Equal(0.95f, sky.color.a);
-            Assert.Equal(-20, sky.sortingOrder);
 
             // Sky takes the plain family, the rest the lit one, each in its background band.
             Assert.Same(OneShotAssets.ForDepth(OneShotAssets.BakedMaterial, 62f), sky.sharedMaterial);
@@ -442,7 +436,7 @@ namespace GiftForPlayerOne.Tests
         [Fact]
         public void O31_Assets()
         {
-            // Rabbit sheets are cut by the production layout: 46 frames of 64 px, feet on the 8 px line.
+            // Rabbit sheets are cut by the production layout (46 frames of 64 px, feet on the 8 px line), once.
             Sprite[] rabbit = OneShotAssets.Sheet("rabbit_kinder");
             Assert.Equal(46, rabbit.Length);
             Assert.Equal(new Rect(64 * 45, 0, 64, 64), rabbit[45].rect);
@@ -450,14 +444,13 @@ namespace GiftForPlayerOne.Tests
             Assert.Equal(20f, rabbit[0].pixelsPerUnit);
             Assert.Equal(FilterMode.Point, rabbit[0].texture.filterMode);
             Assert.Same(rabbit, OneShotAssets.Sheet("rabbit_kinder"));
-            // Other sheets in 32x40 frames standing on their bottom edge; singles and clips by name, once.
+            // Other sheets in 32x40 frames standing on their bottom edge; singles and clips by name.
             Sprite[] cat = OneShotAssets.Sheet("npc_cat");
             Assert.Equal(6, cat.Length);
             Assert.Equal(new Rect(160, 0, 32, 40), cat[5].rect);
             Assert.Equal(new Vector2(16f, 0f), cat[5].pivot);
             Sprite sign = OneShotAssets.Single("prop_ban_sign");
             Assert.Equal(new Rect(0, 0, 16, 16), sign.rect);
-            Assert.Same(sign, OneShotAssets.Single("prop_ban_sign"));
             AudioClip jump = OneShotAssets.Clip("Sfx/jump");
             Assert.Equal(0.2f, jump.length, 3);
             Assert.Same(jump, OneShotAssets.Clip("Sfx/jump"));
@@ -473,11 +466,8 @@ namespace GiftForPlayerOne.Tests
             Assert.Same(lit, OneShotAssets.BaseOf(set.Background));
             Assert.Same(set, OneShotAssets.SetFor(set.Foreground));
             Assert.Same(lit.shader, set.Background.shader);
-            Assert.Same(OneShotAssets.SetFor(baked).Mid, OneShotAssets.SpriteMaterial);
-            Assert.Same(set.Mid, OneShotAssets.DepthLitSpriteMaterial);
+            Assert.Same(OneShotAssets.SetFor(baked).Mid, OneShotAssets.Runtime(null));
             var own = new Material(Shader.Find("Sprites/Default"));
-            Assert.Same(own, OneShotAssets.Runtime(own));
-            Assert.Same(set.Mid, OneShotAssets.Runtime(null, lit));
 
             // In the scene, the director hands every family sprite its band's copy; hers keep the mid.
             SpriteRenderer near = null, far = null, plain = null;

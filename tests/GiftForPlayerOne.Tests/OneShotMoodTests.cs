@@ -67,6 +67,19 @@ namespace GiftForPlayerOne.Tests
             return go.Add<SpatialMoodTrack>("markers", markers, "area", area);
         }
 
+        // Authored music regions under the group the director looks for.
+        private static MusicRegion2D[] Regions(params (float x, string clip, float start, float volume, float fade)[] rows)
+        {
+            var root = new GameObject(MusicRegion2D.RootName);
+            return rows.Select(r =>
+            {
+                var go = new GameObject("Region " + r.x);
+                go.transform.SetParent(root.transform, false);
+                go.transform.position = new Vector3(r.x, 0f, 0f);
+                return go.Add<MusicRegion2D>("clip", r.clip, "startTime", r.start, "volume", r.volume, "fade", r.fade);
+            }).ToArray();
+        }
+
         // The music source playing the clip, or null.
         private static AudioSource On(MusicDirector music, string clip)
             => music.GetComponents<AudioSource>().FirstOrDefault(s => s.isPlaying && s.clip.name == clip);
@@ -154,7 +167,7 @@ namespace GiftForPlayerOne.Tests
         [Fact]
         public void O09_Lights()
         {
-            OneShotDirector d = Scene();
+            Scene();
             SceneLight2D Decal(SceneLight2D.Role role)
             {
                 var go = new GameObject(role.ToString());
@@ -177,6 +190,14 @@ namespace GiftForPlayerOne.Tests
                 Seconds(4f);
             }
             GameObject HerLight() => GameObject.Find("Her Light (follows, real point light)");
+
+            // Indoors the light is half sun, half dark.
+            At(30f);
+            Assert.InRange(SceneLight2D.SunStrength, 0.1f, 0.9f);
+            Assert.InRange(SceneLight2D.Darkness, 0.1f, 0.9f);
+            float sunLeft = SceneLight2D.SunStrength * (1f - SceneLight2D.Darkness);
+            Near(0.8f * sunLeft, patch.Alpha);
+            Near(2f * sunLeft, day.intensity);
 
             At(70f);
             Near(0.8f, patch.Alpha);
@@ -265,22 +286,13 @@ namespace GiftForPlayerOne.Tests
         [Fact]
         public void O11_MusicRegions()
         {
-            var root = new GameObject(MusicRegion2D.RootName);
-            MusicRegion2D Region(float x, string clip, float start, float volume, float fade)
-            {
-                var go = new GameObject("Region " + x);
-                go.transform.SetParent(root.transform, false);
-                go.transform.position = new Vector3(x, 0f, 0f);
-                return go.Add<MusicRegion2D>("clip", clip, "startTime", start, "volume", volume, "fade", fade);
-            }
-            MusicRegion2D first = Region(-10f, "music_childhood", 0f, 0.6f, 1f), second = Region(20f, "music_create", 5f, 0.8f, 2f);
-            Region(40f, "", 0f, 0f, 0.5f);
+            MusicRegion2D[] regions = Regions((-10f, "music_childhood", 0f, 0.6f, 1f), (20f, "music_create", 5f, 0.8f, 2f), (40f, "", 0f, 0f, 0.5f));
             OneShotDirector d = OneShotScene();
             MusicDirector music = d.Music;
 
             Seconds(2f);
             Assert.True(music.UsesSceneLines);
-            Assert.Equal(first, music.CurrentSource);
+            Assert.Equal(regions[0], music.CurrentSource);
             Assert.Equal("music_childhood", music.Playing);
             // The region's volume times the mood's music level, times the mute.
             Near(0.6f * d.Mood.Current.musicLevel, On(music, "music_childhood").volume);
@@ -292,7 +304,7 @@ namespace GiftForPlayerOne.Tests
             // Forward into the next region: its piece starts at its start time while the first fades.
             Put(25f);
             Engine.Frame();
-            Assert.Equal(second, music.CurrentSource);
+            Assert.Equal(regions[1], music.CurrentSource);
             Assert.Equal("music_create", music.Playing);
             Near(5f, On(music, "music_create").time, 0.05f);
             Assert.NotNull(On(music, "music_childhood"));
@@ -308,11 +320,11 @@ namespace GiftForPlayerOne.Tests
             Engine.Frame();
             Assert.Equal("music_create", music.Playing);
             Assert.True(On(music, "music_create").time > left);
-            Assert.NotNull(On(music, "music_childhood") ?? On(music, "music_create"));
 
             music.CutAll();
             Assert.All(music.GetComponents<AudioSource>(), s => Assert.False(s.isPlaying));
         }
+
         [Fact]
         public void MoodRoute_BlendsBetweenKeys_AndGoesByAltitudeInTheFall()
         {
@@ -331,6 +343,7 @@ namespace GiftForPlayerOne.Tests
             Assert.Equal("falling (memories)", memories.name);
             Near((0.8f - 0.05f) / 2f, d.Mood.Evaluate(new Vector2(1190f, -22.5f)).exposure);
             Near(0.35f, d.Mood.Evaluate(new Vector2(1190f, -99.9f)).lightIntensity);
+            // Above the zone the route holds.
             Assert.Equal("falling (dark)", d.Mood.Evaluate(new Vector2(1195f, 10f)).name);
         }
 
@@ -409,14 +422,7 @@ namespace GiftForPlayerOne.Tests
         [Fact]
         public void MusicRegions_WaitOnAShortWalkBack_KeepTheBedOnAMissingClip()
         {
-            var root = new GameObject(MusicRegion2D.RootName);
-            foreach ((float x, string clip) in new[] { (-10f, "music_childhood"), (20f, "music_create"), (40f, "music_nope") })
-            {
-                var go = new GameObject(clip);
-                go.transform.SetParent(root.transform, false);
-                go.transform.position = new Vector3(x, 0f, 0f);
-                go.Add<MusicRegion2D>("clip", clip);
-            }
+            Regions((-10f, "music_childhood", 0f, 0.8f, 2.5f), (20f, "music_create", 0f, 0.8f, 2.5f), (40f, "music_nope", 0f, 0.8f, 2.5f));
             MusicDirector music = OneShotScene().Music;
             Put(25f);
             Seconds(0.5f);

@@ -12,14 +12,14 @@ namespace GiftForPlayerOne.Tests
         private OneShotDirector director;
         private PlayerMotor2D her;
 
-        // The example's scene with the director's opening switched off, as a scene may set it:
-        // she stands at x 0 in kindergarten, where the run waits for her keys.
+        // The example's scene past its opening: she stands at x 0 in kindergarten, where the run
+        // waits for her keys.
         private PlayerMotor2D Her()
         {
             director = OneShotScene();
-            director.Set("playOpening", false);
             her = Object.FindAnyObjectByType<PlayerMotor2D>();
-            Seconds(0.6f);
+            SkipOpening(director);
+            Engine.Frame();
             return her;
         }
 
@@ -255,7 +255,7 @@ namespace GiftForPlayerOne.Tests
         public void O26_LiftPlatform()
         {
             Her();
-            var swing = Box("PingPong", new Vector2(-10f, 0.25f), new Vector2(2f, 0.5f))
+            var pingPong = Box("PingPong", new Vector2(-10f, 0.25f), new Vector2(2f, 0.5f))
                 .Add<LiftPlatform2D>("rise", 2f, "period", 2f);
             var lift = Box("Elevator", new Vector2(3f, 0.25f), new Vector2(2f, 0.5f))
                 .Add<LiftPlatform2D>("mode", LiftPlatform2D.Mode.Elevator, "rise", 3f, "period", 4f);
@@ -264,8 +264,8 @@ namespace GiftForPlayerOne.Tests
             for (int i = 0; i < 60 && lift.Rides == 0; i++)
             {
                 Engine.Frame();
-                low = Mathf.Min(low, swing.transform.position.y);
-                high = Mathf.Max(high, swing.transform.position.y);
+                low = Mathf.Min(low, pingPong.transform.position.y);
+                high = Mathf.Max(high, pingPong.transform.position.y);
             }
             // Stood on from the top, the elevator takes the run and lifts her.
             Assert.Equal(1, lift.Rides);
@@ -276,8 +276,8 @@ namespace GiftForPlayerOne.Tests
             {
                 Engine.Frame();
                 herTop = Mathf.Max(herTop, her.Body.position.y);
-                low = Mathf.Min(low, swing.transform.position.y);
-                high = Mathf.Max(high, swing.transform.position.y);
+                low = Mathf.Min(low, pingPong.transform.position.y);
+                high = Mathf.Max(high, pingPong.transform.position.y);
             }
             // At the top it gives the run back.
             Assert.Null(her.AutoRunOwner);

@@ -199,7 +199,7 @@ namespace GiftForPlayerOne.Tests
         }
 
         [Fact]
-        public void TrophyFallComesOnceAndALaterKnockdownThere()
+        public void TrophyFallComesOnlyOnce()
         {
             OneShotDirector d = TripScene();
             var knockdown = Her().GetComponent<PlayerKnockdownController>();
@@ -220,15 +220,15 @@ namespace GiftForPlayerOne.Tests
             Anchor("TRG_AbyssReached", 10f);
             Anchor("TRG_CreateStart", 40f);
             Box("Stage Floor", new Vector2(20f, -125.5f), new Vector2(20f, 1f));
-            Fragment("Chime", 3f, 0.8f);
+            Fragment("Chime", 25f, 0.8f);
             Fragment("Stage", 15f, -124.2f);
             MemoryFragment2D old = Fragment("Old: Desk", 45f, 0.8f, sprite: true);
             OneShotDirector d = OneShotScene();
             Engine.Frames(2);
 
-            // Elsewhere: one of five chimes and sparks.
+            // Elsewhere (here past the abyss, but above the stage): one of five chimes and sparks.
             int sparks = Particles("sparks"), confetti = Particles("confetti");
-            Put(3f, 0.8f);
+            Put(25f, 0.8f);
             Engine.Frame();
             Assert.Matches("^chime_[0-4]$", Sounds(d)[^1]);
             Assert.Equal(sparks + 25, Particles("sparks"));
@@ -316,6 +316,7 @@ namespace GiftForPlayerOne.Tests
             d = OneShotScene();
             foreach (var (x, y, feeling) in new[] { (30f, 0.8f, RabbitSprite.Feeling.Normal), (60f, 0.8f, RabbitSprite.Feeling.Happy),
                          (92f, 0.8f, RabbitSprite.Feeling.Normal), (115f, 0.8f, RabbitSprite.Feeling.Happy),
+                         (445f, 0.8f, RabbitSprite.Feeling.Frown),
                          (200f, -10f, RabbitSprite.Feeling.LookDown) })
             {
                 Put(x, y);
