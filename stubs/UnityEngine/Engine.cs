@@ -37,7 +37,9 @@ namespace UnityEngine
             Time.Reset();
             Physics2D.gravity = new Vector2(0f, -9.81f);
             InputSystem.InputSystem.Reset();
-            RenderSettings.Reset(); Rendering.GraphicsSettings.Reset(); Shader.ResetGlobals();
+            RenderSettings.Reset();
+            Rendering.GraphicsSettings.Reset();
+            Shader.ResetGlobals();
             RunRuntimeInitializers();
         }
 
@@ -87,10 +89,9 @@ namespace UnityEngine
                 RunStarts();
             }
             Broadcast("Update");
-            RunCoroutines(false);
+            RunCoroutines();
             ParticleSystem.StepAll(Time.deltaTime);
             Broadcast("LateUpdate");
-            RunCoroutines(true);
             AudioSource.StepAll(Time.unscaledDeltaTime);
             ProcessDestroys();
             Action load = pendingLoad;
@@ -316,12 +317,11 @@ namespace UnityEngine
             foreach (Coroutine co in coroutines.Where(c => ReferenceEquals(c.owner, owner)).ToList()) StopCoroutine(co);
         }
 
-        private static void RunCoroutines(bool endOfFrame)
+        private static void RunCoroutines()
         {
             foreach (Coroutine co in coroutines.ToList())
             {
-                if (co.finished || co.startFrame == Time.frameCount && !endOfFrame) continue;
-                if (endOfFrame != co.current is WaitForEndOfFrame) continue;
+                if (co.finished || co.startFrame == Time.frameCount) continue;
                 if (Ready(co)) Advance(co);
             }
         }
@@ -391,7 +391,6 @@ namespace UnityEngine
         public WaitForSecondsRealtime(float time) { seconds = time; }
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
 
     public sealed class WaitUntil
     {
@@ -415,10 +414,8 @@ namespace UnityEngine
         public static float deltaTime => inFixedStep ? fixedDeltaTime : scaledDelta;
         public static float unscaledDeltaTime => unscaledDelta;
         public static float time => inFixedStep ? fixedTimeValue : timeValue;
-        public static float fixedTime => fixedTimeValue;
         public static float unscaledTime => unscaledTimeValue;
         public static float realtimeSinceStartup => unscaledTimeValue;
-        public static float timeSinceLevelLoad => timeValue;
         public static int frameCount { get; private set; }
 
         internal static void Reset()

@@ -42,13 +42,9 @@ namespace UnityEngine.InputSystem
         public AnyKeyControl anyKey { get; } = new AnyKeyControl();
         public KeyControl spaceKey => keys[Key.Space];
         public KeyControl enterKey => keys[Key.Enter];
-        public KeyControl escapeKey => keys[Key.Escape];
         public KeyControl digit1Key => keys[Key.Digit1];
         public KeyControl digit2Key => keys[Key.Digit2];
         public KeyControl digit3Key => keys[Key.Digit3];
-        public KeyControl aKey => keys[Key.A];
-        public KeyControl cKey => keys[Key.C];
-        public KeyControl dKey => keys[Key.D];
         public KeyControl hKey => keys[Key.H];
         public KeyControl pKey => keys[Key.P];
 

@@ -7,7 +7,6 @@ using System.Linq;
 namespace UnityEngine
 {
     public enum FindObjectsInactive { Exclude, Include }
-    public enum FindObjectsSortMode { None, InstanceID }
     [Flags] public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
 
     public class Object
@@ -20,7 +19,6 @@ namespace UnityEngine
 
         public virtual string name { get => objectName; set => objectName = value; }
         public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() => instanceId;
         internal int CreationIndex => instanceId;
 
         public static bool operator ==(Object a, Object b)
@@ -38,15 +36,10 @@ namespace UnityEngine
 
         public static void Destroy(Object obj) { if (obj) Engine.QueueDestroy(obj); }
         public static void Destroy(Object obj, float t) { if (obj) Engine.QueueDestroy(obj, t); }
-        public static void DestroyImmediate(Object obj) { if (obj) Engine.DestroyNow(obj); }
-        public static void DontDestroyOnLoad(Object target) { }
 
         public static T FindAnyObjectByType<T>() where T : Object => FindAnyObjectByType<T>(FindObjectsInactive.Exclude);
         public static T FindAnyObjectByType<T>(FindObjectsInactive inactive) where T : Object => Engine.Find(typeof(T), inactive).OfType<T>().FirstOrDefault();
-        public static T FindFirstObjectByType<T>() where T : Object => FindAnyObjectByType<T>();
         public static T[] FindObjectsByType<T>(FindObjectsInactive inactive) where T : Object => Engine.Find(typeof(T), inactive).OfType<T>().ToArray();
-        public static T[] FindObjectsByType<T>(FindObjectsSortMode mode) where T : Object => FindObjectsByType<T>(FindObjectsInactive.Exclude);
-        public static T[] FindObjectsByType<T>(FindObjectsInactive inactive, FindObjectsSortMode mode) where T : Object => FindObjectsByType<T>(inactive);
     }
 
     public class ScriptableObject : Object
@@ -112,8 +105,6 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive = false) => transform.FindInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => transform.FindAllInChildren<T>(includeInactive);
         public T GetComponentInParent<T>(bool includeInactive = false) => transform.FindInParents<T>(includeInactive);
-        public bool CompareTag(string value) => tag == value;
-
         public void SetActive(bool value)
         {
             if (activeSelfFlag == value) return;
@@ -123,8 +114,6 @@ namespace UnityEngine
         }
 
         public static GameObject Find(string name) => Engine.Find(typeof(GameObject), FindObjectsInactive.Exclude).Cast<GameObject>().FirstOrDefault(g => g.name == name);
-        public static GameObject FindWithTag(string tag) => Engine.Find(typeof(GameObject), FindObjectsInactive.Exclude).Cast<GameObject>().FirstOrDefault(g => g.tag == tag);
-        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
     }
 
     public class Component : Object
@@ -171,6 +160,5 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine routine) => Engine.StopCoroutine(routine);
         public void StopCoroutine(System.Collections.IEnumerator routine) => Engine.StopCoroutine(this, routine);
         public void StopAllCoroutines() => Engine.StopAllCoroutines(this);
-        public static void print(object message) => Debug.Log(message);
     }
 }

@@ -161,7 +161,7 @@ namespace UnityEngine
 
         public void Emit(int count)
         {
-            random ??= new System.Random(GetInstanceID());
+            random ??= new System.Random(CreationIndex);
             for (int i = 0; i < count && lives.Count < main.maxParticles; i++)
                 lives.Add(main.startLifetime.Evaluate((float)random.NextDouble(), (float)random.NextDouble()));
         }

@@ -14,26 +14,18 @@ namespace UnityEngine
 
     internal interface Physics2DComponent { }
 
-    public sealed class PhysicsMaterial2D : Object
-    {
-        public float friction { get; set; } = 0.4f;
-        public float bounciness { get; set; }
-    }
-
     public sealed class Rigidbody2D : Component, Physics2DComponent
     {
         internal Vector2 force;
         internal Vector2? moveTarget;
 
         public RigidbodyType2D bodyType { get; set; } = RigidbodyType2D.Dynamic;
-        public bool isKinematic { get => bodyType == RigidbodyType2D.Kinematic; set => bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
         public bool simulated { get; set; } = true;
         public Vector2 linearVelocity { get; set; }
         public float angularVelocity { get; set; }
         public float gravityScale { get; set; } = 1f;
         public float mass { get; set; } = 1f;
         public float linearDamping { get; set; }
-        public float angularDamping { get; set; } = 0.05f;
         public bool freezeRotation { get; set; }
         public RigidbodyInterpolation2D interpolation { get; set; }
         public CollisionDetectionMode2D collisionDetectionMode { get; set; }
@@ -43,12 +35,6 @@ namespace UnityEngine
         {
             get => transform.position;
             set => transform.position = new Vector3(value.x, value.y, transform.position.z);
-        }
-
-        public float rotation
-        {
-            get => transform.eulerAngles.z;
-            set => transform.rotation = Quaternion.Euler(0f, 0f, value);
         }
 
         public void MovePosition(Vector2 target) => moveTarget = target;
@@ -67,16 +53,9 @@ namespace UnityEngine
     {
         public bool isTrigger { get; set; }
         public Vector2 offset { get; set; }
-        public PhysicsMaterial2D sharedMaterial { get; set; }
         public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>(true);
         public abstract Bounds bounds { get; }
         internal bool Active => enabled && gameObject.activeInHierarchy && (attachedRigidbody == null || attachedRigidbody.simulated);
-
-        public bool OverlapPoint(Vector2 point)
-        {
-            Bounds b = bounds;
-            return point.x >= b.min.x && point.x <= b.max.x && point.y >= b.min.y && point.y <= b.max.y;
-        }
     }
 
     public sealed class BoxCollider2D : Collider2D
@@ -97,36 +76,20 @@ namespace UnityEngine
 
     public struct ContactPoint2D
     {
-        public Vector2 point { get; internal set; }
         public Vector2 normal { get; internal set; }
-        public float separation { get; internal set; }
-        public Collider2D collider { get; internal set; }
-        public Collider2D otherCollider { get; internal set; }
     }
 
     public sealed class Collision2D
     {
         public Collider2D collider { get; internal set; }
-        public Collider2D otherCollider { get; internal set; }
-        public Rigidbody2D rigidbody => collider != null ? collider.attachedRigidbody : null;
-        public Rigidbody2D otherRigidbody => otherCollider != null ? otherCollider.attachedRigidbody : null;
-        public GameObject gameObject => collider.gameObject;
-        public Transform transform => collider.transform;
-        public Vector2 relativeVelocity { get; internal set; }
         public ContactPoint2D[] contacts { get; internal set; }
-        public int contactCount => contacts.Length;
-        public ContactPoint2D GetContact(int index) => contacts[index];
     }
 
     public struct RaycastHit2D
     {
         public Collider2D collider { get; internal set; }
         public Vector2 point { get; internal set; }
-        public Vector2 normal { get; internal set; }
         public float distance { get; internal set; }
-        public float fraction { get; internal set; }
-        public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody2D rigidbody => collider != null ? collider.attachedRigidbody : null;
         public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
 
@@ -134,10 +97,6 @@ namespace UnityEngine
     {
         public float distance { get; internal set; }
         public bool isOverlapped => distance < 0f;
-        public bool isValid { get; internal set; }
-        public Vector2 pointA { get; internal set; }
-        public Vector2 pointB { get; internal set; }
-        public Vector2 normal { get; internal set; }
     }
 
     public static class Physics2D
@@ -150,7 +109,6 @@ namespace UnityEngine
         private static readonly HashSet<(Collider2D, Collider2D)> overlapping = new HashSet<(Collider2D, Collider2D)>();
 
         public static Vector2 gravity { get; set; } = new Vector2(0f, -9.81f);
-        public static bool queriesHitTriggers { get; set; } = true;
 
         internal static void Reset()
         {
@@ -316,16 +274,10 @@ namespace UnityEngine
         private static void DeliverCollision(Collider2D self, Collider2D other, Vector2 normal, string message, bool exit = false)
         {
             if (self.destroyed) return;
-            Bounds a = self.bounds, b = other.bounds;
-            Vector2 point = new Vector2(Mathf.Clamp(a.center.x, b.min.x, b.max.x), Mathf.Clamp(a.center.y, b.min.y, b.max.y));
-            Rigidbody2D ra = self.attachedRigidbody, rb = other.attachedRigidbody;
-            Vector2 va = ra != null ? ra.linearVelocity : Vector2.zero, vb = rb != null ? rb.linearVelocity : Vector2.zero;
             var collision = new Collision2D
             {
                 collider = other,
-                otherCollider = self,
-                relativeVelocity = vb - va,
-                contacts = exit ? new ContactPoint2D[0] : new[] { new ContactPoint2D { point = point, normal = normal, collider = other, otherCollider = self } }
+                contacts = exit ? new ContactPoint2D[0] : new[] { new ContactPoint2D { normal = normal } }
             };
             Deliver(self, message, collision);
         }
@@ -337,23 +289,9 @@ namespace UnityEngine
             Bounds ba = a.bounds, bb = b.bounds;
             float gx = Mathf.Max(bb.min.x - ba.max.x, ba.min.x - bb.max.x);
             float gy = Mathf.Max(bb.min.y - ba.max.y, ba.min.y - bb.max.y);
-            Vector2 pa = new Vector2(Mathf.Clamp(bb.center.x, ba.min.x, ba.max.x), Mathf.Clamp(bb.center.y, ba.min.y, ba.max.y));
-            Vector2 pb = new Vector2(Mathf.Clamp(pa.x, bb.min.x, bb.max.x), Mathf.Clamp(pa.y, bb.min.y, bb.max.y));
-            float distance;
-            Vector2 normal;
-            if (gx < 0f && gy < 0f)
-            {
-                // Overlapping: the distance is minus the shallower penetration.
-                distance = Mathf.Max(gx, gy);
-                normal = gx > gy ? new Vector2(Mathf.Sign(bb.center.x - ba.center.x), 0f) : new Vector2(0f, Mathf.Sign(bb.center.y - ba.center.y));
-            }
-            else
-            {
-                Vector2 gap = new Vector2(Mathf.Max(0f, gx), Mathf.Max(0f, gy));
-                distance = gap.magnitude;
-                normal = (pb - pa).sqrMagnitude > 0f ? (pb - pa).normalized : Vector2.zero;
-            }
-            return new ColliderDistance2D { distance = distance, isValid = true, pointA = pa, pointB = pb, normal = normal };
+            // Overlapping: minus the shallower penetration; apart: the gap between the boxes.
+            float distance = gx < 0f && gy < 0f ? Mathf.Max(gx, gy) : new Vector2(Mathf.Max(0f, gx), Mathf.Max(0f, gy)).magnitude;
+            return new ColliderDistance2D { distance = distance };
         }
 
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity)
@@ -368,9 +306,8 @@ namespace UnityEngine
             var hits = new List<RaycastHit2D>();
             foreach (Collider2D c in ActiveColliders())
             {
-                if (c.isTrigger && !queriesHitTriggers) continue;
-                if (RayBox(origin, dir, c.bounds, out float t, out Vector2 normal) && t <= distance)
-                    hits.Add(new RaycastHit2D { collider = c, point = origin + dir * t, normal = normal, distance = t, fraction = float.IsInfinity(distance) ? 0f : t / distance });
+                if (RayBox(origin, dir, c.bounds, out float t) && t <= distance)
+                    hits.Add(new RaycastHit2D { collider = c, point = origin + dir * t, distance = t });
             }
             return hits.OrderBy(h => h.distance).ToArray();
         }
@@ -384,10 +321,9 @@ namespace UnityEngine
         }
 
         // Slab test; a ray that starts inside a box hits it at distance 0.
-        private static bool RayBox(Vector2 o, Vector2 d, Bounds b, out float t, out Vector2 normal)
+        private static bool RayBox(Vector2 o, Vector2 d, Bounds b, out float t)
         {
             float tMin = 0f, tMax = float.PositiveInfinity;
-            normal = -d;
             for (int axis = 0; axis < 2; axis++)
             {
                 float oa = axis == 0 ? o.x : o.y, da = axis == 0 ? d.x : d.y;
@@ -399,11 +335,7 @@ namespace UnityEngine
                 }
                 float t1 = (lo - oa) / da, t2 = (hi - oa) / da;
                 if (t1 > t2) (t1, t2) = (t2, t1);
-                if (t1 > tMin)
-                {
-                    tMin = t1;
-                    normal = axis == 0 ? new Vector2(-Mathf.Sign(da), 0f) : new Vector2(0f, -Mathf.Sign(da));
-                }
+                tMin = Mathf.Max(tMin, t1);
                 tMax = Mathf.Min(tMax, t2);
                 if (tMin > tMax) { t = 0f; return false; }
             }

@@ -53,7 +53,5 @@ namespace UnityEngine.SceneManagement
                 build();
             });
         }
-
-        public static void LoadScene(int sceneBuildIndex) => LoadScene(order[sceneBuildIndex]);
     }
 }
