@@ -21,10 +21,11 @@ namespace GiftForPlayerOne.Tests
         private static int Played(string clip) =>
             Her().GetComponents<AudioSource>().SelectMany(s => s.OneShots).Count(o => o.clip.name == clip);
 
-        // Puts her at x (on the ground unless y says otherwise) and runs one frame.
+        // Puts her at rest at x (on the ground unless y says otherwise) and runs one frame.
         private static void At(float x, float y = 0.8f)
         {
             Her().Body.position = new Vector2(x, y);
+            Her().Body.linearVelocity = Vector2.zero;
             Engine.Frame();
         }
 
@@ -313,22 +314,31 @@ namespace GiftForPlayerOne.Tests
         }
 
         [Fact]
-        public void Beats_FireOnceAndOnlyBelowTheirMaxY()
+        public void Beats_FireOnce_BelowTheirMaxY_OneHeldSceneAtATime()
         {
             OneShotDirector d = OneShotScene();
             SkipOpening(d);
+            At(200f);
+            Seconds(8f);
+
+            // A held pose that comes while another holds her is dropped.
+            At(302f);
+            Assert.Equal(1, Played("breath_in"));
+            At(469f);
+            Assert.Equal(1, Played("breath_in"));
+
             At(522f);
             Assert.Equal(1, Played("bell"));
             At(500f);
             At(522f);
             Assert.Equal(1, Played("bell"));
 
-            // Reality's breath only fires at y 2 or below; the fall's card only below y -1.5.
+            // The fall's card only below y -1.5; reality's breath only at y 2 or below.
             At(1181f, 2f);
             Assert.Equal("06", Shows(d.Story, "Chapter/Number"));
             At(1181f, -2f);
             Assert.Equal("07", Shows(d.Story, "Chapter/Number"));
-            Seconds(8f);
+            Seconds(4f);
             At(1608.2f, 4f);
             Assert.Null(d.Rabbit.ForcedPose);
             At(1608.2f, 1.5f);
