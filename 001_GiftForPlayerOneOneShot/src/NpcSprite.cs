@@ -29,6 +29,8 @@ namespace GiftForPlayerOne.OneShot
         {
             frames = sheet;
             phase = startPhase;
+            // AddComponent has already run Awake with phase 0; face as Awake would for this phase.
+            facing = Mathf.Repeat(phase, 2f) < 1f ? 1f : -1f;
             sr = GetComponent<SpriteRenderer>();
             if (frames != null && frames.Length > 0)
             {

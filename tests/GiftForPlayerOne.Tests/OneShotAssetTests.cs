@@ -86,6 +86,58 @@ namespace GiftForPlayerOne.Tests
             Assert.Single(Sounds(), "sparkle");
         }
 
+        // ---- O12 ----
+
+        [Fact]
+        public void O12_RabbitSprite()
+        {
+            PlayerMotor2D motor = Player();
+            motor.AutoRunWeight = 0f;
+            var rabbit = motor.gameObject.Add<RabbitSprite>("startOutfit", "primary");
+            rabbit.Init(motor);
+            var dust = new GameObject("Dust").AddComponent<ParticleRig>();
+            rabbit.Weather = dust;
+            var body = GameObject.Find("RabbitSprite").GetComponent<SpriteRenderer>();
+            Seconds(1f);
+            Assert.Equal("rabbit_primary", body.sprite.texture.name);
+            Assert.Contains(FrameOf(body.sprite), new[] { 0, 1 });
+
+            // Running: the Run clip's frames 2-7 advance, with a step sound on its step frames.
+            Press(Key.D);
+            var frames = new HashSet<int>();
+            for (int i = 0; i < 60; i++) { Engine.Frame(); frames.Add(FrameOf(body.sprite)); }
+            Assert.Equal(new[] { 2, 3, 4, 5, 6, 7 }, frames.OrderBy(f => f));
+            Assert.Equal(new[] { "step_0", "step_1", "step_2" }, Sounds().Where(n => n.StartsWith("step")).Distinct().OrderBy(n => n));
+            Assert.False(body.flipX);
+
+            // A jump: its sound and the Jump frame on the way up, then the landing sound and dust.
+            int lands = Sounds().Count(n => n == "land"), motes = Particles(dust, "motes");
+            Press(Key.Space);
+            Release(Key.Space);
+            Assert.Equal("jump", Sounds().Last());
+            Assert.Equal(8, FrameOf(body.sprite));
+            Assert.True(Until(() => Sounds().Count(n => n == "land") > lands, 2f));
+            Assert.Equal(motes + 4, Particles(dust, "motes"));
+
+            // A held pose plays its own frames for its time (the wave is 44, 45), then the run again.
+            rabbit.HoldPose("wave", 1f);
+            frames.Clear();
+            for (int i = 0; i < 50; i++) { Engine.Frame(); frames.Add(FrameOf(body.sprite)); }
+            Assert.Equal(new[] { 44, 45 }, frames.OrderBy(f => f));
+            Seconds(0.3f);
+            Assert.InRange(FrameOf(body.sprite), 2, 7);
+
+            // An outfit only swaps the sheet; lying down shows the Down frame; running left flips her.
+            rabbit.SetOutfit("gown");
+            rabbit.ForcedPose = "down";
+            keyboard.SetKey(Key.D, false);
+            Press(Key.A);
+            Seconds(0.2f);
+            Assert.Equal("rabbit_gown", body.sprite.texture.name);
+            Assert.Equal(10, FrameOf(body.sprite));
+            Assert.True(body.flipX);
+        }
+
         // ---- O14 ----
 
         /// <summary>A bare flock after the one given, in a new scene, trailing a kinematic lead.</summary>
@@ -160,6 +212,55 @@ namespace GiftForPlayerOne.Tests
             Assert.True(Lift(true) > Lift(false) + 1f);
         }
 
+        // ---- O15 ----
+
+        [Fact]
+        public void O15_Companion()
+        {
+            var director = Director(() =>
+            {
+                Marker("CUE_CompanionMeet", 30f);
+                Marker("CUE_CompanionSlow", 45f);
+                Marker("CUE_CompanionWave", 51f);
+            });
+            CompanionActor companion = director.Companion;
+            var look = companion.GetComponent<SpriteRenderer>();
+            SkipOpening(director);
+            Assert.Equal("Waiting", companion.StateName);
+            Assert.Equal(new Vector3(30f, 0f, 0.35f), companion.transform.position);
+            Assert.Equal("rabbit_companion", look.sprite.texture.name);
+
+            // He walks on once she comes near, and turns to her when she reaches him: she stops and smiles.
+            keyboard.SetKey(Key.D, true);
+            Assert.True(Until(() => companion.StateName == "Walking", 3f));
+            Assert.True(Until(() => companion.Met, 10f));
+            Assert.True(companion.transform.position.x > 31f);
+            Engine.Frame();
+            Assert.Equal("Meeting", companion.StateName);
+            Assert.True(look.flipX);
+            Assert.Equal(43, FrameOf(look.sprite));
+            Assert.Equal("smile", director.Rabbit.ForcedPose);
+            Assert.Contains("chime_2", Sounds());
+            float x = Her().position.x;
+            Seconds(1f);
+            Assert.Equal(x, Her().position.x, 1);
+
+            // Then they run together; at the wave mark he stops, waves and fades out.
+            Assert.True(Until(() => companion.StateName == "Running", 2f));
+            Assert.True(Until(() => companion.Waved, 5f));
+            Engine.Frame();
+            Assert.Equal(44, FrameOf(look.sprite));
+            Assert.True(Until(() => companion.Gone, 3f));
+            Assert.Equal(0f, look.color.a);
+            Assert.Equal(0f, companion.GetComponentInChildren<Light>().intensity);
+
+            // After it, she stops and looks back for her farewell, then runs on.
+            Assert.False(director.CompanionFarewellDone);
+            Assert.True(Until(() => director.Rabbit.ForcedPose == "lookback", 3f));
+            Assert.Contains("breath_in", Sounds());
+            Assert.True(Until(() => director.CompanionFarewellDone, 8f));
+        }
+
         // ---- O16 ----
 
         /// <summary>A folk capsule as the scene holds it: a mesh, and a lit material with its colour.</summary>
@@ -198,11 +299,17 @@ namespace GiftForPlayerOne.Tests
             Assert.Equal(new Vector3(20f, 0f, 2f), pale.position);
             Assert.Equal(1.125f, pale.lossyScale.y, 3);
 
-            // The same figure always gets the same animal; walking plays frames 2-5 facing the way.
+            // The same figure always gets the same animal and phase, which sets the way it faces at rest;
+            // walking plays frames 2-5 facing the way it goes.
             Transform figure = walker.transform.Find(NpcDresser.ChildName);
             var look = figure.GetComponent<SpriteRenderer>();
             Assert.Equal("npc_bear", look.sprite.texture.name);
             Assert.Equal(15, look.sortingOrder);
+            Engine.Frame();
+            Assert.Equal((false, true), (paleLook.flipX, look.flipX));
+            walker.transform.position += Vector3.right;
+            Engine.Frame();
+            Assert.False(look.flipX);
             var frames = new HashSet<int>();
             for (int i = 0; i < 60; i++)
             {
@@ -323,107 +430,6 @@ namespace GiftForPlayerOne.Tests
             Assert.Empty(Walkers());
         }
 
-        // ---- O15 ----
-
-        [Fact]
-        public void O15_Companion()
-        {
-            var director = Director(() =>
-            {
-                Marker("CUE_CompanionMeet", 30f);
-                Marker("CUE_CompanionSlow", 45f);
-                Marker("CUE_CompanionWave", 51f);
-            });
-            CompanionActor companion = director.Companion;
-            var look = companion.GetComponent<SpriteRenderer>();
-            SkipOpening(director);
-            Assert.Equal("Waiting", companion.StateName);
-            Assert.Equal(new Vector3(30f, 0f, 0.35f), companion.transform.position);
-            Assert.Equal("rabbit_companion", look.sprite.texture.name);
-
-            // He walks on once she comes near, and turns to her when she reaches him: she stops and smiles.
-            keyboard.SetKey(Key.D, true);
-            Assert.True(Until(() => companion.StateName == "Walking", 3f));
-            Assert.True(Until(() => companion.Met, 10f));
-            Assert.True(companion.transform.position.x > 31f);
-            Engine.Frame();
-            Assert.Equal("Meeting", companion.StateName);
-            Assert.True(look.flipX);
-            Assert.Equal(43, FrameOf(look.sprite));
-            Assert.Equal("smile", director.Rabbit.ForcedPose);
-            Assert.Contains("chime_2", Sounds());
-            float x = Her().position.x;
-            Seconds(1f);
-            Assert.Equal(x, Her().position.x, 1);
-
-            // Then they run together; at the wave mark he stops, waves and fades out.
-            Assert.True(Until(() => companion.StateName == "Running", 2f));
-            Assert.True(Until(() => companion.Waved, 5f));
-            Engine.Frame();
-            Assert.Equal(44, FrameOf(look.sprite));
-            Assert.True(Until(() => companion.Gone, 3f));
-            Assert.Equal(0f, look.color.a);
-            Assert.Equal(0f, companion.GetComponentInChildren<Light>().intensity);
-
-            // After it, she stops and looks back for her farewell, then runs on.
-            Assert.False(director.CompanionFarewellDone);
-            Assert.True(Until(() => director.Rabbit.ForcedPose == "lookback", 3f));
-            Assert.Contains("breath_in", Sounds());
-            Assert.True(Until(() => director.CompanionFarewellDone, 8f));
-        }
-
-        // ---- O12 ----
-
-        [Fact]
-        public void O12_RabbitSprite()
-        {
-            PlayerMotor2D motor = Player();
-            motor.AutoRunWeight = 0f;
-            var rabbit = motor.gameObject.Add<RabbitSprite>("startOutfit", "primary");
-            rabbit.Init(motor);
-            var dust = new GameObject("Dust").AddComponent<ParticleRig>();
-            rabbit.Weather = dust;
-            var body = GameObject.Find("RabbitSprite").GetComponent<SpriteRenderer>();
-            Seconds(1f);
-            Assert.Equal("rabbit_primary", body.sprite.texture.name);
-            Assert.Contains(FrameOf(body.sprite), new[] { 0, 1 });
-
-            // Running: the Run clip's frames 2-7 advance, with a step sound on its step frames.
-            Press(Key.D);
-            var frames = new HashSet<int>();
-            for (int i = 0; i < 60; i++) { Engine.Frame(); frames.Add(FrameOf(body.sprite)); }
-            Assert.Equal(new[] { 2, 3, 4, 5, 6, 7 }, frames.OrderBy(f => f));
-            Assert.Equal(new[] { "step_0", "step_1", "step_2" }, Sounds().Where(n => n.StartsWith("step")).Distinct().OrderBy(n => n));
-            Assert.False(body.flipX);
-
-            // A jump: its sound and the Jump frame on the way up, then the landing sound and dust.
-            int lands = Sounds().Count(n => n == "land"), motes = Particles(dust, "motes");
-            Press(Key.Space);
-            Release(Key.Space);
-            Assert.Equal("jump", Sounds().Last());
-            Assert.Equal(8, FrameOf(body.sprite));
-            Assert.True(Until(() => Sounds().Count(n => n == "land") > lands, 2f));
-            Assert.Equal(motes + 4, Particles(dust, "motes"));
-
-            // A held pose plays its own frames for its time (the wave is 44, 45), then the run again.
-            rabbit.HoldPose("wave", 1f);
-            frames.Clear();
-            for (int i = 0; i < 50; i++) { Engine.Frame(); frames.Add(FrameOf(body.sprite)); }
-            Assert.Equal(new[] { 44, 45 }, frames.OrderBy(f => f));
-            Seconds(0.3f);
-            Assert.InRange(FrameOf(body.sprite), 2, 7);
-
-            // An outfit only swaps the sheet; lying down shows the Down frame; running left flips her.
-            rabbit.SetOutfit("gown");
-            rabbit.ForcedPose = "down";
-            keyboard.SetKey(Key.D, false);
-            Press(Key.A);
-            Seconds(0.2f);
-            Assert.Equal("rabbit_gown", body.sprite.texture.name);
-            Assert.Equal(10, FrameOf(body.sprite));
-            Assert.True(body.flipX);
-        }
-
         // ---- O31 ----
 
         private static SpriteRenderer Drawn(string name, Vector3 at, Material material)
@@ -467,9 +473,10 @@ namespace GiftForPlayerOne.Tests
             Assert.Same(set, OneShotAssets.SetFor(set.Foreground));
             Assert.Same(lit.shader, set.Background.shader);
             Assert.Same(OneShotAssets.SetFor(baked).Mid, OneShotAssets.Runtime(null));
-            var own = new Material(Shader.Find("Sprites/Default"));
 
-            // In the scene, the director hands every family sprite its band's copy; hers keep the mid.
+            // In the scene, the director hands every family sprite its band's copy (others keep theirs);
+            // hers keep the mid.
+            var own = new Material(Shader.Find("Sprites/Default"));
             SpriteRenderer near = null, far = null, plain = null;
             Director(() =>
             {
