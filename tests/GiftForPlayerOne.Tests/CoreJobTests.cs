@@ -75,7 +75,7 @@ namespace GiftForPlayerOne.Tests
         }
 
         [Fact]
-        public void JumpPressedLateInTheFallIsNotKept()
+        public void JumpPressedLongBeforeLandingIsNotKept()
         {
             PlayerMotor2D motor = Player();
             motor.transform.position = new Vector3(0f, 8f, 0f);
