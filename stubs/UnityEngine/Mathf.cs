@@ -130,7 +130,7 @@ namespace UnityEngine
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed) =>
             SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
 
-        // Unity's critically damped spring (Game Programming Gems 4, 1.10).
+        // A critically damped spring (Game Programming Gems 4, 1.10).
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
         {
             smoothTime = Max(0.0001f, smoothTime);
@@ -147,7 +147,7 @@ namespace UnityEngine
             float output = target + (change + temp) * exp;
             if (originalTo - current > 0f == output > originalTo)
             {
-                // Overshot: snap to the target and stop (Unity's 0/deltaTime would be NaN at deltaTime 0).
+                // Overshot: snap to the target and stop, which also holds at deltaTime 0.
                 output = originalTo;
                 currentVelocity = 0f;
             }
