@@ -107,12 +107,14 @@ namespace UnityEngine
         private static readonly List<Collider2D> colliders = new List<Collider2D>();
         private static readonly Dictionary<(Collider2D, Collider2D), Vector2> touching = new Dictionary<(Collider2D, Collider2D), Vector2>();
         private static readonly HashSet<(Collider2D, Collider2D)> overlapping = new HashSet<(Collider2D, Collider2D)>();
+        // Pairs that Resolve separated in this step, with the normal for the first: they touched.
+        private static readonly Dictionary<(Collider2D, Collider2D), Vector2> met = new Dictionary<(Collider2D, Collider2D), Vector2>();
 
         public static Vector2 gravity { get; set; } = new Vector2(0f, -9.81f);
 
         internal static void Reset()
         {
-            bodies.Clear(); colliders.Clear(); touching.Clear(); overlapping.Clear();
+            bodies.Clear(); colliders.Clear(); touching.Clear(); overlapping.Clear(); met.Clear();
         }
 
         internal static void Register(Physics2DComponent c)
@@ -131,6 +133,7 @@ namespace UnityEngine
 
         internal static void Step(float dt)
         {
+            met.Clear();
             foreach (Rigidbody2D rb in bodies.ToList())
             {
                 if (rb.destroyed || !rb.Active) { rb.moveTarget = null; continue; }
@@ -182,6 +185,7 @@ namespace UnityEngine
                     if (ox <= 0f || oy <= 0f) continue;
                     Vector2 normal = ox < oy ? new Vector2(Mathf.Sign(a.center.x - b.center.x), 0f) : new Vector2(0f, Mathf.Sign(a.center.y - b.center.y));
                     float depth = ox < oy ? ox : oy;
+                    met[(mine, other)] = normal;
                     Rigidbody2D otherBody = other.attachedRigidbody;
                     bool shared = otherBody != null && otherBody.bodyType == RigidbodyType2D.Dynamic && otherBody.Active;
                     float share = shared ? otherBody.mass / (otherBody.mass + rb.mass) : 1f;
@@ -230,7 +234,9 @@ namespace UnityEngine
                         if ((ra == null && rbb == null) || !Contact(a, b, 0f, out _)) continue;
                         nowOverlapping.Add((a, b));
                     }
-                    else if ((IsDynamic(a) || IsDynamic(b)) && Contact(a, b, ContactSkin, out Vector2 n)) nowTouching[(a, b)] = n;
+                    else if (met.TryGetValue((a, b), out Vector2 n)) nowTouching[(a, b)] = n;
+                    else if (met.TryGetValue((b, a), out n)) nowTouching[(a, b)] = -n;
+                    else if ((IsDynamic(a) || IsDynamic(b)) && Contact(a, b, ContactSkin, out n)) nowTouching[(a, b)] = n;
                 }
             }
             foreach (var pair in nowOverlapping)

@@ -88,9 +88,23 @@ namespace GiftForPlayerOne.Tests
             Assert.Equal(2.8f, motor.transform.position.y, 2);
             Assert.Equal(5f, slowest, 2);
 
-            // A pushable one moves ahead of her.
-            Until(() => cart.position.x > 32f);
-            Assert.True(motor.transform.position.x > 30f);
+            // A pushable one moves ahead of her, and its own push carries it: while she keeps
+            // contact (grounded, D held), a push of 7 takes it farther than a push of 0.
+            keyboard.SetKey(Key.D, true);
+            Until(() => cart.position.x > 30.5f);
+            float Travel(float pushMultiplier)
+            {
+                cart.GetComponent<Obstacle2D>().Set("pushMultiplier", pushMultiplier);
+                float from = cart.position.x;
+                for (int i = 0; i < 60; i++)
+                {
+                    Engine.Frame();
+                    Assert.True(motor.IsGrounded);
+                    Assert.True(Physics2D.Distance(motor.GetComponent<Collider2D>(), cart.GetComponent<Collider2D>()).distance < 0.15f);
+                }
+                return cart.position.x - from;
+            }
+            Assert.True(Travel(7f) > Travel(0f) + 0.1f);
             Assert.True(motor.GetComponent<PlayerKnockdownController>().HasControl);
         }
 
