@@ -393,8 +393,8 @@ namespace GiftForPlayerOne.OneShot
                 beats[i].act();
             }
 
-            // First input after the opening gets her up.
-            if (!awake && story.OpeningDone && input.GameplayInputEnabled && (Mathf.Abs(input.Move) > 0.1f || input.JumpHeld))
+            // First input after the opening, or from the start without one, gets her up.
+            if (!awake && (story.OpeningDone || !playOpening) && input.GameplayInputEnabled && (Mathf.Abs(input.Move) > 0.1f || input.JumpHeld))
             {
                 awake = true;
                 if (rabbit.ForcedPose == "down") rabbit.ForcedPose = null;

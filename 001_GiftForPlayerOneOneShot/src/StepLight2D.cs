@@ -101,8 +101,8 @@ namespace GiftForPlayerOne.OneShot
             // entries.
             d.Rabbit.Play("chime_" + (note % 5), 0.28f, pitch);
 
-            // A step that sings may bring a bird into the flock. Through FlockJoin, which counts
-            // it: joined straight into the flock, the director's next Update sent it away.
+            // A step that sings may bring a bird into the flock. FlockJoin counts it in the
+            // flock's target, so the bird stays.
             if (birthBird && d.Flock != null) d.FlockJoin(
                 transform.position + new Vector3(0f, 0.6f, 0f));
         }

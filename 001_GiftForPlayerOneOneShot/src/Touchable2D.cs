@@ -68,8 +68,8 @@ namespace GiftForPlayerOne.OneShot
         {
             if (reaction == Reaction.Appear) return; // triggered by proximity in Update, not contact
             if (!other.GetComponentInParent<PlayerMotor2D>()) return;
-            // Without repeat, t stays at zero or above after the first run once a reaction resets
-            // it, so later touches are ignored.
+            // Without repeat, a touch while a reaction runs (t at zero or above) or once it is
+            // done is ignored.
             if (done || (!repeat && t >= 0)) return;
             var rb = other.attachedRigidbody;
             // Faces the reaction away from her motion: a leftward velocity gives -1, anything else
@@ -166,8 +166,7 @@ namespace GiftForPlayerOne.OneShot
                     // frame after the pop.
                     break;
             }
-            // Without repeat a finished reaction leaves it done, so later touches are ignored
-            // (Wobble, Hop and Flare set t back to -1, and it reacted on every touch).
+            // Without repeat a finished reaction leaves it done, so later touches are ignored.
             if (!repeat && t < 0) done = true;
         }
     }

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine API, so the game's scripts build and run without Unity.
 // Inspector and editor attributes: plain markers, read by nothing except DefaultExecutionOrder
-// and RuntimeInitializeOnLoadMethod, which the loop honours.
+// and RuntimeInitializeOnLoadMethod, which the loop honours, and RequireComponent, which
+// AddComponent honours.
 using System;
 
 namespace UnityEngine

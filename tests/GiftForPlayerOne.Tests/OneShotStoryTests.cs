@@ -357,7 +357,7 @@ namespace GiftForPlayerOne.Tests
         }
 
         [Fact]
-        public void Director_WithoutOpening_FadesInAndKeepsInput()
+        public void Director_WithoutOpening_FadesInKeepsInputAndHerFirstInputGetsHerUp()
         {
             Player();
             var d = new GameObject("OneShot").Add<OneShotDirector>("playOpening", false);
@@ -368,6 +368,11 @@ namespace GiftForPlayerOne.Tests
             Seconds(1.6f);
             Assert.Equal("01", Shows(d.Story, "Chapter/Number"));
             Assert.Equal("", Shows(d.Story, "Title/Logo"));
+            // Her first input gets her up.
+            Assert.Equal("down", d.Rabbit.ForcedPose);
+            Press(Key.D);
+            Engine.Frame();
+            Assert.Null(d.Rabbit.ForcedPose);
         }
     }
 }
