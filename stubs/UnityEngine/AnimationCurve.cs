@@ -25,8 +25,6 @@ namespace UnityEngine
     {
         private readonly List<Keyframe> list = new List<Keyframe>();
 
-        public AnimationCurve() { }
-
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 
         public Keyframe[] keys
@@ -41,20 +39,6 @@ namespace UnityEngine
         }
 
         public int length => list.Count;
-
-        public Keyframe this[int index] => list[index];
-
-        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-
-        // Returns -1 when a key already sits at that time, as Unity does.
-        public int AddKey(Keyframe key)
-        {
-            int i = 0;
-            while (i < list.Count && list[i].time < key.time) i++;
-            if (i < list.Count && list[i].time == key.time) return -1;
-            list.Insert(i, key);
-            return i;
-        }
 
         public float Evaluate(float time)
         {

@@ -18,7 +18,6 @@ namespace UnityEngine
         public float orthographicSize { get; set; } = 5f;
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         // The viewport rect's own width over height, in pixels, as Unity keeps it by default.
         public float aspect => Screen.width * rect.width / (Screen.height * Mathf.Max(1e-6f, rect.height));
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);

@@ -18,7 +18,7 @@ namespace UnityEngine
         private static readonly HashSet<MonoBehaviour> awoken = new HashSet<MonoBehaviour>();
         private static readonly HashSet<MonoBehaviour> enabledSent = new HashSet<MonoBehaviour>();
         private static readonly HashSet<MonoBehaviour> started = new HashSet<MonoBehaviour>();
-        private static readonly List<(Object obj, float at)> destroyQueue = new List<(Object, float)>();
+        private static readonly List<Object> destroyQueue = new List<Object>();
         private static readonly List<Coroutine> coroutines = new List<Coroutine>();
         private static float fixedAccumulator;
         private static Action pendingLoad;
@@ -224,20 +224,19 @@ namespace UnityEngine
             }
         }
 
-        internal static void QueueDestroy(Object obj, float delay = 0f)
+        internal static void QueueDestroy(Object obj)
         {
             if (obj.destroyQueued) return;
-            obj.destroyQueued = delay <= 0f;
-            destroyQueue.Add((obj, Time.time + delay));
+            obj.destroyQueued = true;
+            destroyQueue.Add(obj);
         }
 
         private static void ProcessDestroys()
         {
-            foreach (var entry in destroyQueue.ToList())
+            foreach (Object obj in destroyQueue.ToList())
             {
-                if (entry.at > Time.time + 1e-6f) continue;
-                destroyQueue.Remove(entry);
-                if (entry.obj) DestroyNow(entry.obj);
+                destroyQueue.Remove(obj);
+                if (obj) DestroyNow(obj);
             }
         }
 
@@ -307,11 +306,6 @@ namespace UnityEngine
 
         internal static void StopCoroutine(Coroutine co) { if (co != null) { co.finished = true; coroutines.Remove(co); } }
 
-        internal static void StopCoroutine(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (Coroutine co in coroutines.Where(c => c.owner == owner && c.stack.Count > 0 && c.stack.First() == routine).ToList()) StopCoroutine(co);
-        }
-
         internal static void StopAllCoroutines(MonoBehaviour owner)
         {
             foreach (Coroutine co in coroutines.Where(c => ReferenceEquals(c.owner, owner)).ToList()) StopCoroutine(co);
@@ -333,8 +327,6 @@ namespace UnityEngine
                 case null: return true;
                 case WaitForSeconds w: return Time.time >= co.waitUntil - 1e-5f;
                 case WaitForSecondsRealtime w: return Time.realtimeSinceStartup >= co.waitUntil - 1e-5f;
-                case WaitUntil w: return w.predicate();
-                case WaitWhile w: return !w.predicate();
                 case Coroutine other: return other.finished;
                 default: return true;
             }
@@ -391,18 +383,6 @@ namespace UnityEngine
         public WaitForSecondsRealtime(float time) { seconds = time; }
     }
 
-
-    public sealed class WaitUntil
-    {
-        internal readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-    }
-
-    public sealed class WaitWhile
-    {
-        internal readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-    }
 
     public static class Time
     {

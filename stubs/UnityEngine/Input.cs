@@ -25,16 +25,13 @@ namespace UnityEngine.InputSystem
         public bool wasReleasedThisFrame => !pressed && pressedBefore;
     }
 
-    public sealed class KeyControl : ButtonControl
-    {
-        public Key keyCode { get; internal set; }
-    }
+    public sealed class KeyControl : ButtonControl { }
 
     public sealed class AnyKeyControl : ButtonControl { }
 
     public sealed class Keyboard : InputDevice
     {
-        private readonly Dictionary<Key, KeyControl> keys = Enum.GetValues(typeof(Key)).Cast<Key>().ToDictionary(k => k, k => new KeyControl { keyCode = k });
+        private readonly Dictionary<Key, KeyControl> keys = Enum.GetValues(typeof(Key)).Cast<Key>().ToDictionary(k => k, k => new KeyControl());
         private readonly Dictionary<Key, bool> pending = new Dictionary<Key, bool>();
 
         public static Keyboard current { get; internal set; }
@@ -85,5 +82,5 @@ namespace UnityEngine.InputSystem.EnhancedTouch
 
 namespace UnityEngine.InputSystem.UI
 {
-    public sealed class InputSystemUIInputModule { }
+    public static class InputSystemUIInputModule { }
 }

@@ -146,7 +146,6 @@ namespace UnityEngine
         public ColorOverLifetimeModule colorOverLifetime { get; } = new ColorOverLifetimeModule();
         public SizeOverLifetimeModule sizeOverLifetime { get; } = new SizeOverLifetimeModule();
 
-        public bool isPlaying => playing;
         public int particleCount => lives.Count;
 
         // The game's systems have no child systems, so withChildren has nothing to reach.

@@ -90,7 +90,6 @@ namespace UnityEngine
         public Collider2D collider { get; internal set; }
         public Vector2 point { get; internal set; }
         public float distance { get; internal set; }
-        public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
 
     public struct ColliderDistance2D
@@ -298,12 +297,6 @@ namespace UnityEngine
             // Overlapping: minus the shallower penetration; apart: the gap between the boxes.
             float distance = gx < 0f && gy < 0f ? Mathf.Max(gx, gy) : new Vector2(Mathf.Max(0f, gx), Mathf.Max(0f, gy)).magnitude;
             return new ColliderDistance2D { distance = distance };
-        }
-
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity)
-        {
-            RaycastHit2D[] all = RaycastAll(origin, direction, distance);
-            return all.Length > 0 ? all[0] : default;
         }
 
         public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity)

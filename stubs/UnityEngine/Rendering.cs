@@ -24,7 +24,6 @@ namespace UnityEngine
         }
 
         public static void SetGlobalVector(int id, Vector4 value) => globalVectors[id] = value;
-        public static void SetGlobalVector(string name, Vector4 value) => SetGlobalVector(PropertyToID(name), value);
         public static Vector4 GetGlobalVector(int id) => globalVectors.TryGetValue(id, out Vector4 v) ? v : Vector4.zero;
         public static Vector4 GetGlobalVector(string name) => GetGlobalVector(PropertyToID(name));
         // Globals live for a play session; a new scene starts without them.
@@ -50,12 +49,9 @@ namespace UnityEngine
     public sealed class MaterialPropertyBlock
     {
         private readonly Dictionary<int, Color> colors = new Dictionary<int, Color>();
-        public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
         public void SetColor(int id, Color value) => colors[id] = value;
         public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
         public Color GetColor(int id) => colors.TryGetValue(id, out Color c) ? c : Color.clear;
-        public bool isEmpty => colors.Count == 0;
-        public void Clear() => colors.Clear();
         internal void CopyTo(MaterialPropertyBlock other) { other.colors.Clear(); foreach (var c in colors) other.colors[c.Key] = c.Value; }
     }
 

@@ -92,7 +92,7 @@ namespace UnityEngine
             return new Texture2D(width, height) { name = name };
         }
 
-        // Walks the RIFF chunks for "fmt " (channels, rate, block size) and "data" (its size).
+        // Walks the RIFF chunks for "fmt " (rate, block size) and "data" (its size).
         private static AudioClip ReadWav(string file, string name)
         {
             byte[] bytes = File.ReadAllBytes(file);
@@ -101,14 +101,13 @@ namespace UnityEngine
                 Debug.LogError("Resources: " + file + " is not a WAV");
                 return null;
             }
-            int channels = 0, frequency = 0, blockAlign = 0, dataSize = -1;
+            int frequency = 0, blockAlign = 0, dataSize = -1;
             for (int at = 12; at + 8 <= bytes.Length;)
             {
                 string id = Encoding.ASCII.GetString(bytes, at, 4);
                 int size = BitConverter.ToInt32(bytes, at + 4);
                 if (id == "fmt ")
                 {
-                    channels = BitConverter.ToInt16(bytes, at + 10);
                     frequency = BitConverter.ToInt32(bytes, at + 12);
                     blockAlign = BitConverter.ToInt16(bytes, at + 20);
                 }
@@ -120,7 +119,7 @@ namespace UnityEngine
                 Debug.LogError("Resources: " + file + " has no fmt or data chunk");
                 return null;
             }
-            return new AudioClip(name, dataSize / blockAlign, channels, frequency);
+            return new AudioClip(name, dataSize / blockAlign, frequency);
         }
 
         // A placeholder .mat is text; a line "shader: <name>" names its shader, else Sprites/Default.
