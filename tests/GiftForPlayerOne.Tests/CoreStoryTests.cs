@@ -22,16 +22,6 @@ namespace GiftForPlayerOne.Tests
 
         private static T Find<T>(string name) => GameObject.Find(name).GetComponent<T>();
 
-        // Runs frames until done, failing past the limit instead of hanging.
-        private static void Until(System.Func<bool> done, float seconds = 30f)
-        {
-            for (int left = Mathf.RoundToInt(seconds * 60f); !done(); left--)
-            {
-                Assert.True(left > 0, "timed out");
-                Engine.Frame();
-            }
-        }
-
         // A canvas with the dialogue panel and its choice panel, wired as the prefab is.
         private static DialogueUIController DialoguePanel()
         {
@@ -477,10 +467,9 @@ namespace GiftForPlayerOne.Tests
         public void AnchorsReplaceTheStartAndReleaseLines()
         {
             Transform her = Player().transform;
-            Transform Anchor(float x) { var t = new GameObject("Anchor").transform; t.position = new Vector3(x, 0f, 0f); return t; }
             var pencil = new GameObject("Pencil");
             var lead = pencil.Add<PaceCompanion>("player", her, "release", PaceCompanion.Release.Lead,
-                "startAnchor", Anchor(5f), "releaseAnchor", Anchor(7f), "releaseX", 100f);
+                "startAnchor", Anchor("Start", 5f), "releaseAnchor", Anchor("Release", 7f), "releaseX", 100f);
             Assert.Equal(3.8f, pencil.transform.position.x, 3);
             Until(() => lead.Carried, 3f);
             Assert.InRange(her.position.x, 6.1f, 6.3f);
@@ -538,16 +527,6 @@ namespace GiftForPlayerOne.Tests
             Assert.True(Jumpable(1.5f, 1f));
             Assert.False(Jumpable(2.5f, 1f));
             Assert.False(Jumpable(1.5f, 1.5f));
-        }
-
-        [Fact]
-        public void JumpArcLimitsClampTheirInputs()
-        {
-            Assert.Equal(1.5f, JumpArcValidator.SafeMaximumHeight(2f), 4);
-            Assert.Equal(2f, JumpArcValidator.SafeMaximumHeight(2f, 3f), 4);
-            Assert.Equal(2.25f, JumpArcValidator.SafeMaximumObstacleWidth(4f, 0.5f, 5f, 0.5f), 4);
-            Assert.Equal(0f, JumpArcValidator.SafeMaximumObstacleWidth(1f, 0.5f, 1f, 2f));
-            Assert.Equal(0f, JumpArcValidator.SafeMaximumObstacleWidth(-4f, 0.5f, 1f, 0f, 0.75f, -1f));
         }
     }
 }

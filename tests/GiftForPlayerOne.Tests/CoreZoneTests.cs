@@ -7,19 +7,6 @@ namespace GiftForPlayerOne.Tests
 {
     public sealed class CoreZoneTests : SceneTest
     {
-        private static Transform Anchor(float x, float y = 0f)
-        {
-            var go = new GameObject("Anchor");
-            go.transform.position = new Vector3(x, y, 0f);
-            return go.transform;
-        }
-
-        private static void Until(System.Func<bool> done, float seconds = 10f)
-        {
-            for (int i = 0; i < seconds * 60f && !done(); i++) Engine.Frame();
-            Assert.True(done());
-        }
-
         // ---- C02 touch buttons ----
 
         [Fact]
@@ -150,7 +137,8 @@ namespace GiftForPlayerOne.Tests
             PlayerMotor2D motor = Player();
             var momentum = motor.GetComponent<SpeedMomentumController>();
             new GameObject("Profile").Add<SpatialSpeedProfile>("startSpeed", 3f, "endSpeed", 9f,
-                "aStart", Anchor(10f), "bTransitionStart", Anchor(12f), "cTransitionEnd", Anchor(16f), "dEnd", Anchor(20f));
+                "aStart", Anchor("aStart", 10f), "bTransitionStart", Anchor("bTransitionStart", 12f),
+                "cTransitionEnd", Anchor("cTransitionEnd", 16f), "dEnd", Anchor("dEnd", 20f));
             Box("Boost", new Vector2(24f, 1f), new Vector2(0.5f, 2f), true).Add<MomentumSetTrigger2D>("targetMomentum", 8f);
             Box("Slow", new Vector2(40f, 1f), new Vector2(10f, 2f), true).Add<MomentumCeilingZone2D>("speedCeiling", 2f, "deceleration", 20f);
             GameObject gem = Box("Gem", new Vector2(3f, 1f), new Vector2(0.5f, 0.5f), true);
@@ -190,7 +178,8 @@ namespace GiftForPlayerOne.Tests
             var momentum = motor.GetComponent<SpeedMomentumController>();
             var knockdown = motor.GetComponent<PlayerKnockdownController>();
             new GameObject("Profile").Add<SpatialSpeedProfile>("startSpeed", 8f, "endSpeed", 8f,
-                "aStart", Anchor(-10f), "bTransitionStart", Anchor(0f), "cTransitionEnd", Anchor(0f), "dEnd", Anchor(100f));
+                "aStart", Anchor("aStart", -10f), "bTransitionStart", Anchor("bTransitionStart", 0f),
+                "cTransitionEnd", Anchor("cTransitionEnd", 0f), "dEnd", Anchor("dEnd", 100f));
             Seconds(0.5f);
             Assert.Equal(8f, momentum.CurrentSpeed, 3);
             knockdown.TryKnockdown(Vector2.left);
@@ -398,9 +387,9 @@ namespace GiftForPlayerOne.Tests
         [Fact]
         public void C09_ZoneSpan()
         {
-            Transform right = Anchor(10f);
+            Transform right = Anchor("right", 10f);
             ZoneSpan2D span = Box("Zone", Vector2.zero, Vector2.one, true).Add<ZoneSpan2D>(
-                "left", Anchor(2f), "right", right, "top", Anchor(0f, 5f), "bottom", Anchor(0f, -1f));
+                "left", Anchor("left", 2f), "right", right, "top", Anchor("top", 0f, 5f), "bottom", Anchor("bottom", 0f, -1f));
             var box = span.GetComponent<BoxCollider2D>();
             Assert.Equal(new Vector3(2f, -1f, 0f), box.bounds.min);
             Assert.Equal(new Vector3(10f, 5f, 0f), box.bounds.max);
@@ -414,7 +403,7 @@ namespace GiftForPlayerOne.Tests
         public void ZoneSpanKeepsEmptyEdgesAndCollapsesCrossedOnes()
         {
             // Only a left anchor, right of the box's right edge: zero width at the anchor.
-            var box = Box("Crossed", new Vector2(3f, 0f), new Vector2(2f, 2f), true).Add<ZoneSpan2D>("left", Anchor(6f)).GetComponent<BoxCollider2D>();
+            var box = Box("Crossed", new Vector2(3f, 0f), new Vector2(2f, 2f), true).Add<ZoneSpan2D>("left", Anchor("left", 6f)).GetComponent<BoxCollider2D>();
             Assert.Equal(new Vector3(6f, -1f, 0f), box.bounds.min);
             Assert.Equal(new Vector3(6f, 1f, 0f), box.bounds.max);
         }

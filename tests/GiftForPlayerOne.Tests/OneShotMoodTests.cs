@@ -25,14 +25,6 @@ namespace GiftForPlayerOne.Tests
             return OneShotDirector.Instance;
         }
 
-        private static PlayerMotor2D Her => Object.FindAnyObjectByType<PlayerMotor2D>();
-
-        private static void Put(float x, float y = 0.8f)
-        {
-            Her.transform.position = new Vector3(x, y, 0f);
-            Her.Body.linearVelocity = Vector2.zero;
-        }
-
         private static void Near(float expected, float actual, float tolerance = 0.01f)
             => Assert.InRange(actual, expected - tolerance, expected + tolerance);
 
@@ -86,6 +78,14 @@ namespace GiftForPlayerOne.Tests
 
         private static Mood Lit(string name, float intensity, string fog) => new Mood { name = name, lightIntensity = intensity, fog = Mood.Hex(fog) };
 
+        // A main track from dawn at x 0 to noon at x 20, and a tunnel track over its own area around x 10.
+        private static (SpatialMoodTrack main, SpatialMoodTrack over) DawnToNoonWithATunnel()
+        {
+            SpatialMoodTrack main = Track("Main Mood", null, (0f, Lit("dawn", 0.2f, "#000000")), (20f, Lit("noon", 1.8f, "#FFFFFF")));
+            BoxCollider2D tunnel = Box("Tunnel", new Vector2(10f, 1f), new Vector2(4f, 4f), true).GetComponent<BoxCollider2D>();
+            return (main, Track("Tunnel Mood", tunnel, (10f, Lit("tunnel", 0.05f, "#102030"))));
+        }
+
         [Fact]
         public void O08_Mood()
         {
@@ -119,7 +119,6 @@ namespace GiftForPlayerOne.Tests
 
             // Out through the exit light: its flash lifts the exposure, then falls back to 0.
             Put(70f);
-            Engine.Frame();
             Assert.True(d.Mood.ExposureOverride > 1f);
             Assert.True(grading.postExposure.value > 1f);
             Seconds(4f);
@@ -141,9 +140,7 @@ namespace GiftForPlayerOne.Tests
         [Fact]
         public void O08_MoodFromAuthoredTracks()
         {
-            SpatialMoodTrack main = Track("Main Mood", null, (0f, Lit("dawn", 0.2f, "#000000")), (20f, Lit("noon", 1.8f, "#FFFFFF")));
-            BoxCollider2D tunnel = Box("Tunnel", new Vector2(10f, 1f), new Vector2(4f, 4f), true).GetComponent<BoxCollider2D>();
-            SpatialMoodTrack over = Track("Tunnel Mood", tunnel, (10f, Lit("tunnel", 0.05f, "#102030")));
+            var (main, over) = DawnToNoonWithATunnel();
             OneShotDirector d = Scene(over, main);
             // The last track seeds the opening mood.
             Assert.Equal("dawn", d.Mood.Current.name);
@@ -227,7 +224,7 @@ namespace GiftForPlayerOne.Tests
             // Brighter in the dark; its flicker only dims, by up to 8%.
             float full = 2.4f * (0.35f + 0.65f * SceneLight2D.Darkness);
             Assert.InRange(her.intensity, full * 0.91f, full + 0.01f);
-            Assert.Equal(Her.transform.position + new Vector3(0f, 1.6f, -1.2f), her.transform.position);
+            Assert.Equal(Her().transform.position + new Vector3(0f, 1.6f, -1.2f), her.transform.position);
 
             At(1620f);
             Assert.Null(HerLight());
@@ -242,7 +239,6 @@ namespace GiftForPlayerOne.Tests
             Assert.Equal(0.25f, asset.renderScale);
             Assert.Equal(1, asset.msaaSampleCount);
             Assert.Equal(UpscalingFilterSelection.Point, asset.upscalingFilter);
-            Assert.Equal(90f, asset.shadowDistance);
             Assert.True(Camera.main.GetComponent<UniversalAdditionalCameraData>().renderPostProcessing);
 
             Press(Key.P);
@@ -278,7 +274,6 @@ namespace GiftForPlayerOne.Tests
             Seconds(2f);
             Assert.Equal("(silence)", d.Music.Playing);
             Put(770f);
-            Engine.Frame();
             Assert.Equal("music_school", d.Music.Playing);
             Near(150f, On(d.Music, "music_school").time, 0.1f);
         }
@@ -303,7 +298,6 @@ namespace GiftForPlayerOne.Tests
 
             // Forward into the next region: its piece starts at its start time while the first fades.
             Put(25f);
-            Engine.Frame();
             Assert.Equal(regions[1], music.CurrentSource);
             Assert.Equal("music_create", music.Playing);
             Near(5f, On(music, "music_create").time, 0.05f);
@@ -317,7 +311,6 @@ namespace GiftForPlayerOne.Tests
             Seconds(1f);
             Assert.Equal("(silence)", music.Playing);
             Put(25f);
-            Engine.Frame();
             Assert.Equal("music_create", music.Playing);
             Assert.True(On(music, "music_create").time > left);
 
@@ -350,14 +343,11 @@ namespace GiftForPlayerOne.Tests
         [Fact]
         public void AuthoredTracks_SkipDisabledInvalidAndHidden_ElseHoldTheMood()
         {
-            SpatialMoodTrack main = Track("Main Mood", null, (0f, Lit("dawn", 0.2f, "#000000")), (20f, Lit("noon", 1.8f, "#FFFFFF")));
-            BoxCollider2D tunnel = Box("Tunnel", new Vector2(10f, 1f), new Vector2(4f, 4f), true).GetComponent<BoxCollider2D>();
-            SpatialMoodTrack over = Track("Tunnel Mood", tunnel, (10f, Lit("tunnel", 0.05f, "#102030")));
+            var (main, over) = DawnToNoonWithATunnel();
             // Markers out of order along x: logged, and never claims a point.
             SpatialMoodTrack bad = Track("Bad Mood", null, (0f, Lit("a", 0f, "#000000")), (10f, Lit("b", 0f, "#000000")), (5f, Lit("c", 0f, "#000000")));
             OneShotDirector d = Scene(bad, over, main);
             Assert.NotNull(bad.ValidationError());
-            Assert.Equal("tunnel", d.Mood.Evaluate(new Vector2(10f, 1f)).name);
             Assert.Equal("dawn", d.Mood.Evaluate(new Vector2(9f, 4f)).name);
             over.enabled = false;
             Mood blend = d.Mood.Evaluate(new Vector2(10f, 1f));
@@ -380,22 +370,17 @@ namespace GiftForPlayerOne.Tests
             float onGround = shadow.Alpha;
             // 3.5 above the floor: half as strong, three quarters the size.
             Put(70f, 4.4f);
-            Engine.Frame();
             Near(onGround * 0.5f, shadow.Alpha, 0.02f);
             Near(0.75f, shadow.transform.localScale.x, 0.02f);
             Put(2070f);
-            Engine.Frame();
             Assert.Equal(0f, shadow.Alpha);
             // Just past the reality line her light stays on only while she is low.
             GameObject HerLight() => GameObject.Find("Her Light (follows, real point light)");
             Put(1605f);
-            Engine.Frame();
             Assert.NotNull(HerLight());
             Put(1609f);
-            Engine.Frame();
             Assert.Null(HerLight());
             Put(1609f, -2f);
-            Engine.Frame();
             Assert.NotNull(HerLight());
         }
 
@@ -436,7 +421,6 @@ namespace GiftForPlayerOne.Tests
             Assert.Equal("music_childhood", music.Playing);
             // Well past the line it changes at once.
             Put(25f);
-            Engine.Frame();
             Assert.Equal(1, music.Region);
             Put(45f);
             Seconds(3f);

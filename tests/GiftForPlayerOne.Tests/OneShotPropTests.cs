@@ -14,24 +14,15 @@ namespace GiftForPlayerOne.Tests
 
         // The example's scene past its opening: she stands at x 0 in kindergarten, where the run
         // waits for her keys.
-        private PlayerMotor2D Her()
+        private void SceneAfterOpening()
         {
             director = OneShotScene();
-            her = Object.FindAnyObjectByType<PlayerMotor2D>();
+            her = Her();
             SkipOpening(director);
             Engine.Frame();
-            return her;
         }
-
-        private int Played(string clip) => director.Rabbit.GetComponent<AudioSource>().OneShots.Count(s => s.clip.name == clip);
 
         private static float Tilt(Transform t) => Mathf.DeltaAngle(0f, t.localEulerAngles.z);
-
-        private static void Until(System.Func<bool> done, float seconds = 6f)
-        {
-            for (int i = 0; i < seconds * 60f && !done(); i++) Engine.Frame();
-            Assert.True(done());
-        }
 
         // A child that carries the prop's sprite, as the prefabs hold it.
         private static Transform Art(GameObject prop, Color color)
@@ -40,13 +31,6 @@ namespace GiftForPlayerOne.Tests
             art.transform.SetParent(prop.transform, false);
             art.AddComponent<SpriteRenderer>().color = color;
             return art.transform;
-        }
-
-        // Puts her at a spot in the air, to land on what lies below.
-        private void Drop(float x, float y)
-        {
-            her.Body.position = new Vector2(x, y);
-            her.Body.linearVelocity = Vector2.zero;
         }
 
         // ---- O21 playground rides ----
@@ -59,7 +43,7 @@ namespace GiftForPlayerOne.Tests
         [InlineData(Playable2D.Kind.SpringRider, 2.4f, 3f, 7f)]
         public void O21_PlaygroundRides(Playable2D.Kind kind, float highest, float vx, float vy)
         {
-            Her();
+            SceneAfterOpening();
             GameObject piece = Box("Ride", Vector2.zero, new Vector2(4f, 3f), true);
             var seat = new GameObject("Seat").transform;
             seat.SetParent(piece.transform, false);
@@ -97,7 +81,7 @@ namespace GiftForPlayerOne.Tests
         [Fact]
         public void O22_TouchProps()
         {
-            Her();
+            SceneAfterOpening();
             Color tint = new Color(0.5f, 0.6f, 0.7f, 1f);
             Transform Prop(string name, float x, Touchable2D.Reaction reaction, params object[] fields)
             {
@@ -151,7 +135,7 @@ namespace GiftForPlayerOne.Tests
         [Fact]
         public void O23_Assembly()
         {
-            Her();
+            SceneAfterOpening();
             var shape = new GameObject("Shape");
             shape.transform.position = new Vector3(12f, 2f, 0f);
             SpriteRenderer[] pieces = new SpriteRenderer[3];
@@ -187,11 +171,11 @@ namespace GiftForPlayerOne.Tests
         [Fact]
         public void O24_BouncePad()
         {
-            Her();
+            SceneAfterOpening();
             GameObject pad = Box("Pad", new Vector2(4f, 0.25f), new Vector2(2f, 0.5f));
             Transform art = Art(pad, Color.white);
             var bouncer = pad.Add<Bouncer2D>("bounce", 13f, "visual", art);
-            Drop(4f, 3f);
+            Put(4f, 3f);
             float fastest = 0f, squashed = 1f;
             for (int i = 0; i < 90; i++)
             {
@@ -210,7 +194,7 @@ namespace GiftForPlayerOne.Tests
         [Fact]
         public void O25_GliderAndLifter()
         {
-            Her();
+            SceneAfterOpening();
             var glider = Box("Glider", new Vector2(2f, 1f), new Vector2(1f, 2f), true).Add<Glider2D>("seconds", 2f);
             keyboard.SetKey(Key.D, true);
             Until(() => glider.Used);
@@ -254,12 +238,12 @@ namespace GiftForPlayerOne.Tests
         [Fact]
         public void O26_LiftPlatform()
         {
-            Her();
+            SceneAfterOpening();
             var pingPong = Box("PingPong", new Vector2(-10f, 0.25f), new Vector2(2f, 0.5f))
                 .Add<LiftPlatform2D>("rise", 2f, "period", 2f);
             var lift = Box("Elevator", new Vector2(3f, 0.25f), new Vector2(2f, 0.5f))
                 .Add<LiftPlatform2D>("mode", LiftPlatform2D.Mode.Elevator, "rise", 3f, "period", 4f);
-            Drop(3f, 2.5f);
+            Put(3f, 2.5f);
             float low = 9f, high = -9f;
             for (int i = 0; i < 60 && lift.Rides == 0; i++)
             {
@@ -299,7 +283,7 @@ namespace GiftForPlayerOne.Tests
         [Fact]
         public void O27_RopeSwing()
         {
-            Her();
+            SceneAfterOpening();
             var pivot = new GameObject("Rope Pivot").transform;
             pivot.position = new Vector3(2f, 4.5f, 0f);
             var rope = Box("Rope", new Vector2(2f, 1f), new Vector2(1f, 2f), true).Add<SwingRope2D>("pivot", pivot, "length", 3f);
@@ -322,7 +306,7 @@ namespace GiftForPlayerOne.Tests
         [Fact]
         public void O28_SingingSteps()
         {
-            Her();
+            SceneAfterOpening();
             GameObject step = Box("Step", new Vector2(3f, 0.25f), new Vector2(2f, 0.5f));
             var lamp = new GameObject("Lamp").AddComponent<Light>();
             lamp.transform.SetParent(step.transform, false);
@@ -333,7 +317,7 @@ namespace GiftForPlayerOne.Tests
             Assert.False(lamp.enabled);
             Assert.NotEqual(own, flower.color);
 
-            Drop(3f, 2.5f);
+            Put(3f, 2.5f);
             Until(() => light.Lit, 2f);
             Seconds(1f);
             Assert.True(lamp.enabled);
@@ -351,7 +335,7 @@ namespace GiftForPlayerOne.Tests
         [Fact]
         public void O29_IdleMotion()
         {
-            Her();
+            SceneAfterOpening();
             GameObject Thing(string name, float x)
             {
                 var go = new GameObject(name);
@@ -402,7 +386,7 @@ namespace GiftForPlayerOne.Tests
         [Fact]
         public void O30_SpriteShadows()
         {
-            Her();
+            SceneAfterOpening();
             var sign = new GameObject("Sign");
             var sr = sign.AddComponent<SpriteRenderer>();
             sign.Add<SpriteShadowSettings>("castShadows", ShadowCastingMode.TwoSided, "receiveShadows", false);
@@ -415,7 +399,7 @@ namespace GiftForPlayerOne.Tests
         [Fact]
         public void PlayableWantsHerCloseAndClearsItsHint()
         {
-            Her();
+            SceneAfterOpening();
             // Her body stands 3.8 above the piece's origin: a press there starts no ride.
             var ride = Box("Tall Slide", new Vector2(0f, -3f), new Vector2(4f, 10f), true).Add<Playable2D>("kind", Playable2D.Kind.Slide);
             Seconds(0.3f);
@@ -433,7 +417,7 @@ namespace GiftForPlayerOne.Tests
         [Fact]
         public void TouchWithoutRepeatReactsOnce()
         {
-            Her();
+            SceneAfterOpening();
             Transform once = Art(Box("Once", new Vector2(5f, 1f), new Vector2(0.6f, 2f), true), Color.white);
             once.parent.gameObject.Add<Touchable2D>("visual", once, "repeat", false);
             Transform again = Art(Box("Again", new Vector2(5f, 1f), new Vector2(0.6f, 2f), true), Color.white);
@@ -459,7 +443,7 @@ namespace GiftForPlayerOne.Tests
         [Fact]
         public void FlyAwayWithoutBirdFliesOffAwayFromHer()
         {
-            Her();
+            SceneAfterOpening();
             GameObject leaf = Box("Leaf", new Vector2(-2f, 1f), new Vector2(0.6f, 2f), true);
             Transform art = Art(leaf, Color.white);
             leaf.Add<Touchable2D>("reaction", Touchable2D.Reaction.FlyAway, "visual", art);
@@ -478,7 +462,7 @@ namespace GiftForPlayerOne.Tests
         [Fact]
         public void SideTouchesDoNotCountAndAStepSingsOnce()
         {
-            Her();
+            SceneAfterOpening();
             var bouncer = Box("Pad", new Vector2(3f, 0.25f), new Vector2(2f, 0.5f)).Add<Bouncer2D>();
             var step = Box("Step", new Vector2(-3f, 0.25f), new Vector2(2f, 0.5f)).Add<StepLight2D>();
             keyboard.SetKey(Key.D, true);
@@ -506,21 +490,20 @@ namespace GiftForPlayerOne.Tests
         [Fact]
         public void RopeRestsAfterAThrow()
         {
-            Her();
+            SceneAfterOpening();
             var pivot = new GameObject("Rope Pivot").transform;
             pivot.position = new Vector3(0f, 4.5f, 0f);
             var rope = Box("Rope", new Vector2(0f, 1f), new Vector2(1f, 2f), true).Add<SwingRope2D>("pivot", pivot, "seconds", 0.5f);
             Until(() => her.Body.simulated && rope.Swings == 1);
             // Back at the rope within 1.5 s of the throw: it lets her be.
-            Drop(5f, 0.8f);
-            Engine.Frame();
-            Drop(0f, 0.8f);
+            Put(5f);
+            Put(0f);
             Seconds(1f);
             Assert.Equal(1, rope.Swings);
-            Drop(5f, 0.8f);
+            Put(5f);
             Seconds(0.6f);
-            Drop(0f, 0.8f);
-            Engine.Frames(2);
+            Put(0f);
+            Engine.Frame();
             Assert.Equal(2, rope.Swings);
         }
     }

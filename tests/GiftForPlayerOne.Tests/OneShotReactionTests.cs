@@ -13,29 +13,6 @@ namespace GiftForPlayerOne.Tests
     /// scene objects the director reads in Awake.</summary>
     public sealed class OneShotReactionTests : SceneTest
     {
-        private static PlayerMotor2D Her() => Object.FindAnyObjectByType<PlayerMotor2D>();
-
-        // Sets her down at a point, still, and runs one frame.
-        private static void Put(float x, float y)
-        {
-            Her().transform.position = new Vector3(x, y, 0f);
-            Her().Body.linearVelocity = Vector2.zero;
-            Engine.Frame();
-        }
-
-        private static GameObject Anchor(string name, float x)
-        {
-            var go = new GameObject(name);
-            go.transform.position = new Vector3(x, 0f, 0f);
-            return go;
-        }
-
-        private static List<string> Sounds(OneShotDirector d)
-            => d.Rabbit.GetComponent<AudioSource>().OneShots.Select(s => s.clip.name).ToList();
-
-        private static int Particles(string kind)
-            => GameObject.Find("Weather " + kind).GetComponent<ParticleSystem>().particleCount;
-
         private static StageProfile Profile(StageId stage)
             => ScriptableObject.CreateInstance<StageProfile>().Set("stage", stage);
 
@@ -92,7 +69,7 @@ namespace GiftForPlayerOne.Tests
             var slow = Changes(d, 6f);
             Assert.Equal(new[] { "life_painter", "life_lawyer", "life_teacher" }, slow.Select(c => c.outfit));
             Assert.Equal(2.6f, slow[1].at - slow[0].at, 1);
-            Assert.Contains("shutter", Sounds(d));
+            Assert.Contains("shutter", Sounds());
             Her().transform.position = new Vector3(95f, -124.1f, 0f);
             var fast = Changes(d, 4f);
             Assert.InRange(fast[^1].at - fast[^2].at, 0.2f, 0.35f);
@@ -113,7 +90,7 @@ namespace GiftForPlayerOne.Tests
             Put(39.6f, 0.8f);
             Assert.Equal("gown", d.Rabbit.Outfit);
             Assert.False(GameObject.Find("Diploma") != null);
-            Assert.Contains("transform", Sounds(d));
+            Assert.Contains("transform", Sounds());
         }
 
         [Fact]
@@ -169,7 +146,7 @@ namespace GiftForPlayerOne.Tests
             RunTo(17.5f);
             Engine.Frames(3);
             Assert.Equal(120, Papers(d));
-            Assert.Equal("paper", Sounds(d)[^1]);
+            Assert.Equal("paper", Sounds()[^1]);
             Assert.True(input.GameplayInputEnabled);
 
             // Near the trophy: the music and ambience cut, black, she lies down without input...
@@ -209,7 +186,7 @@ namespace GiftForPlayerOne.Tests
             Put(33f, 0.8f);
             Assert.True(knockdown.TryKnockdown());
             Engine.Frame();
-            Assert.Equal("thump", Sounds(d)[^1]);
+            Assert.Equal("thump", Sounds()[^1]);
             Assert.True(Her().GetComponent<PlayerInputRouter>().GameplayInputEnabled);
             Assert.Equal(0f, d.Story.FadeAlpha, 2);
         }
@@ -227,25 +204,26 @@ namespace GiftForPlayerOne.Tests
             Engine.Frames(2);
 
             // Elsewhere (here past the abyss, but above the stage): one of five chimes and sparks.
-            int sparks = Particles("sparks"), confetti = Particles("confetti");
+            ParticleRig rig = d.Mood.GetComponentInChildren<ParticleRig>();
+            int sparks = Particles(rig, "sparks"), confetti = Particles(rig, "confetti");
             Put(25f, 0.8f);
             Engine.Frame();
-            Assert.Matches("^chime_[0-4]$", Sounds(d)[^1]);
-            Assert.Equal(sparks + 25, Particles("sparks"));
+            Assert.Matches("^chime_[0-4]$", Sounds()[^1]);
+            Assert.Equal(sparks + 25, Particles(rig, "sparks"));
 
             // On the stage below the abyss: a shutter and confetti.
             Put(15f, -124.1f);
             Engine.Frame();
-            Assert.Equal("shutter", Sounds(d)[^1]);
-            Assert.Equal(confetti + 12, Particles("confetti"));
+            Assert.Equal("shutter", Sounds()[^1]);
+            Assert.Equal(confetti + 12, Particles(rig, "confetti"));
             Seconds(2f);
 
             // Past the create start: a flourish that holds her wide and flashes; "Old:" folds away.
-            sparks = Particles("sparks");
+            sparks = Particles(rig, "sparks");
             Put(45f, 0.8f);
             Engine.Frame();
-            Assert.Contains("transform", Sounds(d).TakeLast(2));
-            Assert.True(Particles("sparks") >= sparks + 45);
+            Assert.Contains("transform", Sounds().TakeLast(2));
+            Assert.True(Particles(rig, "sparks") >= sparks + 45);
             Assert.Equal("wide", d.Rabbit.ForcedPose);
             Assert.True(d.Mood.ExposureOverride > 0.3f);
             Seconds(0.4f);
@@ -269,12 +247,12 @@ namespace GiftForPlayerOne.Tests
             Engine.Frames(2);
             Put(45f, -124.1f);
             Engine.Frame();
-            Assert.Contains("transform", Sounds(d).TakeLast(2));
-            Assert.DoesNotContain("shutter", Sounds(d));
+            Assert.Contains("transform", Sounds().TakeLast(2));
+            Assert.DoesNotContain("shutter", Sounds());
             Seconds(2f);
             Put(55f, -124.1f);
             Seconds(1f);
-            Assert.Equal(2, Sounds(d).Count(s => s == "transform"));
+            Assert.Equal(2, Sounds().Count(s => s == "transform"));
             Assert.True(deep.gameObject.activeSelf && bare.gameObject.activeSelf);
             // The wide pose is only for the first.
             Assert.NotEqual("wide", d.Rabbit.ForcedPose);
@@ -384,7 +362,7 @@ namespace GiftForPlayerOne.Tests
             Assert.Null(GameObject.Find("OneShot Menu"));
             Assert.Null(GameObject.Find("Ending"));
             Assert.Equal(0f, Her().transform.position.x, 2);
-            Assert.Equal("FlowSpine_OneShot", SceneManager.GetActiveScene().name);
+            Assert.Single(Object.FindObjectsByType<OneShotDirector>(FindObjectsInactive.Exclude));
         }
     }
 }

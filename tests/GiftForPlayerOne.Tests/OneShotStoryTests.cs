@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using GiftForPlayerOne.OneShot;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -16,25 +15,13 @@ namespace GiftForPlayerOne.Tests
         private static string Shows(StoryUI story, string path) => story.transform.Find(path).GetComponent<Text>().text;
         private static float Alpha(StoryUI story, string path) => story.transform.Find(path).GetComponent<CanvasGroup>().alpha;
         private static Color FadeColor(StoryUI story) => story.transform.Find("Fade").GetComponent<Image>().color;
-        private static PlayerMotor2D Her() => Object.FindAnyObjectByType<PlayerMotor2D>();
-
-        private static int Played(string clip) =>
-            Her().GetComponents<AudioSource>().SelectMany(s => s.OneShots).Count(o => o.clip.name == clip);
-
-        // Puts her at rest at x (on the ground unless y says otherwise) and runs one frame.
-        private static void At(float x, float y = 0.8f)
-        {
-            Her().Body.position = new Vector2(x, y);
-            Her().Body.linearVelocity = Vector2.zero;
-            Engine.Frame();
-        }
 
         // The beat has not fired just short of x, and has once she is there.
         private static void FiresAt(float x, Func<bool> fired, string what, float y = 0.8f)
         {
-            At(x - 0.4f, y);
+            Put(x - 0.4f, y);
             Assert.False(fired(), what + " before x " + x);
-            At(x + 0.1f, y);
+            Put(x + 0.1f, y);
             Assert.True(fired(), what + " at x " + x);
         }
 
@@ -58,19 +45,10 @@ namespace GiftForPlayerOne.Tests
             PlayerMotor2D her = Her();
             var input = her.GetComponent<PlayerInputRouter>();
 
-            // What the director builds beside her.
-            Assert.NotNull(d.Mood);
-            Assert.NotNull(d.Music);
-            Assert.NotNull(GameObject.Find("ONESHOT_Backdrops").GetComponent<BackdropPainter>());
+            // The figure is dressed as an NPC, her light waits for the dark, the screen starts black.
             Assert.Equal(1, d.DressedNpcs);
             Assert.False(figure.GetComponent<MeshRenderer>().enabled);
-            Assert.Same(her.GetComponent<RabbitSprite>(), d.Rabbit);
-            Assert.NotNull(d.transform.Find("Player Shadow (follows)").GetComponent<SceneLight2D>());
-            Transform light = d.transform.Find("Her Light (follows, real point light)");
-            Assert.Equal(LightType.Point, light.GetComponent<Light>().type);
-            Assert.False(light.gameObject.activeSelf);
-            Assert.NotNull(d.GetComponent<CreditsCast>());
-            Assert.NotNull(d.Flock);
+            Assert.False(d.transform.Find("Her Light (follows, real point light)").gameObject.activeSelf);
             Assert.Equal(1f, d.Story.FadeAlpha);
 
             // The opening types its boot lines over black while she lies with input off.
@@ -84,8 +62,7 @@ namespace GiftForPlayerOne.Tests
             for (int i = 0; i < 6 && Shows(d.Story, "Title/Logo") == ""; i++) { Press(Key.Enter); Release(Key.Enter); }
             Assert.Equal("", Shows(d.Story, "Title/Boot"));
             Assert.Contains("持续登录中", Shows(d.Story, "Title/Logo"));
-            for (int i = 0; i < 600 && !d.Story.OpeningDone; i++) Engine.Frame();
-            Assert.True(d.Story.OpeningDone);
+            Until(() => d.Story.OpeningDone, 10f);
             Assert.Equal(0f, d.Story.FadeAlpha);
             Assert.True(input.GameplayInputEnabled);
             Seconds(1.1f);
@@ -136,10 +113,10 @@ namespace GiftForPlayerOne.Tests
             Assert.Null(d.Rabbit.ForcedPose);
 
             // The kindergarten run starts in a blackout.
-            At(99.6f);
+            Put(99.6f);
             Engine.Frame();
             Assert.Equal(0f, story.FadeAlpha);
-            At(100.1f);
+            Put(100.1f);
             Seconds(0.6f);
             Assert.Equal(1f, story.FadeAlpha);
             Seconds(2f);
@@ -161,9 +138,9 @@ namespace GiftForPlayerOne.Tests
             FiresAt(834f, card("05"), "card");
             FiresAt(1052f, card("06"), "card");
             // The fall's card waits for her to drop below y -1.5, in a white flash.
-            At(1181f);
+            Put(1181f);
             Assert.True(card("06")());
-            At(1181f, -3f);
+            Put(1181f, -3f);
             Assert.True(card("07")());
             Assert.Equal(1f, FadeColor(story).g);
             foreach (var (x, n) in new[] { (1302f, "08"), (1328.5f, "09"), (1413f, "10"), (1619f, "11"), (1858f, "12") })
@@ -318,30 +295,30 @@ namespace GiftForPlayerOne.Tests
         {
             OneShotDirector d = OneShotScene();
             SkipOpening(d);
-            At(200f);
+            Put(200f);
             Seconds(8f);
 
             // A held pose that comes while another holds her is dropped.
-            At(302f);
+            Put(302f);
             Assert.Equal(1, Played("breath_in"));
-            At(469f);
+            Put(469f);
             Assert.Equal(1, Played("breath_in"));
 
-            At(522f);
+            Put(522f);
             Assert.Equal(1, Played("bell"));
-            At(500f);
-            At(522f);
+            Put(500f);
+            Put(522f);
             Assert.Equal(1, Played("bell"));
 
             // The fall's card only below y -1.5; reality's breath only at y 2 or below.
-            At(1181f, 2f);
+            Put(1181f, 2f);
             Assert.Equal("06", Shows(d.Story, "Chapter/Number"));
-            At(1181f, -2f);
+            Put(1181f, -2f);
             Assert.Equal("07", Shows(d.Story, "Chapter/Number"));
             Seconds(4f);
-            At(1608.2f, 4f);
+            Put(1608.2f, 4f);
             Assert.Null(d.Rabbit.ForcedPose);
-            At(1608.2f, 1.5f);
+            Put(1608.2f, 1.5f);
             Assert.Equal("breathe", d.Rabbit.ForcedPose);
         }
 

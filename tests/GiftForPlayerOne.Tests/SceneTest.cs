@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using GiftForPlayerOne;
+using GiftForPlayerOne.OneShot;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
@@ -28,15 +31,15 @@ namespace GiftForPlayerOne.Tests
         }
 
         /// <summary>The example's whole scene: the core one with OneShotDirector.</summary>
-        protected static OneShot.OneShotDirector OneShotScene()
+        protected static OneShotDirector OneShotScene()
         {
             Program.BuildScene();
-            return OneShot.OneShotDirector.Instance;
+            return OneShotDirector.Instance;
         }
 
         /// <summary>Any key ends the opening; runs until the overlay says it is done. The opening
         /// looks for the key only on the frames it resumes, so the key is tapped until it is done.</summary>
-        protected void SkipOpening(OneShot.OneShotDirector director)
+        protected void SkipOpening(OneShotDirector director)
         {
             Engine.Frame();
             for (int i = 0; i < 600 && !director.Story.OpeningDone; i++)
@@ -46,7 +49,24 @@ namespace GiftForPlayerOne.Tests
             }
         }
 
+        protected static PlayerMotor2D Her() => UnityEngine.Object.FindAnyObjectByType<PlayerMotor2D>();
+
+        /// <summary>Sets her down at a point, still, and runs one frame.</summary>
+        protected static void Put(float x, float y = 0.8f)
+        {
+            Her().Body.position = new Vector2(x, y);
+            Her().Body.linearVelocity = Vector2.zero;
+            Engine.Frame();
+        }
+
         protected static void Seconds(float s) => Engine.Run(s);
+
+        /// <summary>Runs frames until done, failing past the limit instead of hanging.</summary>
+        protected static void Until(Func<bool> done, float seconds = 30f)
+        {
+            for (int i = 0; i < seconds * 60f && !done(); i++) Engine.Frame();
+            Assert.True(done(), "timed out");
+        }
 
         protected void Press(Key key) { keyboard.SetKey(key, true); Engine.Frame(); }
         protected void Release(Key key) { keyboard.SetKey(key, false); Engine.Frame(); }
@@ -60,5 +80,22 @@ namespace GiftForPlayerOne.Tests
             box.isTrigger = trigger;
             return go;
         }
+
+        /// <summary>An empty named object at a point: an anchor or a story cue the scene reads.</summary>
+        protected static Transform Anchor(string name, float x, float y = 0f)
+        {
+            var go = new GameObject(name);
+            go.transform.position = new Vector3(x, y, 0f);
+            return go.transform;
+        }
+
+        /// <summary>The clips her audio sources have played as one-shots, in order.</summary>
+        protected static List<string> Sounds() =>
+            Her().GetComponents<AudioSource>().SelectMany(s => s.OneShots).Select(o => o.clip.name).ToList();
+
+        protected static int Played(string clip) => Sounds().Count(name => name == clip);
+
+        protected static int Particles(ParticleRig rig, string kind) =>
+            rig.transform.Find("Weather " + kind).GetComponent<ParticleSystem>().particleCount;
     }
 }
