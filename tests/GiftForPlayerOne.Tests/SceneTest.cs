@@ -27,7 +27,7 @@ namespace GiftForPlayerOne.Tests
         protected static PlayerMotor2D Player()
         {
             Program.BuildCoreScene();
-            return UnityEngine.Object.FindAnyObjectByType<PlayerMotor2D>();
+            return Her();
         }
 
         /// <summary>The example's whole scene: the core one with OneShotDirector.</summary>
@@ -54,8 +54,9 @@ namespace GiftForPlayerOne.Tests
         /// <summary>Sets her down at a point, still, and runs one frame.</summary>
         protected static void Put(float x, float y = 0.8f)
         {
-            Her().Body.position = new Vector2(x, y);
-            Her().Body.linearVelocity = Vector2.zero;
+            Rigidbody2D body = Her().Body;
+            body.position = new Vector2(x, y);
+            body.linearVelocity = Vector2.zero;
             Engine.Frame();
         }
 
