@@ -156,9 +156,10 @@ namespace GiftForPlayerOne
                 activeJump = true;
                 activeJumpVelocityReference = LaunchVelocity;
                 jumpQueuedUntil = float.NegativeInfinity;
-                // Clearing contacts stops the buffered press firing again before the collision
-                // callbacks report that the player has left the ground.
+                // Clearing contacts and the last grounded time stops the buffered press, or a new
+                // one within coyote time, firing again before she is back on the ground.
                 groundContacts.Clear();
+                lastGroundedTime = float.NegativeInfinity;
             }
             ApplyQueuedJumpCut();
         }

@@ -75,6 +75,19 @@ namespace GiftForPlayerOne.Tests
         }
 
         [Fact]
+        public void JumpPressedAgainWithinCoyoteTimeOfAJumpDoesNotJumpTwice()
+        {
+            PlayerMotor2D motor = Player();
+            Seconds(0.5f);
+            Press(Key.Space);
+            Release(Key.Space);
+            float rising = motor.Body.linearVelocity.y;
+            Press(Key.Space);
+            Release(Key.Space);
+            Assert.True(motor.Body.linearVelocity.y < rising - 1f);
+        }
+
+        [Fact]
         public void JumpPressedLongBeforeLandingIsNotKept()
         {
             PlayerMotor2D motor = Player();
