@@ -16,7 +16,8 @@ namespace GiftForPlayerOne.OneShot
 
         public int Bounces { get; private set; }
 
-        public void Configure(float velocity, Transform view) { bounce = velocity; visual = view; }
+        // Awake has already run for a pad added in code, so it takes the new visual's scale again.
+        public void Configure(float velocity, Transform view) { bounce = velocity; visual = view; Awake(); }
 
         /// <summary>Plays the squash without launching anything.</summary>
         public void Kick() { squash = 0.35f; }

@@ -32,8 +32,9 @@ namespace GiftForPlayerOne.OneShot
             if (attachedLight != null)
                 attachedLight.intensity = intensity;
 
+            // Brightness only: the sprite keeps its own alpha.
             if (spriteRenderer != null)
-                spriteRenderer.color = baseColor * intensity;
+                spriteRenderer.color = new Color(baseColor.r * intensity, baseColor.g * intensity, baseColor.b * intensity, baseColor.a);
         }
     }
 }

@@ -487,7 +487,8 @@ namespace GiftForPlayerOne.OneShot
             Mood being_watched_quiet = being_watched_family_dark.Copy("quiet dark", m =>
             { m.crowd = 0f; m.heart = 0f; m.exposure = -0.45f; m.vignette = 0.6f; m.fireflies = 0.25f; m.musicLevel = 0.8f; });
             float companionMeet = A("CUE_CompanionMeet", companionCue);
-            float micro1 = A("CUE_Micro1", exam100Cue - 70f);
+            // Halfway from the last loop to the rally, so its keys follow higher5's.
+            float micro1 = A("CUE_Micro1", exam100Cue - 17f);
             K(watchedCue, being_watched);
             K(watchedCue + 30f, being_watched_family_dark);
             K(companionMeet - 4f, being_watched_family_dark);

@@ -79,6 +79,8 @@ namespace GiftForPlayerOne.OneShot
             breathe = swell;
 
             GetComponent<BoxCollider2D>().isTrigger = true;
+            // Awake has already run for a piece added in code; the new parts' rest pose is taken again.
+            Awake();
         }
 
         private void Awake()

@@ -109,7 +109,7 @@ namespace GiftForPlayerOne.OneShot
         {
             // Looks up inactive objects as well, so a scene with everything disabled still counts
             // as authored.
-            return GameObject.Find(RootName) != null
+            return System.Array.Exists(Object.FindObjectsByType<Transform>(FindObjectsInactive.Include), t => t.name == RootName)
                 || Object.FindAnyObjectByType<RabbitPerformanceTrigger2D>(FindObjectsInactive.Include) != null
                 || Object.FindAnyObjectByType<RabbitPerformanceZone2D>(FindObjectsInactive.Include) != null;
         }

@@ -97,7 +97,8 @@ namespace GiftForPlayerOne.OneShot
                 float scale = perf.IdlePhaseScale;
                 if (idle == null) { idle = profile.FindClip("Idle"); scale = 1f; }
                 IdlePhase += input.deltaTime * 1.6f;
-                frame = idle != null ? idle.FrameAt((int)(IdlePhase * scale)) : (int)IdlePhase;
+                // Without any Idle clip frames 0 and 1 alternate, as the default Idle clip does.
+                frame = idle != null ? idle.FrameAt((int)(IdlePhase * scale)) : (int)IdlePhase % 2;
             }
 
             output.frame = frame;

@@ -279,11 +279,10 @@ namespace GiftForPlayerOne.OneShot
         {
             mood = null;
             if (ValidationError() != null) return false;
-            // X excludes only points strictly outside the bounds, while Y also excludes points
-            // exactly on the bottom or top edge.
+            // Only points strictly outside the bounds are excluded; the edges belong to the area.
             if (TryGetBounds(out Vector2 min, out Vector2 max) &&
                 (position.x < min.x || position.x > max.x ||
-                 position.y <= min.y || position.y >= max.y))
+                 position.y < min.y || position.y > max.y))
             {
                 return false;
             }

@@ -47,6 +47,8 @@ namespace GiftForPlayerOne.OneShot
             note = noteIndex;
             bloom = grey;
             birthBird = bird;
+            // Awake has already run for a step added in code; the new sprites and lamp start grey and dark.
+            Awake();
         }
 
         private void Awake()

@@ -110,9 +110,10 @@ namespace GiftForPlayerOne.OneShot
             var boxBorder = Rect("Border", box, Vector2.zero, Vector2.one);
             var borderImage = boxBorder.gameObject.AddComponent<Image>();
             // The transparent image only gives the Outline a rectangle to trace, which draws the
-            // ink border.
+            // ink border at its own alpha, not the image's.
             borderImage.color = new Color(0f, 0f, 0f, 0f);
             var border = boxBorder.gameObject.AddComponent<Outline>();
+            border.useGraphicAlpha = false;
             border.effectColor = new Color(0.25f, 0.2f, 0.15f, 1f);
             border.effectDistance = new Vector2(4f, -4f);
             boxText = Label("Text", box, new Vector2(0.05f, 0.1f), new Vector2(0.95f, 0.9f), 42,

@@ -48,6 +48,8 @@ namespace GiftForPlayerOne.OneShot
             repeat = again;
             appearDistance = appearAt;
             GetComponent<Collider2D>().isTrigger = true;
+            // Awake has already run for a fixture added in code; the new visual's rest pose is taken again.
+            Awake();
         }
 
         void Reset() => GetComponent<Collider2D>().isTrigger = true;
@@ -131,9 +133,11 @@ namespace GiftForPlayerOne.OneShot
                 case Reaction.Hop:
                     float hop = Mathf.Abs(Mathf.Sin(t * 6f)) * 1.1f * Mathf.Exp(-t * 1.6f);
                     // Drift away as she was spotted, in LOCAL space — the visual's parent may be flipped
-                    // or scaled, so a raw world vector would land the wrong way round.
+                    // or scaled, so a raw world vector would land the wrong way round. A root visual
+                    // moves in world space.
                     float drift = dir * (1f - Mathf.Exp(-t * 1.8f)) * 2.5f;
-                    visual.localPosition = basePos + visual.parent.InverseTransformVector(new Vector3(drift, hop, 0));
+                    Vector3 away = new Vector3(drift, hop, 0);
+                    visual.localPosition = basePos + (visual.parent != null ? visual.parent.InverseTransformVector(away) : away);
                     visual.localRotation = baseRot * Quaternion.Euler(0, 0, -dir * t * 400f * Mathf.Exp(-t)); // little nervous flip
                     // Makes the drifted spot the new rest position, so a later hop starts from
                     // where the last one ended.

@@ -135,6 +135,15 @@ namespace GiftForPlayerOne.Tests
             Vector4 air = Shader.GetGlobalVector("_OneShotAir");
             Near(Mood.Hex("#FFF1D0"), new Color(air.x, air.y, air.z));
             Near(0.88f, air.w);
+
+            // Across the last high-school loops the route counts the days down in order.
+            var names = new List<string>();
+            for (float x = 600f; x < 700f; x += 1f)
+            {
+                string name = d.Mood.Evaluate(new Vector2(x, 0.8f)).name;
+                if (names.Count == 0 || names[^1] != name) names.Add(name);
+            }
+            Assert.Equal(new[] { "39 days", "17 days", "7 days", "no more days", "rally" }, names);
         }
 
         [Fact]

@@ -76,6 +76,19 @@ namespace GiftForPlayerOne.Tests
             Assert.Equal(new Vector2(vx, vy), her.Body.linearVelocity);
         }
 
+        [Fact]
+        public void PlayableConfiguredInCodeSwaysAndSwellsFromItsOwnPose()
+        {
+            SceneAfterOpening();
+            GameObject piece = Box("Swing", new Vector2(-6f, 0f), new Vector2(4f, 3f), true);
+            Transform pivot = Art(piece, Color.white), part = Art(piece, Color.white);
+            part.localScale = new Vector3(2f, 2f, 1f);
+            piece.AddComponent<Playable2D>().Configure(Playable2D.Kind.Swing, pivot, pivot, Vector3.zero, Vector3.zero, null, part);
+            Seconds(0.5f);
+            Assert.InRange(Mathf.Abs(Tilt(pivot)), 0.5f, 6f);
+            Assert.Equal(new Vector3(2f, 2f, 1f), part.localScale);
+        }
+
         // ---- O22 touch props ----
 
         [Fact]
@@ -96,6 +109,11 @@ namespace GiftForPlayerOne.Tests
             Transform paper = Prop("Paper", 6f, Touchable2D.Reaction.FlyAway, "becomeSprite", bird);
             Transform flare = Prop("Lamp", 8f, Touchable2D.Reaction.Flare);
             Transform appear = Prop("Flower", 16f, Touchable2D.Reaction.Appear, "appearDistance", 6f);
+            // A root prop with no visual of its own hops itself.
+            Transform toad = Box("Toad", new Vector2(5f, 1f), new Vector2(0.6f, 2f), true).Add<Touchable2D>("reaction", Touchable2D.Reaction.Hop).transform;
+            // One configured in code after AddComponent hops its visual from the visual's own place.
+            Transform leap = Art(Box("Frog 2", new Vector2(3f, 1f), new Vector2(0.6f, 2f), true), tint);
+            leap.parent.gameObject.AddComponent<Touchable2D>().Configure(Touchable2D.Reaction.Hop, leap);
             Assert.Equal(Vector3.zero, appear.localScale);
 
             float tilt = 0f, hopHigh = 0f, glow = 0f;
@@ -127,6 +145,8 @@ namespace GiftForPlayerOne.Tests
             // Each settles: the coin upright, the frog hopped away from her, the lamp its colour.
             Assert.Equal(0f, Tilt(wobble), 3);
             Assert.Equal(2.5f, hop.localPosition.x, 1);
+            Assert.Equal(7.5f, toad.position.x, 1);
+            Assert.Equal(2.5f, leap.localPosition.x, 1);
             Assert.Equal(tint, flare.GetComponent<SpriteRenderer>().color);
         }
 
@@ -187,6 +207,13 @@ namespace GiftForPlayerOne.Tests
             Assert.InRange(fastest, 12.6f, 13f);
             Assert.True(squashed < 0.95f);
             Assert.Equal(1, Played("boing"));
+
+            // Configured in code after AddComponent, a pad keeps its visual's own scale.
+            Transform view = Art(Box("Pad 2", new Vector2(-6f, 0.25f), new Vector2(2f, 0.5f)), Color.white);
+            view.localScale = new Vector3(2f, 0.5f, 1f);
+            view.parent.gameObject.AddComponent<Bouncer2D>().Configure(13f, view);
+            Engine.Frame();
+            Assert.Equal(new Vector3(2f, 0.5f, 1f), view.localScale);
         }
 
         // ---- O25 glider and lifter ----
@@ -328,6 +355,15 @@ namespace GiftForPlayerOne.Tests
             Assert.Equal(1.25f, chime.pitch, 3);
             // The bird it brings stays in the flock (slip: a bird joined past the director's count was sent away).
             Assert.Equal(1, director.Flock.Count);
+
+            // Configured in code after AddComponent, a step greys its sprites and lights them back.
+            GameObject second = Box("Step 2", new Vector2(-3f, 0.25f), new Vector2(2f, 0.5f));
+            SpriteRenderer petal = Art(second, own).GetComponent<SpriteRenderer>();
+            second.AddComponent<StepLight2D>().Configure(null, 2.2f, 0, new[] { petal }, false);
+            Assert.NotEqual(own, petal.color);
+            Put(-3f, 2.5f);
+            Seconds(1.5f);
+            Assert.Equal(own, petal.color);
         }
 
         // ---- O29 idle motion ----
@@ -367,7 +403,7 @@ namespace GiftForPlayerOne.Tests
                 tilt = Mathf.Max(tilt, Mathf.Abs(Tilt(garden)));
                 cardMin = Mathf.Min(cardMin, card.localScale.x); cardMax = Mathf.Max(cardMax, card.localScale.y);
                 lo = Mathf.Min(lo, bulb.intensity); hi = Mathf.Max(hi, bulb.intensity);
-                Assert.Equal(glow * bulb.intensity, bridge.GetComponent<SpriteRenderer>().color);
+                Assert.Equal(new Color(0.5f * bulb.intensity, 0.5f * bulb.intensity, 0.5f * bulb.intensity, 1f), bridge.GetComponent<SpriteRenderer>().color);
                 if (i == 59) Assert.Equal(15f, Mathf.DeltaAngle(stair0, Tilt(stair)), 1);
             }
             // The pinwheel's angle is its rate times the time (its phase is 0 at x 0).
