@@ -28,23 +28,23 @@ namespace GiftForPlayerOne.OneShot
             sheet == "sky" || sheet == "clouds" || sheet == "stars";
 
         /// <summary>
-        /// `A` returns the x of a named marker, or the given fallback when there is none. Later
+        /// `anchorX` returns the x of a named marker, or the given fallback when there is none. Later
         /// fallbacks build on earlier results, so their order matters.
         /// </summary>
-        public void Paint(Func<string, float, float> A, Material spriteMaterial, Material worldMaterial = null)
+        public void Paint(Func<string, float, float> anchorX, Material spriteMaterial, Material worldMaterial = null)
         {
             material = spriteMaterial;
             litMaterial = worldMaterial != null ? worldMaterial : spriteMaterial;
-            float pri = A("TRG_PrimarySchoolStart", 110f), mid = A("TRG_MiddleSchoolStart", 300f);
-            float high = A("TRG_HighSchoolStart", 520f), gate = A("TRG_CollegeLostStart", 800f);
-            float to = A("B_TransitionStart", 1050f), ground = A("TRG_BreakingGroundStart", 1130f);
-            float black = A("TRG_BlackNightEnter", 1292f), asc = A("TRG_AscendingStart", 1518f);
-            float acad = A("TRG_RealityEnter", 1607f), career = A("TRG_InternshipStart", 1684f);
-            float grad = A("TRG_GraduationStart", 1854f);
-            float cue1 = A("CUE_PrimaryStreet", pri + 86f), cueR = A("CUE_PrimaryRiver", pri + 142f);
-            float cueEve = A("CUE_PrimaryEvening", mid - 40f), cueS = A("CUE_Scores", mid + 120f);
-            float cueC = A("CUE_Companion", mid + 177f), cueR2 = A("CUE_GateRun", gate - 30f);
-            float cueE = A("CUE_HighLoop1", high), cueE2 = A("CUE_HighLoop3", high + 68f), cueE3 = A("CUE_HighLoop5", high + 136f);
+            float pri = anchorX("TRG_PrimarySchoolStart", 110f), mid = anchorX("TRG_MiddleSchoolStart", 300f);
+            float high = anchorX("TRG_HighSchoolStart", 520f), gate = anchorX("TRG_CollegeLostStart", 800f);
+            float to = anchorX("B_TransitionStart", 1050f), ground = anchorX("TRG_BreakingGroundStart", 1130f);
+            float black = anchorX("TRG_BlackNightEnter", 1292f), asc = anchorX("TRG_AscendingStart", 1518f);
+            float acad = anchorX("TRG_RealityEnter", 1607f), career = anchorX("TRG_InternshipStart", 1684f);
+            float grad = anchorX("TRG_GraduationStart", 1854f);
+            float cue1 = anchorX("CUE_PrimaryStreet", pri + 86f), cueR = anchorX("CUE_PrimaryRiver", pri + 142f);
+            float cueEve = anchorX("CUE_PrimaryEvening", mid - 40f), cueS = anchorX("CUE_Scores", mid + 120f);
+            float cueC = anchorX("CUE_Companion", mid + 177f), cueR2 = anchorX("CUE_GateRun", gate - 30f);
+            float cueE = anchorX("CUE_HighLoop1", high), cueE2 = anchorX("CUE_HighLoop3", high + 68f), cueE3 = anchorX("CUE_HighLoop5", high + 136f);
 
             // Arguments are sheet, start x, end x, bottom y, nominal depth, tint and alpha. Later
             // calls for the same span stack over earlier ones at equal sortingOrder.

@@ -11,40 +11,40 @@ namespace GiftForPlayerOne.OneShot
 
         public static List<Cue> Build()
         {
-            // Positions come from OneShotDirector.A by anchor name, with these numbers as
+            // Positions come from OneShotDirector.AnchorX by anchor name, with these numbers as
             // fallbacks.
-            float prim = bv("TRG_PrimarySchoolStart", 110), mid = bv("TRG_MiddleSchoolStart", 300),
-                  high = bv("TRG_HighSchoolStart", 520), college = bv("TRG_CollegeLostStart", 800),
-                  trans = bv("B_TransitionStart", 1050), abyssIn = bv("TRG_AbyssReached", 1216),
-                  abyssOut = bv("Trophy Trip", 1277.6f), create = bv("TRG_CreateStart", 1410),
-                  asc = bv("TRG_AscendingStart", 1518), reality = bv("TRG_RealityEnter", 1607),
-                  grad = bv("TRG_GraduationStart", 1854);
+            float prim = AnchorX("TRG_PrimarySchoolStart", 110), mid = AnchorX("TRG_MiddleSchoolStart", 300),
+                  high = AnchorX("TRG_HighSchoolStart", 520), college = AnchorX("TRG_CollegeLostStart", 800),
+                  trans = AnchorX("B_TransitionStart", 1050), abyssIn = AnchorX("TRG_AbyssReached", 1216),
+                  abyssOut = AnchorX("Trophy Trip", 1277.6f), create = AnchorX("TRG_CreateStart", 1410),
+                  asc = AnchorX("TRG_AscendingStart", 1518), reality = AnchorX("TRG_RealityEnter", 1607),
+                  grad = AnchorX("TRG_GraduationStart", 1854);
             var cues = new List<Cue>();
             void C(float x, R.Feeling f, string anchor, string note = null)
                 => cues.Add(new Cue { x = x, feeling = f, anchor = anchor, note = note });
 
             // 门外：笑
-            C(bv("CUE_KinderOutdoor", 57), R.Feeling.Happy, "CUE_KinderOutdoor", "the door opens: outdoors");
+            C(AnchorX("CUE_KinderOutdoor", 57), R.Feeling.Happy, "CUE_KinderOutdoor", "the door opens: outdoors");
             // Starts 3 units before the door anchor so the face settles before reaching it.
-            C(bv("CUE_Door", 94) - 3, R.Feeling.Normal, "CUE_Door", "the kindergarten door");
+            C(AnchorX("CUE_Door", 94) - 3, R.Feeling.Normal, "CUE_Door", "the kindergarten door");
             C(prim, R.Feeling.Happy, "TRG_PrimarySchoolStart", "它笑得很开心，无拘无束");
             // 中学
             C(mid, R.Feeling.Normal, "TRG_MiddleSchoolStart");
             // 可能性：惊喜
-            C(bv("CUE_Possibility", mid + 64), R.Feeling.Amazed, "CUE_Possibility", "surprised, excited, still running");
+            C(AnchorX("CUE_Possibility", mid + 64), R.Feeling.Amazed, "CUE_Possibility", "surprised, excited, still running");
             // Several later cues add offsets to anchor positions; those offsets apply whether the
             // anchor resolved or the fallback was used.
-            C(bv("CUE_PossibilityMore", mid + 110) + 32, R.Feeling.Frown, "CUE_PossibilityMore", "too much; brows knit");
-            C(bv("CUE_Watched", mid + 138), R.Feeling.Timid, "CUE_Watched", "head down, sliding forward small");
-            C(bv("CUE_CompanionMeet", mid + 190) + 2, R.Feeling.Happy, "CUE_CompanionMeet", "she meets the companion");
-            C(bv("CUE_CompanionWave", mid + 230) + 6, R.Feeling.Normal, "CUE_CompanionWave");
+            C(AnchorX("CUE_PossibilityMore", mid + 110) + 32, R.Feeling.Frown, "CUE_PossibilityMore", "too much; brows knit");
+            C(AnchorX("CUE_Watched", mid + 138), R.Feeling.Timid, "CUE_Watched", "head down, sliding forward small");
+            C(AnchorX("CUE_CompanionMeet", mid + 190) + 2, R.Feeling.Happy, "CUE_CompanionMeet", "she meets the companion");
+            C(AnchorX("CUE_CompanionWave", mid + 230) + 6, R.Feeling.Normal, "CUE_CompanionWave");
             // 高中：开场平静
             C(high, R.Feeling.Normal, "TRG_HighSchoolStart");
-            C(bv("CUE_HighLoop4", high + 150), R.Feeling.Tired, "CUE_HighLoop4", "smaller, tired steps");
-            C(bv("CUE_Rally", high + 250), R.Feeling.Normal, "CUE_Rally");
+            C(AnchorX("CUE_HighLoop4", high + 150), R.Feeling.Tired, "CUE_HighLoop4", "smaller, tired steps");
+            C(AnchorX("CUE_Rally", high + 250), R.Feeling.Normal, "CUE_Rally");
             // 考试
-            C(bv("CUE_ExamHall", college - 45), R.Feeling.Tired, "CUE_ExamHall", "the exam");
-            C(bv("CUE_GateRun", college - 32), R.Feeling.Sprint, "CUE_GateRun", "exam over: everyone runs for the gate");
+            C(AnchorX("CUE_ExamHall", college - 45), R.Feeling.Tired, "CUE_ExamHall", "the exam");
+            C(AnchorX("CUE_GateRun", college - 32), R.Feeling.Sprint, "CUE_GateRun", "exam over: everyone runs for the gate");
             C(college, R.Feeling.Normal, "TRG_CollegeLostStart");
             // 逃离与深渊
             C(trans, R.Feeling.Sprint, "B_TransitionStart", "filling the empty by running (intensity still grows with distance in the director)");
@@ -83,6 +83,6 @@ namespace GiftForPlayerOne.OneShot
                         && p.y < -1.5f && p.y > fallZone.yMin - 1f;
             return fall ? R.Feeling.LookDown : f;
         }
-        internal static float bv(string n, float f) => OneShotDirector.A(n, f);
+        internal static float AnchorX(string name, float fallback) => OneShotDirector.AnchorX(name, fallback);
     }
 }

@@ -166,7 +166,7 @@ namespace GiftForPlayerOne.OneShot
         /// <summary>
         /// Build the route from anchors so reordering levels re-times everything.
         /// </summary>
-        private void BuildRoute(Func<string, float, float> A)
+        private void BuildRoute(Func<string, float, float> anchorX)
         {
             // -- Childhood --
             Mood napRoom = new()
@@ -415,42 +415,42 @@ namespace GiftForPlayerOne.OneShot
             void K(float x, Mood m) => route.Add((x, m));
 
             // ==== Anchors ====
-            float wallRevealAnchor = A("TRG_KindergartenRunStart", 100f);
-            float napRoomOpen = A("TRG_PrimarySchoolStart", 110f);
-            float middleStart = A("TRG_MiddleSchoolStart", 300f);
-            float highStart = A("TRG_HighSchoolStart", 520f);
-            float collegeLostStart = A("TRG_CollegeLostStart", 800f);
+            float wallRevealAnchor = anchorX("TRG_KindergartenRunStart", 100f);
+            float napRoomOpen = anchorX("TRG_PrimarySchoolStart", 110f);
+            float middleStart = anchorX("TRG_MiddleSchoolStart", 300f);
+            float highStart = anchorX("TRG_HighSchoolStart", 520f);
+            float collegeLostStart = anchorX("TRG_CollegeLostStart", 800f);
 
-            float transitionStart = A("B_TransitionStart", 1050f);
-            float breakingGroundStart = A("TRG_BreakingGroundStart", 1130f);
-            float fallStart = A("TRG_FallStart", 1180f);
-            float abyssReached = A("TRG_AbyssReached", 1216f);
+            float transitionStart = anchorX("B_TransitionStart", 1050f);
+            float breakingGroundStart = anchorX("TRG_BreakingGroundStart", 1130f);
+            float fallStart = anchorX("TRG_FallStart", 1180f);
+            float abyssReached = anchorX("TRG_AbyssReached", 1216f);
 
-            float trip = A("Trophy Trip", 1277.6f);
-            float lightsOut = A("TRG_BlackNightEnter", 1292.0f);
-            float pencilChase = A("TRG_PencilChaseStart", 1322.5f);
-            float createStart = A("TRG_CreateStart", 1410f);
+            float trip = anchorX("Trophy Trip", 1277.6f);
+            float lightsOut = anchorX("TRG_BlackNightEnter", 1292.0f);
+            float pencilChase = anchorX("TRG_PencilChaseStart", 1322.5f);
+            float createStart = anchorX("TRG_CreateStart", 1410f);
 
-            float ascentStart = A("TRG_AscendingStart", 1518f);
-            float realityEnter = A("TRG_RealityEnter", 1607f);
-            float internshipStart = A("TRG_InternshipStart", 1684f);
-            float graduationStart = A("TRG_GraduationStart", 1854f);
-            float creditsStart = A("TRG_CreditsStart", 1964f);
+            float ascentStart = anchorX("TRG_AscendingStart", 1518f);
+            float realityEnter = anchorX("TRG_RealityEnter", 1607f);
+            float internshipStart = anchorX("TRG_InternshipStart", 1684f);
+            float graduationStart = anchorX("TRG_GraduationStart", 1854f);
+            float creditsStart = anchorX("TRG_CreditsStart", 1964f);
 
             // Mid-world cues follow the authored zone/scene spines.
-            float primaryCue = A("CUE_PrimaryEvening", middleStart - 30f);
-            float middleCue = A("CUE_Possibility", middleStart + 64f);
-            float watchedCue = A("CUE_Watched", middleStart + 138f);
-            float companionCue = A("CUE_Companion", middleStart + 177f);
-            float highCue = A("CUE_ExamStorm", highStart - 14f);
-            float higher2 = A("CUE_HighLoop2", highStart + 34f);
-            float higher3 = A("CUE_HighLoop3", highStart + 68f);
-            float higher4 = A("CUE_HighLoop4", highStart + 102f);
-            float higher5 = A("CUE_HighLoop5", highStart + 136f);
-            float exam100Cue = A("CUE_Rally", highStart + 170f);
-            float exam7Cue = A("CUE_ExamHall", highStart + 225f);
-            float chaseCue = A("CUE_GateRun", collegeLostStart - 32f);
-            float doorCue = A("CUE_Door", wallRevealAnchor - 6f);
+            float primaryCue = anchorX("CUE_PrimaryEvening", middleStart - 30f);
+            float middleCue = anchorX("CUE_Possibility", middleStart + 64f);
+            float watchedCue = anchorX("CUE_Watched", middleStart + 138f);
+            float companionCue = anchorX("CUE_Companion", middleStart + 177f);
+            float highCue = anchorX("CUE_ExamStorm", highStart - 14f);
+            float higher2 = anchorX("CUE_HighLoop2", highStart + 34f);
+            float higher3 = anchorX("CUE_HighLoop3", highStart + 68f);
+            float higher4 = anchorX("CUE_HighLoop4", highStart + 102f);
+            float higher5 = anchorX("CUE_HighLoop5", highStart + 136f);
+            float exam100Cue = anchorX("CUE_Rally", highStart + 170f);
+            float exam7Cue = anchorX("CUE_ExamHall", highStart + 225f);
+            float chaseCue = anchorX("CUE_GateRun", collegeLostStart - 32f);
+            float doorCue = anchorX("CUE_Door", wallRevealAnchor - 6f);
 
             Sun(outdoors, -48f, 1.1f);
             Sun(dusk, 62f, 2.3f);
@@ -486,9 +486,9 @@ namespace GiftForPlayerOne.OneShot
             { m.exposure = -0.45f; m.vignette = 0.64f; m.saturation = -55f; m.crowd = 0.35f; m.fov = -3f; m.musicLevel = 0.65f; m.heart = 0.35f; });
             Mood being_watched_quiet = being_watched_family_dark.Copy("quiet dark", m =>
             { m.crowd = 0f; m.heart = 0f; m.exposure = -0.45f; m.vignette = 0.6f; m.fireflies = 0.25f; m.musicLevel = 0.8f; });
-            float companionMeet = A("CUE_CompanionMeet", companionCue);
+            float companionMeet = anchorX("CUE_CompanionMeet", companionCue);
             // Halfway from the last loop to the rally, so its keys follow higher5's.
-            float micro1 = A("CUE_Micro1", exam100Cue - 17f);
+            float micro1 = anchorX("CUE_Micro1", exam100Cue - 17f);
             K(watchedCue, being_watched);
             K(watchedCue + 30f, being_watched_family_dark);
             K(companionMeet - 4f, being_watched_family_dark);

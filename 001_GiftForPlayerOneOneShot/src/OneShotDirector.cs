@@ -165,7 +165,7 @@ namespace GiftForPlayerOne.OneShot
 
             mood = new GameObject("OneShot Mood").AddComponent<MoodDirector>();
             mood.transform.SetParent(transform, false);
-            mood.Build(motor.transform, rig, A, moodTracks);
+            mood.Build(motor.transform, rig, AnchorX, moodTracks);
             mood.LitBands = litBands;
             mood.UnlitBands = unlitBands;
 
@@ -178,7 +178,7 @@ namespace GiftForPlayerOne.OneShot
             if (GameObject.Find("ONESHOT_Backdrops") == null)
             {
                 new GameObject("ONESHOT_Backdrops").AddComponent<BackdropPainter>()
-                    .Paint(A, OneShotAssets.SpriteMaterial, OneShotAssets.DepthLitSpriteMaterial);
+                    .Paint(AnchorX, OneShotAssets.SpriteMaterial, OneShotAssets.DepthLitSpriteMaterial);
             }
             NpcDresser.DressAll(OneShotAssets.DepthLitSpriteMaterial);
             UseRuntimeSpriteMaterial();
@@ -233,7 +233,7 @@ namespace GiftForPlayerOne.OneShot
         }
 
         // Exact position of a named scene object, falling back to a given value.
-        public static float A(string name, float fallback)
+        public static float AnchorX(string name, float fallback)
         {
             var go = GameObject.Find(name);
             return go != null ? go.transform.position.x : fallback;
@@ -287,12 +287,12 @@ namespace GiftForPlayerOne.OneShot
                     water.transform.lossyScale.x, 4f)
                 : default;
 
-            abyssX = A("TRG_AbyssReached", 1216f);
-            trophyX = A("Trophy Trip", 1277.6f);
-            homeworkX = A("Homework Trip", 292.6f);
-            createX = A("TRG_CreateStart", 1410f);
-            fallX = A("TRG_FallStart", 1180f);
-            realityX = A("TRG_RealityEnter", 1607f);
+            abyssX = AnchorX("TRG_AbyssReached", 1216f);
+            trophyX = AnchorX("Trophy Trip", 1277.6f);
+            homeworkX = AnchorX("Homework Trip", 292.6f);
+            createX = AnchorX("TRG_CreateStart", 1410f);
+            fallX = AnchorX("TRG_FallStart", 1180f);
+            realityX = AnchorX("TRG_RealityEnter", 1607f);
             stageStart = abyssX + 10f;
         }
 
@@ -312,22 +312,22 @@ namespace GiftForPlayerOne.OneShot
         private void BuildBeats()
         {
             // Trigger positions from the scene, with fallbacks.
-            float pri = A("TRG_PrimarySchoolStart", 110f);
-            float mid = A("TRG_MiddleSchoolStart", 300f);
-            float high = A("TRG_HighSchoolStart", 520f);
-            float col = A("TRG_CollegeLostStart", 800f);
-            float escape = A("B_TransitionStart", 1050f);
-            float night = A("TRG_BlackNightEnter", 1292f);
-            float chase = A("TRG_PencilChaseStart", 1322.5f);
-            float grad = A("TRG_GraduationStart", 1854f);
+            float pri = AnchorX("TRG_PrimarySchoolStart", 110f);
+            float mid = AnchorX("TRG_MiddleSchoolStart", 300f);
+            float high = AnchorX("TRG_HighSchoolStart", 520f);
+            float col = AnchorX("TRG_CollegeLostStart", 800f);
+            float escape = AnchorX("B_TransitionStart", 1050f);
+            float night = AnchorX("TRG_BlackNightEnter", 1292f);
+            float chase = AnchorX("TRG_PencilChaseStart", 1322.5f);
+            float grad = AnchorX("TRG_GraduationStart", 1854f);
 
-            float kinderRun = A("TRG_KindergartenRunStart", 100f);
+            float kinderRun = AnchorX("TRG_KindergartenRunStart", 100f);
             // Spacing of the five high-school bells when no CUE_HighLoop markers exist. With the
             // fallbacks (800 - 520 - 110) / 5 = 38, so the bells ring at 521, 559, 597, 635 and
             // 673.
             float loop = (col - high - 110f) / 5f;
-            float doorLineAt = A("Door Leaf (open)", 98.9f);
-            Beat(A("Exit Light", 58f) - 0.5f,
+            float doorLineAt = AnchorX("Door Leaf (open)", 98.9f);
+            Beat(AnchorX("Exit Light", 58f) - 0.5f,
                 () => Flash(1.1f, 1.6f));
 
             Beat(62f, () => story.Say("要停留一会吗？\nWould you like to stay a while?", 5f, 34f, new Color(1, 1, 1, 0.9f)));
@@ -339,14 +339,14 @@ namespace GiftForPlayerOne.OneShot
             Beat(pri + 3f, () => story.Chapter("02", "小学\nPrimary School", "世界开始有规则，但还很宽\nThe world has rules now, but it is still wide", 4.5f));
             Beat(mid + 3f, () => story.Chapter("03", "初中\nMiddle School", "人与世界同时变得嘈杂\nPeople and the world grow loud at once", 4.5f));
             // the watched stretch gets its silence line, then the sticker
-            Beat(A("CUE_Watched", mid + 138f), () => story.Say("……", 2f, 40f, new Color(1, 1, 1, 0.6f)));
-            Beat(A("CUE_Watched", mid + 138f) + 7f, () => StartCoroutine(Sticker()));
+            Beat(AnchorX("CUE_Watched", mid + 138f), () => story.Say("……", 2f, 40f, new Color(1, 1, 1, 0.6f)));
+            Beat(AnchorX("CUE_Watched", mid + 138f) + 7f, () => StartCoroutine(Sticker()));
             Beat(high - 7f, () => story.PaperStorm(2.6f, 150));
             Beat(high + 6f, () => story.Chapter("04", "高中\nHigh School", "世界越来越窄，目标越来越清楚\nThe world narrows; the goal sharpens", 4.5f));
             // five bells across the high school stretch
             for (int i = 1; i <= 5; i++)
             {
-                float x = A("CUE_HighLoop" + i, high + (i - 1) * loop);
+                float x = AnchorX("CUE_HighLoop" + i, high + (i - 1) * loop);
                 Beat(x + 1f, () => rabbit.Play("bell", 0.35f));
             }
             Beat(col + 1f, () => Flash(1.4f, 2.2f));
@@ -401,7 +401,7 @@ namespace GiftForPlayerOne.OneShot
             }
 
             // The doorway figure leaves once the door line has been said.
-            if (doorChild != null && fired.Count > 0 && p.x < A("CUE_Door", 94f) - 12f
+            if (doorChild != null && fired.Count > 0 && p.x < AnchorX("CUE_Door", 94f) - 12f
                 && doorChild.gameObject.activeSelf && story != null && DoorLineSaid())
             {
                 doorChild.gameObject.SetActive(false);
@@ -470,7 +470,7 @@ namespace GiftForPlayerOne.OneShot
         // Has the door beat fired yet?
         private bool DoorLineSaid()
         {
-            float doorWindow = A("Door Leaf (open)", 98.9f) - 5f;
+            float doorWindow = AnchorX("Door Leaf (open)", 98.9f) - 5f;
             for (int i = 0; i < beats.Count; i++)
             {
                 // The door beat is found by its x alone. This must use the same expression as the
@@ -694,14 +694,14 @@ namespace GiftForPlayerOne.OneShot
         private void InitActing()
         {
             void B(float x, int n) => birdPlan.Add((x, n));
-            float pri = A("TRG_PrimarySchoolStart", 110f);
-            float mid = A("TRG_MiddleSchoolStart", 300f);
-            float high = A("TRG_HighSchoolStart", 520f);
-            float col = A("TRG_CollegeLostStart", 800f);
-            escapeX = A("B_TransitionStart", 1050f);
-            breakX = A("TRG_BreakingGroundStart", 1130f);
-            ascentX = A("TRG_AscendingStart", 1518f);
-            gradX = A("TRG_GraduationStart", 1854f);
+            float pri = AnchorX("TRG_PrimarySchoolStart", 110f);
+            float mid = AnchorX("TRG_MiddleSchoolStart", 300f);
+            float high = AnchorX("TRG_HighSchoolStart", 520f);
+            float col = AnchorX("TRG_CollegeLostStart", 800f);
+            escapeX = AnchorX("B_TransitionStart", 1050f);
+            breakX = AnchorX("TRG_BreakingGroundStart", 1130f);
+            ascentX = AnchorX("TRG_AscendingStart", 1518f);
+            gradX = AnchorX("TRG_GraduationStart", 1854f);
             stageEnd = trophyX;
             // Zones are the authored BoxCollider2D rectangles, not the transform positions.
             fallZone = ZoneRect("ZONE_Falling");
@@ -710,7 +710,7 @@ namespace GiftForPlayerOne.OneShot
             var kin = ZoneRect("ZONE_KindergartenFreeMove");
             // Half a unit past the zone's right edge. Without the zone, the primary school start
             // is used.
-            kinderEnd = kin.width > 0 ? kin.xMax + 0.5f : A("TRG_PrimarySchoolStart", 110f);
+            kinderEnd = kin.width > 0 ? kin.xMax + 0.5f : AnchorX("TRG_PrimarySchoolStart", 110f);
 
             flock = gameObject.AddComponent<PaperFlock>();
             flock.Init(motor.transform);
@@ -719,8 +719,8 @@ namespace GiftForPlayerOne.OneShot
             {
                 companion = new GameObject("Companion (glowing)").AddComponent<CompanionActor>();
                 companion.Init(motor.transform, meet.transform.position.x,
-                    A("CUE_CompanionSlow", meet.transform.position.x + 40f),
-                    A("CUE_CompanionWave", meet.transform.position.x + 48f));
+                    AnchorX("CUE_CompanionSlow", meet.transform.position.x + 40f),
+                    AnchorX("CUE_CompanionWave", meet.transform.position.x + 48f));
             }
 
             performanceAuthored = RabbitPerformanceResolver.SceneIsAuthored();
@@ -728,12 +728,12 @@ namespace GiftForPlayerOne.OneShot
 
             // Flock plan: bird count from each position on.
             B(-1000f, 0); // no birds at the start
-            B(A("CUE_PrimaryEvening", pri + 180f), 1);
+            B(AnchorX("CUE_PrimaryEvening", pri + 180f), 1);
             B(mid, 2);
-            B(A("CUE_Watched", mid + 138f), 1);
-            B(A("CUE_CompanionMeet", mid + 190f), 3);
+            B(AnchorX("CUE_Watched", mid + 138f), 1);
+            B(AnchorX("CUE_CompanionMeet", mid + 190f), 3);
             B(high, 1);
-            B(A("CUE_Rally", high + 250f), 2);
+            B(AnchorX("CUE_Rally", high + 250f), 2);
             B(col, 1);
             B(escapeX, 2);
             B(fallX, 0);
@@ -745,11 +745,11 @@ namespace GiftForPlayerOne.OneShot
             // order of the scene cue positions.
             birdPlan.Sort((a, b) => a.x.CompareTo(b.x));
 
-            Beat(A("CUE_KinderOutdoor", 57f) + 2.5f, () => rabbit.HoldPose("lookaround", 2.6f));
+            Beat(AnchorX("CUE_KinderOutdoor", 57f) + 2.5f, () => rabbit.HoldPose("lookaround", 2.6f));
             Beat(mid + 1.5f, () => StartCoroutine(Hold("breathe", 2.2f, "breath_in")));
-            Beat(A("CUE_Possibility", mid + 64f) + 6f, () => rabbit.HoldPose("wide", 0.9f));
-            Beat(A("CUE_Watched", mid + 138f) + 30f, () => StartCoroutine(Hold("breathe", 1.8f, "breath_in")));
-            Beat(A("CUE_FamilyMore", mid + 170f) + 6f, () => StartCoroutine(Hold("frown", 1.6f, null)));
+            Beat(AnchorX("CUE_Possibility", mid + 64f) + 6f, () => rabbit.HoldPose("wide", 0.9f));
+            Beat(AnchorX("CUE_Watched", mid + 138f) + 30f, () => StartCoroutine(Hold("breathe", 1.8f, "breath_in")));
+            Beat(AnchorX("CUE_FamilyMore", mid + 170f) + 6f, () => StartCoroutine(Hold("frown", 1.6f, null)));
             Beat(col + 16f, () => StartCoroutine(Hold("lookaround", 3.4f, null)));
             // the micro gates: a rising bell as each one comes up
             for (int i = 1; i <= 4; i++)
@@ -760,7 +760,7 @@ namespace GiftForPlayerOne.OneShot
                 var gate = GameObject.Find("CUE_Micro" + i);
                 if (gate != null) Beat(gate.transform.position.x + 0.5f, () => rabbit.Play("bell", 0.4f, pitch));
             }
-            Beat(A("CUE_GateRun", col - 32f) - 1f, () => rabbit.Play("bell", 0.6f, 0.8f));
+            Beat(AnchorX("CUE_GateRun", col - 32f) - 1f, () => rabbit.Play("bell", 0.6f, 0.8f));
         }
 
         // The zone's authored rectangle from its BoxCollider2D.
@@ -803,7 +803,7 @@ namespace GiftForPlayerOne.OneShot
             bool belowTrophy = p.x < trophyX;
             // Birds that joined count only from CUE_PrimaryRiver up to the trophy. Past the
             // trophy, only the planned count applies.
-            flock.Target = target + (belowTrophy && p.x > A("CUE_PrimaryRiver", 0f) ? joinedBirds : 0);
+            flock.Target = target + (belowTrophy && p.x > AnchorX("CUE_PrimaryRiver", 0f) ? joinedBirds : 0);
             // Pages only lift inside the ascent zone.
             flock.Lively = ascentZone.width > 0f
                            && p.x >= ascentZone.xMin - 1f && p.x <= ascentZone.xMax + 2f
