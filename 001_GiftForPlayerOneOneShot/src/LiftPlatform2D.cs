@@ -99,7 +99,7 @@ namespace GiftForPlayerOne.OneShot
 
         void LetGo()
         {
-            if (rider.AutoRunOwner == (Object)this) { rider.AutoRunWeight = 1f; rider.AutoRunOwner = null; }
+            if (rider.AutoRunOwner == this) { rider.AutoRunWeight = 1f; rider.AutoRunOwner = null; }
             rider = null;
             arrived = true;
             awayFor = 0f;

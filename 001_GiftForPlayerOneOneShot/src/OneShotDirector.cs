@@ -486,7 +486,7 @@ namespace GiftForPlayerOne.OneShot
             if (profile == null) return;
             // Once she is gowned, later stage changes keep "gown". The outfit label is only stored
             // while she is not gowned.
-            string g = profile.Stage switch
+            string outfit = profile.Stage switch
                 {
                     StageId.Kindergarten => "kinder",
                     StageId.PrimarySchool => "primary",
@@ -494,7 +494,7 @@ namespace GiftForPlayerOne.OneShot
                     StageId.HighSchool => "high",
                     _ => gowned ? "gown" : "college",
                 };
-            if (!gowned) baseOutfit = g;
+            if (!gowned) baseOutfit = outfit;
         }
 
         // Diploma = the cap and gown; taken on the ground only.
@@ -592,7 +592,7 @@ namespace GiftForPlayerOne.OneShot
             motor.AutoRunWeight = 1f;
             // Ownership is released only if it is still ours, so an owner that took over in the
             // meantime keeps it.
-            if (motor.AutoRunOwner == (UnityEngine.Object)this) motor.AutoRunOwner = null;
+            if (motor.AutoRunOwner == this) motor.AutoRunOwner = null;
         }
 
         // Memory fragments: from the create stretch on they become a transform flourish; on
@@ -693,7 +693,7 @@ namespace GiftForPlayerOne.OneShot
 
         private void InitActing()
         {
-            void B(float x, int n) => birdPlan.Add((x, n));
+            void Birds(float x, int n) => birdPlan.Add((x, n));
             float pri = AnchorX("TRG_PrimarySchoolStart", 110f);
             float mid = AnchorX("TRG_MiddleSchoolStart", 300f);
             float high = AnchorX("TRG_HighSchoolStart", 520f);
@@ -727,20 +727,20 @@ namespace GiftForPlayerOne.OneShot
             if (!performanceAuthored) legacyFeelings = LegacyPerformanceCues.Build();
 
             // Flock plan: bird count from each position on.
-            B(-1000f, 0); // no birds at the start
-            B(AnchorX("CUE_PrimaryEvening", pri + 180f), 1);
-            B(mid, 2);
-            B(AnchorX("CUE_Watched", mid + 138f), 1);
-            B(AnchorX("CUE_CompanionMeet", mid + 190f), 3);
-            B(high, 1);
-            B(AnchorX("CUE_Rally", high + 250f), 2);
-            B(col, 1);
-            B(escapeX, 2);
-            B(fallX, 0);
-            B(trophyX + 1f, 0);
-            B(ascentX, 14);
-            B(realityX, 6);
-            B(gradX, 8);
+            Birds(-1000f, 0); // no birds at the start
+            Birds(AnchorX("CUE_PrimaryEvening", pri + 180f), 1);
+            Birds(mid, 2);
+            Birds(AnchorX("CUE_Watched", mid + 138f), 1);
+            Birds(AnchorX("CUE_CompanionMeet", mid + 190f), 3);
+            Birds(high, 1);
+            Birds(AnchorX("CUE_Rally", high + 250f), 2);
+            Birds(col, 1);
+            Birds(escapeX, 2);
+            Birds(fallX, 0);
+            Birds(trophyX + 1f, 0);
+            Birds(ascentX, 14);
+            Birds(realityX, 6);
+            Birds(gradX, 8);
             // Sorted so the last entry at or left of her x wins in UpdateActing, whatever the
             // order of the scene cue positions.
             birdPlan.Sort((a, b) => a.x.CompareTo(b.x));
@@ -840,14 +840,14 @@ namespace GiftForPlayerOne.OneShot
             }
 
             // Main menu after the ending has finished and a key is pressed.
-            if (!menuShown && endingDone() && Keyboard.current != null && Keyboard.current.anyKey.wasPressedThisFrame)
+            if (!menuShown && EndingDone() && Keyboard.current != null && Keyboard.current.anyKey.wasPressedThisFrame)
             {
                 menuShown = true;
                 StartCoroutine(story.MenuCard());
             }
         }
 
-        private bool endingDone()
+        private bool EndingDone()
         {
             // The ending is looked up every frame until a GraduationSequence exists. After that
             // the cached instance is reused.
@@ -874,7 +874,7 @@ namespace GiftForPlayerOne.OneShot
             if (sound != null) rabbit.Play(sound, 0.6f, 1f);
             rabbit.HoldPose(pose, seconds);
             yield return new WaitForSeconds(seconds);
-            if (motor.AutoRunOwner == (UnityEngine.Object)this)
+            if (motor.AutoRunOwner == this)
             {
                 motor.AutoRunOwner = prevOwner as UnityEngine.Object;
                 // If the scene run owned the run before, it comes back at full weight rather than
@@ -989,7 +989,7 @@ namespace GiftForPlayerOne.OneShot
             music.Mute = 1f;
             // If another owner took the run meanwhile, its weight is left alone. Only music and
             // held are restored here.
-            if (motor.AutoRunOwner == (UnityEngine.Object)this)
+            if (motor.AutoRunOwner == this)
             {
                 motor.AutoRunWeight = 1f;
                 motor.AutoRunOwner = null;
