@@ -172,37 +172,37 @@ namespace GiftForPlayerOne.OneShot
             Mood napRoom = new()
             {
                 name = "nap room",
-                light = ca("#8C90C8"), lightIntensity = 0.35f,
-                ambient = ca("#2E3150"),
-                fog = ca("#1C1F2E"), fogStart = 18f, fogEnd = 55f,
-                exposure = -0.35f, saturation = -15f, contrast = 8f, filter = ca("#C8CCFF"),
+                light = Hex("#8C90C8"), lightIntensity = 0.35f,
+                ambient = Hex("#2E3150"),
+                fog = Hex("#1C1F2E"), fogStart = 18f, fogEnd = 55f,
+                exposure = -0.35f, saturation = -15f, contrast = 8f, filter = Hex("#C8CCFF"),
                 bloom = 0.5f, vignette = 0.5f, grain = 0.25f,
-                spriteTint = ca("#A8A8CC"), fov = -4f,
+                spriteTint = Hex("#A8A8CC"), fov = -4f,
                 motes = 0.8f, room = 0.9f, musicLevel = 0.6f
             };
             Mood indoor = napRoom.Copy("indoor play", m =>
             {
-                m.light = ca("#C8B8E8"); m.lightIntensity = 0.6f;
-                m.ambient = ca("#4A4668");
+                m.light = Hex("#C8B8E8"); m.lightIntensity = 0.6f;
+                m.ambient = Hex("#4A4668");
                 m.exposure = -0.1f; m.saturation = 0f;
                 m.vignette = 0.38f;
-                m.spriteTint = ca("#D8D0EC"); m.fov = -2f;
+                m.spriteTint = Hex("#D8D0EC"); m.fov = -2f;
                 m.motes = 0.5f; m.room = 0.5f; m.playground = 0.15f;
             });
             var outdoors = new Mood
             {
                 name = "outdoors",
-                light = ca("#FFF1C8"), lightIntensity = 1.35f, ambient = ca("#F2DDB0"),
-                fog = ca("#FFF1D0"), fogStart = 30f, fogEnd = 95f,
-                exposure = 0.35f, saturation = 18f, contrast = 8f, filter = ca("#FFF6E8"),
+                light = Hex("#FFF1C8"), lightIntensity = 1.35f, ambient = Hex("#F2DDB0"),
+                fog = Hex("#FFF1D0"), fogStart = 30f, fogEnd = 95f,
+                exposure = 0.35f, saturation = 18f, contrast = 8f, filter = Hex("#FFF6E8"),
                 bloom = 1.3f, vignette = 0.18f, spriteTint = Color.white,
                 motes = 0.35f, leaves = 0.25f, playground = 1f, wind = 0.1f
             };
             Mood dusk = outdoors.Copy("playground dusk", m =>
             {
-                m.light = ca("#FFC890"); m.lightIntensity = 1.05f;
-                m.ambient = ca("#E8C09A"); m.fog = ca("#F2D9A0");
-                m.exposure = 0.1f; m.vignette = 0.32f; m.spriteTint = ca("#FFE4C8");
+                m.light = Hex("#FFC890"); m.lightIntensity = 1.05f;
+                m.ambient = Hex("#E8C09A"); m.fog = Hex("#F2D9A0");
+                m.exposure = 0.1f; m.vignette = 0.32f; m.spriteTint = Hex("#FFE4C8");
                 m.playground = 0.35f; m.musicLevel = 0.45f;
             });
             Mood doorwayPause = dusk.Copy("the door", m => { m.playground = 0.12f; m.musicLevel = 0.25f; m.vignette = 0.45f; m.exposure = 0f; });
@@ -212,17 +212,17 @@ namespace GiftForPlayerOne.OneShot
             var primaryDay = new Mood
             {
                 name = "primary afternoon",
-                light = ca("#FFF4E0"), lightIntensity = 1.2f, ambient = ca("#E2DED0"),
-                fog = ca("#E8F0F6"), fogStart = 32f, fogEnd = 100f,
-                exposure = 0.02f, saturation = 16f, contrast = 14f, filter = ca("#FFFDF6"),
+                light = Hex("#FFF4E0"), lightIntensity = 1.2f, ambient = Hex("#E2DED0"),
+                fog = Hex("#E8F0F6"), fogStart = 32f, fogEnd = 100f,
+                exposure = 0.02f, saturation = 16f, contrast = 14f, filter = Hex("#FFFDF6"),
                 bloom = 1f, vignette = 0.15f, leaves = 0.45f, motes = 0.2f, wind = 0.12f
             };
             Mood primaryDusk = primaryDay.Copy("primary evening", m =>
             {
-                m.light = ca("#FFB070"); m.lightIntensity = 1.15f;
-                m.ambient = ca("#E8B48A"); m.fog = ca("#F7B87A");
+                m.light = Hex("#FFB070"); m.lightIntensity = 1.15f;
+                m.ambient = Hex("#E8B48A"); m.fog = Hex("#F7B87A");
                 m.exposure = 0.02f; m.saturation = 15f; m.contrast = 14f;
-                m.filter = ca("#FFE2C4"); m.spriteTint = ca("#FFE6D0");
+                m.filter = Hex("#FFE2C4"); m.spriteTint = Hex("#FFE6D0");
                 m.bloom = 1.25f; m.leaves = 0.3f; m.paper = 0.25f;
             });
 
@@ -230,36 +230,36 @@ namespace GiftForPlayerOne.OneShot
             var middleDay = new Mood
             {
                 name = "middle school",
-                light = ca("#F4F2EC"), lightIntensity = 1f, ambient = ca("#CFD2CC"),
-                fog = ca("#D8DDE0"), fogStart = 28f, fogEnd = 85f,
-                exposure = 0.05f, saturation = -6f, contrast = 14f, filter = ca("#F6F6F2"),
+                light = Hex("#F4F2EC"), lightIntensity = 1f, ambient = Hex("#CFD2CC"),
+                fog = Hex("#D8DDE0"), fogStart = 28f, fogEnd = 85f,
+                exposure = 0.05f, saturation = -6f, contrast = 14f, filter = Hex("#F6F6F2"),
                 bloom = 0.7f, vignette = 0.22f, paper = 0.2f, crowd = 0.25f
             };
             Mood awards = middleDay.Copy("possibility", m =>
             {
-                m.light = ca("#FFF0D8"); m.lightIntensity = 1.25f;
+                m.light = Hex("#FFF0D8"); m.lightIntensity = 1.25f;
                 m.saturation = 28f; m.contrast = 6f; m.bloom = 1.5f;
-                m.filter = ca("#FFF4EA"); m.paper = 0.7f; m.motes = 0.6f; m.confetti = 0.25f;
+                m.filter = Hex("#FFF4EA"); m.paper = 0.7f; m.motes = 0.6f; m.confetti = 0.25f;
                 m.fov = 3f; m.crowd = 0.1f;
             });
-            Mood being_watched = middleDay.Copy("being watched", m =>
+            Mood beingWatched = middleDay.Copy("being watched", m =>
             {
-                m.light = ca("#9AA0B0"); m.lightIntensity = 0.7f; m.ambient = ca("#5A5E6B"); m.fog = ca("#5A5E68");
+                m.light = Hex("#9AA0B0"); m.lightIntensity = 0.7f; m.ambient = Hex("#5A5E6B"); m.fog = Hex("#5A5E68");
                 m.exposure = -0.3f; m.saturation = -40f; m.contrast = 22f; m.vignette = 0.55f;
-                m.spriteTint = ca("#B8BCC8"); m.crowd = 0.6f; m.paper = 0.1f; m.aberration = 0.15f;
+                m.spriteTint = Hex("#B8BCC8"); m.crowd = 0.6f; m.paper = 0.1f; m.aberration = 0.15f;
                 m.musicLevel = 0.8f;
             });
             Mood companion = middleDay.Copy("sunset companion", m =>
             {
-                m.light = ca("#FFA868"); m.lightIntensity = 1.15f;
-                m.ambient = ca("#E0A888"); m.fog = ca("#F2A070");
-                m.filter = ca("#FFD4B0"); m.saturation = 6f; m.vignette = 0.3f;
-                m.spriteTint = ca("#FFDCC4"); m.bloom = 1.3f;
+                m.light = Hex("#FFA868"); m.lightIntensity = 1.15f;
+                m.ambient = Hex("#E0A888"); m.fog = Hex("#F2A070");
+                m.filter = Hex("#FFD4B0"); m.saturation = 6f; m.vignette = 0.3f;
+                m.spriteTint = Hex("#FFDCC4"); m.bloom = 1.3f;
                 m.crowd = 0f; m.paper = 0.05f;
             });
             Mood examStorm = companion.Copy("exam paper storm", m =>
             {
-                m.light = ca("#C89A80"); m.lightIntensity = 0.8f;
+                m.light = Hex("#C89A80"); m.lightIntensity = 0.8f;
                 m.exposure = -0.15f; m.vignette = 0.55f;
                 m.paper = 2.2f; m.wind = 0.5f;
             });
@@ -268,30 +268,30 @@ namespace GiftForPlayerOne.OneShot
             var highDay = new Mood
             {
                 name = "high school: 100 days",
-                light = ca("#E8ECEF"), lightIntensity = 1f, ambient = ca("#C8CCD0"),
-                fog = ca("#D6DAE0"), fogStart = 26f, fogEnd = 80f,
-                exposure = 0.05f, saturation = -18f, contrast = 16f, filter = ca("#F0F4F8"),
-                bloom = 0.6f, vignette = 0.28f, spriteTint = ca("#EEF0F2"),
+                light = Hex("#E8ECEF"), lightIntensity = 1f, ambient = Hex("#C8CCD0"),
+                fog = Hex("#D6DAE0"), fogStart = 26f, fogEnd = 80f,
+                exposure = 0.05f, saturation = -18f, contrast = 16f, filter = Hex("#F0F4F8"),
+                bloom = 0.6f, vignette = 0.28f, spriteTint = Hex("#EEF0F2"),
                 crowd = 0.35f, paper = 0.15f
             };
             // Dusk toward the end — orange light over the grey.
-            Mood higherDusk = highDay.Copy("73 days", m => { m.light = ca("#E0A070"); m.ambient = ca("#B8987C"); m.fog = ca("#D8A27A"); m.filter = ca("#FFE0C8"); m.spriteTint = ca("#F0D8C8"); });
+            Mood higherDusk = highDay.Copy("73 days", m => { m.light = Hex("#E0A070"); m.ambient = Hex("#B8987C"); m.fog = Hex("#D8A27A"); m.filter = Hex("#FFE0C8"); m.spriteTint = Hex("#F0D8C8"); });
             Mood higherNight = highDay.Copy("39 days", m =>
             {
-                m.light = ca("#6070A8"); m.lightIntensity = 0.45f; m.ambient = ca("#1E2640"); m.fog = ca("#1F2A44");
-                m.exposure = -0.25f; m.saturation = -10f; m.filter = ca("#B8C4FF"); m.bloom = 1.3f;
-                m.vignette = 0.45f; m.spriteTint = ca("#8C98C0"); m.crowd = 0.1f; m.stars = 0.3f;
+                m.light = Hex("#6070A8"); m.lightIntensity = 0.45f; m.ambient = Hex("#1E2640"); m.fog = Hex("#1F2A44");
+                m.exposure = -0.25f; m.saturation = -10f; m.filter = Hex("#B8C4FF"); m.bloom = 1.3f;
+                m.vignette = 0.45f; m.spriteTint = Hex("#8C98C0"); m.crowd = 0.1f; m.stars = 0.3f;
             });
             Mood lightLate = higherNight.Copy("17 days", m => { m.lightIntensity = 0.3f; m.exposure = -0.4f; m.vignette = 0.55f; m.fov = -2f; m.musicLevel = 0.75f; });
-            Mood lightMorning = highDay.Copy("7 days", m => { m.light = ca("#F2F4F6"); m.exposure = 0.3f; m.saturation = -28f; m.bloom = 0.9f; m.crowd = 0.2f; });
-            Mood exam100 = highDay.Copy("rally", m => { m.light = ca("#FFF0E0"); m.lightIntensity = 1.3f; m.saturation = 10f; m.contrast = 10f; m.bloom = 1.1f; m.filter = ca("#FFF0E8"); m.crowd = 1f; m.confetti = 0.8f; });
+            Mood lightMorning = highDay.Copy("7 days", m => { m.light = Hex("#F2F4F6"); m.exposure = 0.3f; m.saturation = -28f; m.bloom = 0.9f; m.crowd = 0.2f; });
+            Mood exam100 = highDay.Copy("rally", m => { m.light = Hex("#FFF0E0"); m.lightIntensity = 1.3f; m.saturation = 10f; m.contrast = 10f; m.bloom = 1.1f; m.filter = Hex("#FFF0E8"); m.crowd = 1f; m.confetti = 0.8f; });
             Mood exam = highDay.Copy("exam hall", m => { m.saturation = -45f; m.crowd = 0f; m.vignette = 0.5f; m.exposure = -0.05f; m.musicLevel = 0.35f; m.paper = 0f; m.confetti = 0f; });
             Mood examChase = highDay.Copy("the gate run", m =>
             {
-                m.light = ca("#FFB070"); m.lightIntensity = 1.4f;
-                m.ambient = ca("#F0B890"); m.fog = ca("#E8A06A");
-                m.exposure = 0.3f; m.saturation = 20f; m.filter = ca("#FFD8B0");
-                m.bloom = 1.8f; m.vignette = 0.3f; m.spriteTint = ca("#FFE0C8");
+                m.light = Hex("#FFB070"); m.lightIntensity = 1.4f;
+                m.ambient = Hex("#F0B890"); m.fog = Hex("#E8A06A");
+                m.exposure = 0.3f; m.saturation = 20f; m.filter = Hex("#FFD8B0");
+                m.bloom = 1.8f; m.vignette = 0.3f; m.spriteTint = Hex("#FFE0C8");
                 m.paper = 1f; m.crowd = 1f; m.wind = 0.4f; m.fov = 4f;
                 m.musicLevel = 1.1f;
             });
@@ -300,40 +300,40 @@ namespace GiftForPlayerOne.OneShot
             Mood collegeDay = new()
             {
                 name = "college: and then?",
-                light = ca("#E6EDF2"), lightIntensity = 0.95f, ambient = ca("#D2DAE2"),
-                fog = ca("#DDE6EE"), fogStart = 20f, fogEnd = 70f,
-                exposure = 0.12f, saturation = -32f, contrast = -4f, filter = ca("#F4F8FA"),
-                bloom = 0.55f, vignette = 0.12f, spriteTint = ca("#E4E8EC"),
+                light = Hex("#E6EDF2"), lightIntensity = 0.95f, ambient = Hex("#D2DAE2"),
+                fog = Hex("#DDE6EE"), fogStart = 20f, fogEnd = 70f,
+                exposure = 0.12f, saturation = -32f, contrast = -4f, filter = Hex("#F4F8FA"),
+                bloom = 0.55f, vignette = 0.12f, spriteTint = Hex("#E4E8EC"),
                 fov = 5f, height = 0.6f, leaves = 0.12f, wind = 0.85f, musicLevel = 0f
             };
-            Mood trees = collegeDay.Copy("woods thicken", m => { m.light = ca("#B8C7B5"); m.ambient = ca("#8FA886"); m.fog = ca("#8FA886"); m.saturation = -5f; m.wind = 1f; m.leaves = 0.8f; m.fov = 5f; m.musicLevel = 1f; });
-            Mood collegeRain = trees.Copy("rain", m => { m.light = ca("#8C969E"); m.lightIntensity = 0.6f; m.ambient = ca("#6F7A80"); m.fog = ca("#7F8A92"); m.exposure = -0.2f; m.rain = 1.6f; m.rainLoop = 1f; m.vignette = 0.4f; m.spriteTint = ca("#B8C0C8"); m.fov = 6f; m.leaves = 0.5f; });
-            Mood collegeHot = trees.Copy("blazing sun", m => { m.light = ca("#FFF0B0"); m.lightIntensity = 1.8f; m.ambient = ca("#F0E0A0"); m.fog = ca("#FFE9A8"); m.exposure = 0.6f; m.saturation = 10f; m.bloom = 2.2f; m.rain = 0f; m.rainLoop = 0f; m.fov = 7f; m.aberration = 0.2f; m.wind = 0.7f; });
+            Mood trees = collegeDay.Copy("woods thicken", m => { m.light = Hex("#B8C7B5"); m.ambient = Hex("#8FA886"); m.fog = Hex("#8FA886"); m.saturation = -5f; m.wind = 1f; m.leaves = 0.8f; m.fov = 5f; m.musicLevel = 1f; });
+            Mood collegeRain = trees.Copy("rain", m => { m.light = Hex("#8C969E"); m.lightIntensity = 0.6f; m.ambient = Hex("#6F7A80"); m.fog = Hex("#7F8A92"); m.exposure = -0.2f; m.rain = 1.6f; m.rainLoop = 1f; m.vignette = 0.4f; m.spriteTint = Hex("#B8C0C8"); m.fov = 6f; m.leaves = 0.5f; });
+            Mood collegeHot = trees.Copy("blazing sun", m => { m.light = Hex("#FFF0B0"); m.lightIntensity = 1.8f; m.ambient = Hex("#F0E0A0"); m.fog = Hex("#FFE9A8"); m.exposure = 0.6f; m.saturation = 10f; m.bloom = 2.2f; m.rain = 0f; m.rainLoop = 0f; m.fov = 7f; m.aberration = 0.2f; m.wind = 0.7f; });
             Mood collegeMore = collegeRain.Copy("rain again", m => { m.fov = 7f; m.aberration = 0.25f; });
-            Mood collegeLost = collegeHot.Copy("white", m => { m.light = Color.white; m.ambient = ca("#F4F6F4"); m.fog = Color.white; m.fogStart = 12f; m.fogEnd = 50f; m.exposure = 0.9f; m.saturation = -50f; m.bloom = 2.6f; m.spriteTint = Color.white; m.fov = 8f; m.aberration = 0.35f; m.wind = 1f; m.leaves = 0.2f; });
+            Mood collegeLost = collegeHot.Copy("white", m => { m.light = Color.white; m.ambient = Hex("#F4F6F4"); m.fog = Color.white; m.fogStart = 12f; m.fogEnd = 50f; m.exposure = 0.9f; m.saturation = -50f; m.bloom = 2.6f; m.spriteTint = Color.white; m.fov = 8f; m.aberration = 0.35f; m.wind = 1f; m.leaves = 0.2f; });
             Mood lostDeep = collegeLost.Copy("breaking ground", m => { m.exposure = 1f; m.fogStart = 6f; m.fogEnd = 34f; m.aberration = 0.45f; m.grain = 0.3f; });
             // The drop itself: white, then memories, then dark.
             fallTop = lostDeep.Copy("falling (white)", m => { m.exposure = 0.8f; m.fov = 9f; m.musicLevel = 0f; m.breath = 0.4f; m.wind = 0.9f; m.sparks = 0.2f; m.leaves = 0f; });
             fallMid = new()
             {
                 name = "falling (memories)",
-                light = ca("#9AA4C0"), lightIntensity = 0.6f, ambient = ca("#6A7288"), fog = ca("#8C94A0"),
+                light = Hex("#9AA4C0"), lightIntensity = 0.6f, ambient = Hex("#6A7288"), fog = Hex("#8C94A0"),
                 fogStart = 16f, fogEnd = 60f, exposure = -0.05f, saturation = -20f, contrast = 6f,
-                filter = ca("#D8E0FF"), bloom = 1.4f, vignette = 0.45f, grain = 0.2f,
-                spriteTint = ca("#C8D0E8"), fov = 9f, musicLevel = 0f,
+                filter = Hex("#D8E0FF"), bloom = 1.4f, vignette = 0.45f, grain = 0.2f,
+                spriteTint = Hex("#C8D0E8"), fov = 9f, musicLevel = 0f,
                 sparks = 1.2f, breath = 0.7f, wind = 0.5f
             };
-            fallBottom = fallMid.Copy("falling (dark)", m => { m.light = ca("#404A70"); m.lightIntensity = 0.35f; m.ambient = ca("#141828"); m.fog = ca("#10131C"); m.exposure = -0.35f; m.vignette = 0.65f; m.spriteTint = ca("#8C94B8"); m.sparks = 1.6f; m.breath = 1f; m.wind = 0.2f; });
-            Mood spotlight = fallBottom.Copy("spotlight", m => { m.fov = 0f; m.sparks = 0.3f; m.breath = 0.6f; m.vignette = 0.75f; m.light = ca("#FFF4D6"); m.lightIntensity = 0.4f; });
+            fallBottom = fallMid.Copy("falling (dark)", m => { m.light = Hex("#404A70"); m.lightIntensity = 0.35f; m.ambient = Hex("#141828"); m.fog = Hex("#10131C"); m.exposure = -0.35f; m.vignette = 0.65f; m.spriteTint = Hex("#8C94B8"); m.sparks = 1.6f; m.breath = 1f; m.wind = 0.2f; });
+            Mood spotlight = fallBottom.Copy("spotlight", m => { m.fov = 0f; m.sparks = 0.3f; m.breath = 0.6f; m.vignette = 0.75f; m.light = Hex("#FFF4D6"); m.lightIntensity = 0.4f; });
 
             // -- The stage --
             var stageIn = new Mood
             {
                 name = "the stage",
-                light = ca("#FFD9A0"), lightIntensity = 1f, ambient = ca("#3A2C38"),
-                fog = ca("#1A1A22"), fogStart = 22f, fogEnd = 70f,
-                exposure = 0.25f, saturation = 22f, contrast = 14f, filter = ca("#FFE8C8"),
-                bloom = 2f, vignette = 0.55f, spriteTint = ca("#FFE8C8"),
+                light = Hex("#FFD9A0"), lightIntensity = 1f, ambient = Hex("#3A2C38"),
+                fog = Hex("#1A1A22"), fogStart = 22f, fogEnd = 70f,
+                exposure = 0.25f, saturation = 22f, contrast = 14f, filter = Hex("#FFE8C8"),
+                bloom = 2f, vignette = 0.55f, spriteTint = Hex("#FFE8C8"),
                 confetti = 0.6f, applause = 0.45f, musicLevel = 0.9f, fov = 1f
             };
             Mood applause = stageIn.Copy("applause", m =>
@@ -346,39 +346,39 @@ namespace GiftForPlayerOne.OneShot
             var nightIn = new Mood
             {
                 name = "black night",
-                light = ca("#5A6AB0"), lightIntensity = 0.35f,
-                ambient = ca("#141A33"),
-                fog = ca("#070914"), fogStart = 20f, fogEnd = 75f,
-                exposure = -0.15f, saturation = -8f, contrast = 8f, filter = ca("#A8B8FF"),
-                bloom = 1f, vignette = 0.42f, spriteTint = ca("#9AA8D8"),
+                light = Hex("#5A6AB0"), lightIntensity = 0.35f,
+                ambient = Hex("#141A33"),
+                fog = Hex("#070914"), fogStart = 20f, fogEnd = 75f,
+                exposure = -0.15f, saturation = -8f, contrast = 8f, filter = Hex("#A8B8FF"),
+                bloom = 1f, vignette = 0.42f, spriteTint = Hex("#9AA8D8"),
                 stars = 1f, fireflies = 0.35f, night = 1f, musicLevel = 1f
             };
             Mood pencilNight = nightIn.Copy("pencil chase", m =>
-            { m.light = ca("#7080D0"); m.lightIntensity = 0.5f; m.spriteTint = ca("#AAB6E4"); m.fireflies = 0.9f; m.bloom = 1.3f; m.night = 0.5f; });
+            { m.light = Hex("#7080D0"); m.lightIntensity = 0.5f; m.spriteTint = Hex("#AAB6E4"); m.fireflies = 0.9f; m.bloom = 1.3f; m.night = 0.5f; });
             // Create: lilac and coming alive.
             Mood create = nightIn.Copy("create", m =>
             {
-                m.light = ca("#9088E8"); m.lightIntensity = 0.7f; m.ambient = ca("#2C2E60"); m.fog = ca("#141C45");
-                m.filter = ca("#DCD4FF"); m.saturation = 18f; m.bloom = 1.6f; m.spriteTint = ca("#D4D4F8");
+                m.light = Hex("#9088E8"); m.lightIntensity = 0.7f; m.ambient = Hex("#2C2E60"); m.fog = Hex("#141C45");
+                m.filter = Hex("#DCD4FF"); m.saturation = 18f; m.bloom = 1.6f; m.spriteTint = Hex("#D4D4F8");
                 m.fireflies = 0.8f; m.motes = 0.8f; m.stars = 0.8f; m.night = 0.3f;
             });
             // Dawn is coming: the drawn night lifts — stars ease out through this stretch, then the ascent takes the sky.
             Mood createDawn = create.Copy("create (dawn is coming)", m =>
-            { m.light = ca("#A8B8F4"); m.lightIntensity = 0.9f; m.ambient = ca("#3C4A84"); m.fog = ca("#2E3C74"); m.exposure = 0.1f; m.stars = 0.4f; });
+            { m.light = Hex("#A8B8F4"); m.lightIntensity = 0.9f; m.ambient = Hex("#3C4A84"); m.fog = Hex("#2E3C74"); m.exposure = 0.1f; m.stars = 0.4f; });
             ascentBottom = createDawn.Copy("ascent (night)", m =>
             {
                 m.fov = 2f; m.wind = 0.2f;
             });
             ascentMid = createDawn.Copy("ascent (blue hour)", m =>
             {
-                m.light = ca("#C8A8D8"); m.lightIntensity = 1f; m.ambient = ca("#8C78A8"); m.fog = ca("#B58CA0");
-                m.filter = ca("#FFE4F0"); m.exposure = 0.2f; m.spriteTint = ca("#F0E0F0");
+                m.light = Hex("#C8A8D8"); m.lightIntensity = 1f; m.ambient = Hex("#8C78A8"); m.fog = Hex("#B58CA0");
+                m.filter = Hex("#FFE4F0"); m.exposure = 0.2f; m.spriteTint = Hex("#F0E0F0");
                 m.stars = 0.1f; m.fireflies = 0.2f; m.motes = 0.5f; m.wind = 0.35f;
             });
             ascentTop = ascentMid.Copy("ascent (dawn)", m =>
             {
-                m.light = ca("#FFD7A8"); m.lightIntensity = 1.35f; m.ambient = ca("#F0C8A8"); m.fog = ca("#FFD7A8");
-                m.filter = ca("#FFF0E0"); m.exposure = 0.35f; m.bloom = 1.9f; m.spriteTint = ca("#FFF0E4");
+                m.light = Hex("#FFD7A8"); m.lightIntensity = 1.35f; m.ambient = Hex("#F0C8A8"); m.fog = Hex("#FFD7A8");
+                m.filter = Hex("#FFF0E0"); m.exposure = 0.35f; m.bloom = 1.9f; m.spriteTint = Hex("#FFF0E4");
                 m.stars = 0f; m.fireflies = 0f; m.motes = 0.4f;
             });
 
@@ -386,33 +386,33 @@ namespace GiftForPlayerOne.OneShot
             Mood realityMorning = new Mood
             {
                 name = "reality morning",
-                light = ca("#FFE8C8"), lightIntensity = 1.25f, ambient = ca("#EEDFCC"),
-                fog = ca("#FFE4C0"), fogStart = 30f, fogEnd = 95f,
-                exposure = 0.25f, saturation = 6f, contrast = 6f, filter = ca("#FFF6EC"),
-                bloom = 1.1f, vignette = 0.16f, spriteTint = ca("#FFF6EE"),
+                light = Hex("#FFE8C8"), lightIntensity = 1.25f, ambient = Hex("#EEDFCC"),
+                fog = Hex("#FFE4C0"), fogStart = 30f, fogEnd = 95f,
+                exposure = 0.25f, saturation = 6f, contrast = 6f, filter = Hex("#FFF6EC"),
+                bloom = 1.1f, vignette = 0.16f, spriteTint = Hex("#FFF6EE"),
                 leaves = 0.3f, wind = 0.3f, motes = 0.2f
             };
             Mood internship = realityMorning.Copy("internship", m =>
             {
-                m.light = ca("#E8EEF4"); m.lightIntensity = 1.05f; m.ambient = ca("#C7CDD4"); m.fog = ca("#C7CDD4");
-                m.exposure = 0.1f; m.saturation = -12f; m.contrast = 10f; m.filter = ca("#F2F6FA");
-                m.spriteTint = ca("#F0F2F5"); m.leaves = 0.05f; m.crowd = 0.45f; m.wind = 0.15f;
+                m.light = Hex("#E8EEF4"); m.lightIntensity = 1.05f; m.ambient = Hex("#C7CDD4"); m.fog = Hex("#C7CDD4");
+                m.exposure = 0.1f; m.saturation = -12f; m.contrast = 10f; m.filter = Hex("#F2F6FA");
+                m.spriteTint = Hex("#F0F2F5"); m.leaves = 0.05f; m.crowd = 0.45f; m.wind = 0.15f;
             });
             Mood graduation = new Mood
             {
                 name = "graduation",
-                light = ca("#FFE8F0"), lightIntensity = 1.3f, ambient = ca("#FFD8E4"),
-                fog = ca("#FFE4EC"), fogStart = 28f, fogEnd = 90f,
-                exposure = 0.32f, saturation = 12f, contrast = 4f, filter = ca("#FFF2F6"),
-                bloom = 1.4f, vignette = 0.16f, spriteTint = ca("#FFF4F6"),
+                light = Hex("#FFE8F0"), lightIntensity = 1.3f, ambient = Hex("#FFD8E4"),
+                fog = Hex("#FFE4EC"), fogStart = 28f, fogEnd = 90f,
+                exposure = 0.32f, saturation = 12f, contrast = 4f, filter = Hex("#FFF2F6"),
+                bloom = 1.4f, vignette = 0.16f, spriteTint = Hex("#FFF4F6"),
                 petals = 1.3f, crowd = 0.35f, fov = -1f, wind = 0.15f
             };
             // The open future rides the closing one (no hard cut) — dawn-gold light over pink.
-            Mood credits = graduation.Copy("credits", m => { m.light = ca("#FFE0A8"); m.lightIntensity = 1.35f; m.exposure = 0.4f; m.bloom = 1.8f; m.petals = 0.9f; m.crowd = 0f; m.fov = 0f; });
+            Mood credits = graduation.Copy("credits", m => { m.light = Hex("#FFE0A8"); m.lightIntensity = 1.35f; m.exposure = 0.4f; m.bloom = 1.8f; m.petals = 0.9f; m.crowd = 0f; m.fov = 0f; });
 
             void Sun(Mood m, float angle, float length) { m.shadowAngle = angle; m.shadowLength = length; }
             // Keys can be added in any order, because the list is sorted after all keys are added.
-            void K(float x, Mood m) => route.Add((x, m));
+            void Key(float x, Mood m) => route.Add((x, m));
 
             // ==== Anchors ====
             float wallRevealAnchor = anchorX("TRG_KindergartenRunStart", 100f);
@@ -462,40 +462,40 @@ namespace GiftForPlayerOne.OneShot
             Sun(realityMorning, -62f, 1.9f);
             Sun(graduation, -28f, 1.2f);
 
-            K(-50f, napRoom);
-            K(12f, napRoom);
-            K(20f, indoor);
-            K(50f, indoor);
-            K(57f, outdoors);
+            Key(-50f, napRoom);
+            Key(12f, napRoom);
+            Key(20f, indoor);
+            Key(50f, indoor);
+            Key(57f, outdoors);
             // With the fallback anchors, doorCue is 94, so this stretch runs outdoors until 76,
             // shades to dusk at 86 and pauses at the door at 96, before blackout at 102.
-            K(doorCue - 18f, outdoors);
-            K(doorCue - 8f, dusk);
-            K(doorCue + 2f, doorwayPause);
-            K(wallRevealAnchor + 2f, blackout);
-            K(napRoomOpen - 1f, blackout);
-            K(napRoomOpen + 2f, primaryDay);
-            K(primaryCue - 10f, primaryDay);
-            K(primaryCue + 14f, primaryDusk);
-            K(middleStart - 2f, primaryDusk);
-            K(middleStart + 4f, middleDay);
-            K(middleCue - 2f, middleDay);
-            K(middleCue + 8f, awards);
-            K(watchedCue - 8f, awards);
-            Mood being_watched_family_dark = being_watched.Copy("the dark (family)", m =>
+            Key(doorCue - 18f, outdoors);
+            Key(doorCue - 8f, dusk);
+            Key(doorCue + 2f, doorwayPause);
+            Key(wallRevealAnchor + 2f, blackout);
+            Key(napRoomOpen - 1f, blackout);
+            Key(napRoomOpen + 2f, primaryDay);
+            Key(primaryCue - 10f, primaryDay);
+            Key(primaryCue + 14f, primaryDusk);
+            Key(middleStart - 2f, primaryDusk);
+            Key(middleStart + 4f, middleDay);
+            Key(middleCue - 2f, middleDay);
+            Key(middleCue + 8f, awards);
+            Key(watchedCue - 8f, awards);
+            Mood beingWatchedFamilyDark = beingWatched.Copy("the dark (family)", m =>
             { m.exposure = -0.45f; m.vignette = 0.64f; m.saturation = -55f; m.crowd = 0.35f; m.fov = -3f; m.musicLevel = 0.65f; m.heart = 0.35f; });
-            Mood being_watched_quiet = being_watched_family_dark.Copy("quiet dark", m =>
+            Mood beingWatchedQuiet = beingWatchedFamilyDark.Copy("quiet dark", m =>
             { m.crowd = 0f; m.heart = 0f; m.exposure = -0.45f; m.vignette = 0.6f; m.fireflies = 0.25f; m.musicLevel = 0.8f; });
             float companionMeet = anchorX("CUE_CompanionMeet", companionCue);
             // Halfway from the last loop to the rally, so its keys follow higher5's.
             float micro1 = anchorX("CUE_Micro1", exam100Cue - 17f);
-            K(watchedCue, being_watched);
-            K(watchedCue + 30f, being_watched_family_dark);
-            K(companionMeet - 4f, being_watched_family_dark);
-            K(companionMeet + 3f, being_watched_quiet);
-            K(companionMeet + 22f, companion);
-            K(highCue - 2f, companion);
-            K(highStart - 6f, examStorm);
+            Key(watchedCue, beingWatched);
+            Key(watchedCue + 30f, beingWatchedFamilyDark);
+            Key(companionMeet - 4f, beingWatchedFamilyDark);
+            Key(companionMeet + 3f, beingWatchedQuiet);
+            Key(companionMeet + 22f, companion);
+            Key(highCue - 2f, companion);
+            Key(highStart - 6f, examStorm);
             // The tick and heart layers go on copies, so the base high-school moods stay free of
             // them for other derivations such as exam.
             Mood highDayMood = highDay.Copy("100 days", m => m.tick = 0.15f);
@@ -505,73 +505,73 @@ namespace GiftForPlayerOne.OneShot
             Mood lightMorningMood = lightMorning.Copy("7 days", m => { m.tick = 0.6f; m.heart = 0.3f; });
             Mood lastDayMood = lightMorning.Copy("no more days", m =>
             {
-                m.light = ca("#E8F0FF"); m.lightIntensity = 1.3f; m.exposure = 0.15f;
+                m.light = Hex("#E8F0FF"); m.lightIntensity = 1.3f; m.exposure = 0.15f;
                 m.saturation = -40f; m.contrast = 30f; m.vignette = 0.62f; m.paper = 2.4f;
                 m.crowd = 0.7f; m.tick = 1f; m.heart = 0.9f; m.fov = -4f; m.aberration = 0.3f; m.grain = 0.3f;
             });
             Mood examMood = exam.Copy("the exam", m => { m.writing = 1f; m.tick = 0.4f; m.heart = 0f; m.crowd = 0f; m.musicLevel = 0f; });
-            K(highStart + 2f, highDayMood);
-            K(higher2 - 2f, highDayMood);
-            K(higher2 + 10f, higherDuskMood);
-            K(higher3 - 2f, higherDuskMood);
-            K(higher3 + 10f, higherNightMood);
-            K(higher4 - 2f, higherNightMood);
-            K(higher4 + 10f, lightLateMood);
-            K(higher5 - 2f, lightLateMood);
-            K(higher5 + 10f, lightMorningMood);
-            K(micro1 - 2f, lightMorningMood);
-            K(micro1 + 4f, lastDayMood);
-            K(exam100Cue - 2f, lastDayMood);
-            K(exam100Cue + 6f, exam100);
-            K(exam7Cue - 4f, exam100);
-            K(exam7Cue + 2f, examMood);
-            K(chaseCue - 4f, examMood);
-            K(chaseCue + 4f, examChase);
-            K(collegeLostStart - 2f, examChase);
-            K(collegeLostStart + 6f, collegeDay);
-            K(transitionStart - 30f, collegeDay);
-            K(transitionStart, trees);
-            K(transitionStart + 14f, collegeRain);
-            K(transitionStart + 30f, collegeRain);
-            K(transitionStart + 34f, collegeHot);
-            K(transitionStart + 44f, collegeHot);
-            K(transitionStart + 48f, collegeMore);
-            K(transitionStart + 58f, collegeMore);
-            K(transitionStart + 64f, collegeLost);
-            K(breakingGroundStart, collegeLost);
-            K(breakingGroundStart + 12f, lostDeep);
-            K(fallStart, lostDeep);
+            Key(highStart + 2f, highDayMood);
+            Key(higher2 - 2f, highDayMood);
+            Key(higher2 + 10f, higherDuskMood);
+            Key(higher3 - 2f, higherDuskMood);
+            Key(higher3 + 10f, higherNightMood);
+            Key(higher4 - 2f, higherNightMood);
+            Key(higher4 + 10f, lightLateMood);
+            Key(higher5 - 2f, lightLateMood);
+            Key(higher5 + 10f, lightMorningMood);
+            Key(micro1 - 2f, lightMorningMood);
+            Key(micro1 + 4f, lastDayMood);
+            Key(exam100Cue - 2f, lastDayMood);
+            Key(exam100Cue + 6f, exam100);
+            Key(exam7Cue - 4f, exam100);
+            Key(exam7Cue + 2f, examMood);
+            Key(chaseCue - 4f, examMood);
+            Key(chaseCue + 4f, examChase);
+            Key(collegeLostStart - 2f, examChase);
+            Key(collegeLostStart + 6f, collegeDay);
+            Key(transitionStart - 30f, collegeDay);
+            Key(transitionStart, trees);
+            Key(transitionStart + 14f, collegeRain);
+            Key(transitionStart + 30f, collegeRain);
+            Key(transitionStart + 34f, collegeHot);
+            Key(transitionStart + 44f, collegeHot);
+            Key(transitionStart + 48f, collegeMore);
+            Key(transitionStart + 58f, collegeMore);
+            Key(transitionStart + 64f, collegeLost);
+            Key(breakingGroundStart, collegeLost);
+            Key(breakingGroundStart + 12f, lostDeep);
+            Key(fallStart, lostDeep);
             // The gap of 0.01 makes an almost hard cut from lostDeep to fallBottom; the fall
             // zone's altitude blend covers the drop itself.
-            K(fallStart + 0.01f, fallBottom);
-            K(abyssReached, spotlight);
-            K(abyssReached + 8f, stageIn);
-            K(trip - 16f, stageIn);
-            K(trip - 1f, applause);
+            Key(fallStart + 0.01f, fallBottom);
+            Key(abyssReached, spotlight);
+            Key(abyssReached + 8f, stageIn);
+            Key(trip - 16f, stageIn);
+            Key(trip - 1f, applause);
             // The blackout copy silences music, applause and the playground, so it does not bring
             // back the door scene's audio.
-            K(trip + 1f, blackout.Copy("lights out", m => { m.musicLevel = 0f; m.applause = 0f; m.playground = 0f; }));
-            K(lightsOut - 2f, nightIn.Copy("dark", m => { m.exposure = -2f; }));
-            K(lightsOut + 6f, nightIn);
-            K(pencilChase, nightIn);
-            K(pencilChase + 6f, pencilNight);
-            K(createStart - 4f, pencilNight);
-            K(createStart + 4f, create);
-            K(createStart + 70f, create);
-            K(ascentStart - 4f, createDawn);
+            Key(trip + 1f, blackout.Copy("lights out", m => { m.musicLevel = 0f; m.applause = 0f; m.playground = 0f; }));
+            Key(lightsOut - 2f, nightIn.Copy("dark", m => { m.exposure = -2f; }));
+            Key(lightsOut + 6f, nightIn);
+            Key(pencilChase, nightIn);
+            Key(pencilChase + 6f, pencilNight);
+            Key(createStart - 4f, pencilNight);
+            Key(createStart + 4f, create);
+            Key(createStart + 70f, create);
+            Key(ascentStart - 4f, createDawn);
             // This is a near-hard cut into the ascent mood, matched to the ascent zone's own
             // bottom mood.
-            K(ascentStart + 0.01f, ascentBottom);
-            K(realityEnter - 0.5f, ascentTop);
-            K(realityEnter + 8f, realityMorning);
-            K(internshipStart - 6f, realityMorning);
-            K(internshipStart + 8f, internship);
-            K(graduationStart - 10f, internship);
-            K(graduationStart + 4f, graduation);
-            K(creditsStart - 4f, graduation);
-            K(creditsStart + 20f, credits);
+            Key(ascentStart + 0.01f, ascentBottom);
+            Key(realityEnter - 0.5f, ascentTop);
+            Key(realityEnter + 8f, realityMorning);
+            Key(internshipStart - 6f, realityMorning);
+            Key(internshipStart + 8f, internship);
+            Key(graduationStart - 10f, internship);
+            Key(graduationStart + 4f, graduation);
+            Key(creditsStart - 4f, graduation);
+            Key(creditsStart + 20f, credits);
             // A far sentinel holds the credits mood for any x beyond the level.
-            K(99999f, credits);
+            Key(99999f, credits);
 
             // Keys computed from anchors can land out of order when triggers move, and Evaluate's
             // scan depends on ascending x.
@@ -580,7 +580,7 @@ namespace GiftForPlayerOne.OneShot
             Current = napRoom;
         }
 
-        internal static Color ca(string h) => Mood.Hex(h);
+        internal static Color Hex(string hex) => Mood.Hex(hex);
 
         /// <summary>Scale for the ambient sound loops.</summary>
         public float AmbienceMute { get; set; } = 1f;
@@ -649,7 +649,7 @@ namespace GiftForPlayerOne.OneShot
         private void LateUpdate()
         {
             if (player == null) return;
-            Vector2 at = (Vector2)player.position;
+            Vector2 at = player.position;
             Mood target = Evaluate(at);
             // Frame-rate-independent easing: the blend fraction 1 - e^(-3·dt) gives about 0.049 at
             // 60 fps and about 0.095 at 30 fps, so after one second either rate has covered about
@@ -702,7 +702,7 @@ namespace GiftForPlayerOne.OneShot
             tint.a = 1f;
             // Mid sprites get 40% of the tint over white, so that layer reads lighter than the
             // foreground.
-            Color mipTint = Color.Lerp(Color.white, tint, 0.4f); mipTint.a = 1f;
+            Color midTint = Color.Lerp(Color.white, tint, 0.4f); midTint.a = 1f;
             Color ambientWash = new(
                 Mathf.Max(m.ambient.r * 0.8f, tint.r * 0.42f),
                 Mathf.Max(m.ambient.g * 0.8f, tint.g * 0.42f),
@@ -717,15 +717,15 @@ namespace GiftForPlayerOne.OneShot
             // resolve always valid.
             OneShotAssets.BandTint unlit = UnlitBands ?? OneShotAssets.BandTint.LegacyUnlit;
             OneShotAssets.BandTint lit = LitBands ?? OneShotAssets.BandTint.DepthLitDefault;
-            unlit.Resolve(mipTint, tint, m.ambient, m.fog, out Color fg, out Color bg);
-            lit.Resolve(mipTint, tint, m.ambient, m.fog, out Color fgLit, out Color bgLit);
+            unlit.Resolve(midTint, tint, m.ambient, m.fog, out Color fg, out Color bg);
+            lit.Resolve(midTint, tint, m.ambient, m.fog, out Color fgLit, out Color bgLit);
             Material depthLit = OneShotAssets.DepthLitMaterial;
             foreach (OneShotAssets.RuntimeSet set in OneShotAssets.RuntimeSets)
             {
                 // Sets built on the depth-lit material take the lit bands; every other set takes
                 // the unlit ones.
                 bool depthLitSet = set.Base != null && set.Base == depthLit;
-                if (set.Mid != null) set.Mid.color = mipTint;
+                if (set.Mid != null) set.Mid.color = midTint;
                 if (set.Foreground != null) set.Foreground.color = depthLitSet ? fgLit : fg;
                 if (set.Background != null) set.Background.color = depthLitSet ? bgLit : bg;
             }
