@@ -37,14 +37,14 @@ namespace GiftForPlayerOne.OneShot
             litMaterial = worldMaterial != null ? worldMaterial : spriteMaterial;
             float pri = anchorX("TRG_PrimarySchoolStart", 110f), mid = anchorX("TRG_MiddleSchoolStart", 300f);
             float high = anchorX("TRG_HighSchoolStart", 520f), gate = anchorX("TRG_CollegeLostStart", 800f);
-            float to = anchorX("B_TransitionStart", 1050f), ground = anchorX("TRG_BreakingGroundStart", 1130f);
+            float transition = anchorX("B_TransitionStart", 1050f), ground = anchorX("TRG_BreakingGroundStart", 1130f);
             float black = anchorX("TRG_BlackNightEnter", 1292f), asc = anchorX("TRG_AscendingStart", 1518f);
-            float acad = anchorX("TRG_RealityEnter", 1607f), career = anchorX("TRG_InternshipStart", 1684f);
+            float reality = anchorX("TRG_RealityEnter", 1607f), career = anchorX("TRG_InternshipStart", 1684f);
             float grad = anchorX("TRG_GraduationStart", 1854f);
-            float cue1 = anchorX("CUE_PrimaryStreet", pri + 86f), cueR = anchorX("CUE_PrimaryRiver", pri + 142f);
-            float cueEve = anchorX("CUE_PrimaryEvening", mid - 40f), cueS = anchorX("CUE_Scores", mid + 120f);
-            float cueC = anchorX("CUE_Companion", mid + 177f), cueR2 = anchorX("CUE_GateRun", gate - 30f);
-            float cueE = anchorX("CUE_HighLoop1", high), cueE2 = anchorX("CUE_HighLoop3", high + 68f), cueE3 = anchorX("CUE_HighLoop5", high + 136f);
+            float cueStreet = anchorX("CUE_PrimaryStreet", pri + 86f), cueRiver = anchorX("CUE_PrimaryRiver", pri + 142f);
+            float cueEve = anchorX("CUE_PrimaryEvening", mid - 40f), cueScores = anchorX("CUE_Scores", mid + 120f);
+            float cueCompanion = anchorX("CUE_Companion", mid + 177f), cueGateRun = anchorX("CUE_GateRun", gate - 30f);
+            float cueLoop1 = anchorX("CUE_HighLoop1", high), cueLoop3 = anchorX("CUE_HighLoop3", high + 68f), cueLoop5 = anchorX("CUE_HighLoop5", high + 136f);
 
             // Arguments are sheet, start x, end x, bottom y, nominal depth, tint and alpha. Later
             // calls for the same span stack over earlier ones at equal sortingOrder.
@@ -53,29 +53,29 @@ namespace GiftForPlayerOne.OneShot
             Layer("trees", 57f, pri, -0.4f, 10.2f, "#7FB86A");
             Layer("clouds", pri, mid, 6.5f, 11.5f, "#FFFFFF", 0.9f);
             Layer("hills_far", pri, cueEve, -0.8f, 11.3f, "#C9DDB8");
-            Layer("city", cue1 - 10f, cue1 + 80f, -0.5f, 11f, "#E0D0C0");
-            Layer("trees", cueR - 10f, mid, -0.5f, 10.4f, "#88B070");
+            Layer("city", cueStreet - 10f, cueStreet + 80f, -0.5f, 11f, "#E0D0C0");
+            Layer("trees", cueRiver - 10f, mid, -0.5f, 10.4f, "#88B070");
             Layer("hills_far", cueEve, mid, -0.8f, 11.3f, "#E8B888");
-            Layer("school", mid, cueS, -0.5f, 11.0f, "#E4E6E2");
-            Layer("clouds", mid, cueS, 7.0f, 11.5f, "#FFFFFF", 0.7f);
-            Layer("hills_far", cueC, high, -0.6f, 11.2f, "#F0A878");
-            Layer("trees", cueC, high, -0.4f, 10.4f, "#B8704A");
-            Layer("school", cueE, cueE2, -0.5f, 11f, "#D6DAE0");
-            Layer("city_lit", cueE2, cueE3, -0.5f, 11.3f, "#3A4868");
-            Layer("stars", cueE2, cueE3, 5.0f, 11.8f, "#FFFFFF", 0.7f);
-            Layer("school", cueE3, gate, -0.5f, 11f, "#E0E2E4");
-            Layer("trees", cueR2, gate, -0.4f, 10.4f, "#C88A60");
-            Layer("hills_far", gate, to, -1.0f, 11.4f, "#D8E0E6", 0.8f);
-            Layer("pines", to - 20f, ground, -0.4f, 11f, "#5B7A58");
-            Layer("pines", to, ground - 10f, -0.4f, 9.8f, "#3F6045");
+            Layer("school", mid, cueScores, -0.5f, 11.0f, "#E4E6E2");
+            Layer("clouds", mid, cueScores, 7.0f, 11.5f, "#FFFFFF", 0.7f);
+            Layer("hills_far", cueCompanion, high, -0.6f, 11.2f, "#F0A878");
+            Layer("trees", cueCompanion, high, -0.4f, 10.4f, "#B8704A");
+            Layer("school", cueLoop1, cueLoop3, -0.5f, 11f, "#D6DAE0");
+            Layer("city_lit", cueLoop3, cueLoop5, -0.5f, 11.3f, "#3A4868");
+            Layer("stars", cueLoop3, cueLoop5, 5.0f, 11.8f, "#FFFFFF", 0.7f);
+            Layer("school", cueLoop5, gate, -0.5f, 11f, "#E0E2E4");
+            Layer("trees", cueGateRun, gate, -0.4f, 10.4f, "#C88A60");
+            Layer("hills_far", gate, transition, -1.0f, 11.4f, "#D8E0E6", 0.8f);
+            Layer("pines", transition - 20f, ground, -0.4f, 11f, "#5B7A58");
+            Layer("pines", transition, ground - 10f, -0.4f, 9.8f, "#3F6045");
             Layer("pines", ground - 10f, ground + 50f, -0.4f, 10.8f, "#F2F4F0", 0.9f);
             // A bottom y below −50 moves the layer into the low band whose eye height is −126, as
             // chosen in Layer.
             Layer("stars", black - 20f, asc + 90f, -127f, 11.8f, "#FFFFFF", 0.95f);
             Layer("hills_far", black, asc, -130.6f, 11.3f, "#161C3A");
             Layer("hills_near", black + 118f, asc, -130.6f, 10.9f, "#4F6A9A");
-            Layer("clouds", acad, grad, 7.0f, 11.5f, "#FFFFFF", 0.85f);
-            Layer("trees", acad, career, -0.4f, 10.5f, "#9DB897");
+            Layer("clouds", reality, grad, 7.0f, 11.5f, "#FFFFFF", 0.85f);
+            Layer("trees", reality, career, -0.4f, 10.5f, "#9DB897");
             Layer("city", career - 10f, grad, -0.5f, 11.0f, "#C0C8D2");
             Layer("sakura", grad - 10f, grad + 460f, -0.4f, 10.6f, "#F4B8CC");
             Layer("sakura", grad + 20f, grad + 460f, -0.4f, 11.4f, "#F8D4DE", 0.9f);
