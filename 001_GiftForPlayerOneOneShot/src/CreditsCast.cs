@@ -61,33 +61,32 @@ namespace GiftForPlayerOne.OneShot
             {
                 ("npc_rabbit", "#F28DA2"), ("npc_bear", "#7EC4CF"), ("npc_cat", "#F6D365"), ("npc_dog", "#A3D977"),
             };
-            // Each group starts further left by a fixed step (y -= 110 yields -230, -340, ...), so
-            // members enter one after another at the same speed; the variable name aside, this is
-            // the start x.
-            float y = -120f;
-            foreach (var c in cast) { Spawn(c.sheet, 2, 4, Mood.Hex(c.hex), y -= 110f, 170f, 150f); }
+            // Each group starts further left by a fixed step (startX -= 110 yields -230, -340, ...),
+            // so members enter one after another at the same speed.
+            float startX = -120f;
+            foreach (var c in cast) { Spawn(c.sheet, 2, 4, Mood.Hex(c.hex), startX -= 110f, 170f, 150f); }
             yield return new WaitForSeconds(7.0f);
             // 无脸兔
             Spawn("npc_rabbit_faceless", 2, 4, new Color(0.85f, 0.87f, 0.92f, 0.5f), -140f, 150f, 150f);
             yield return new WaitForSeconds(5.0f);
             // 暗色剪影的队伍
             string[] dark = { "npc_bear", "npc_cat", "npc_rabbit", "npc_dog", "npc_cat", "npc_bear" };
-            y = -120f;
-            foreach (var s in dark) { Spawn(s, 2, 4, Mood.Hex("#4A4F57"), y -= 70f, 190f, 140f); }
+            startX = -120f;
+            foreach (var s in dark) { Spawn(s, 2, 4, Mood.Hex("#4A4F57"), startX -= 70f, 190f, 140f); }
             yield return new WaitForSeconds(7.0f);
             // 狗换三种颜色走过
-            y = -120f;
+            startX = -120f;
             foreach (var h in new[] { "#E4572E", "#2EC4B6", "#F2B134" })
             {
-                Spawn("npc_dog", 2, 4, Mood.Hex(h), y -= 120f, 200f, 150f);
+                Spawn("npc_dog", 2, 4, Mood.Hex(h), startX -= 120f, 200f, 150f);
             }
             yield return new WaitForSeconds(8.0f);
             // 兔子的各个阶段：从大学到幼儿园
-            y = -120f;
+            startX = -120f;
             foreach (var g in new[] { "college", "high", "middle", "primary", "kinder" })
             {
                 // The kindergarten rabbit is drawn at 150 tall, the older stages at 175.
-                Spawn("rabbit_" + g, 2, 6, Color.white, y -= 150f, 140f, g == "kinder" ? 150f : 175f);
+                Spawn("rabbit_" + g, 2, 6, Color.white, startX -= 150f, 140f, g == "kinder" ? 150f : 175f);
             }
         }
 

@@ -58,13 +58,13 @@ namespace GiftForPlayerOne.OneShot
                 ? mr.sharedMaterial.GetColor("_BaseColor") : Color.gray;
             Vector3 lossy = host.lossyScale;
             // A unit capsule is 2 units tall, so its world height is twice the y scale.
-            float width = Mathf.Abs(lossy.y) * 2f;
+            float height = Mathf.Abs(lossy.y) * 2f;
             string hex = ColorUtility.ToHtmlStringRGB(color);
             bool ghost = hex == "B8BCC4";
             bool rabbit = hex == "D8D2C4" && host.position.x < 110f;
             // A deterministic hash of position and size: the same figure always gets the same
             // animal and phase across loads.
-            int slot = Mathf.Abs(Mathf.RoundToInt(host.position.x * 7.1f + host.position.z * 13.7f + width * 31f));
+            int slot = Mathf.Abs(Mathf.RoundToInt(host.position.x * 7.1f + host.position.z * 13.7f + height * 31f));
             string sheet = ghost || rabbit ? "npc_rabbit_faceless" : "npc_" + Species[slot % Species.Length];
             Sprite[] frames = OneShotAssets.Sheet(sheet);
             // NpcSprite needs six frames; with a short sheet the capsule is left visible and
@@ -76,7 +76,7 @@ namespace GiftForPlayerOne.OneShot
             mr.enabled = false;
             GameObject child = new GameObject(ChildName);
             child.transform.SetParent(host, false);
-            float size = width * 1.25f / 2f;
+            float size = height * 1.25f / 2f;
             // Divides out the host's world scale so the sprite's size depends only on the capsule
             // height, at 1.25 times its half-height.
             child.transform.localScale = new Vector3(size / Mathf.Abs(lossy.x), size / Mathf.Abs(lossy.y),
