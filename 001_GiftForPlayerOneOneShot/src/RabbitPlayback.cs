@@ -75,10 +75,9 @@ namespace GiftForPlayerOne.OneShot
                 // 12.6 frames per second, before the performance rate.
                 float speed = run == null || run.speedDriven ? 5f + Mathf.Abs(input.velocityX) * 1.9f : run.fps;
                 RunPhase += input.deltaTime * speed * rate;
-                int streamed = (int)RunPhase;
                 // RunPhase keeps growing and is wrapped here, so a clip of any length cycles
                 // without resetting the phase.
-                int runFrame = streamed % length;
+                int runFrame = (int)RunPhase % length;
                 frame = run != null ? run.FrameAt(runFrame) : 2 + runFrame;
                 // Comparing with the previous frame stops a step firing every tick while the same
                 // step frame is held.
@@ -96,7 +95,7 @@ namespace GiftForPlayerOne.OneShot
                 var idle = Available(profile, perf.idleClip, sheetLength, actingMin);
                 float scale = perf.IdlePhaseScale;
                 if (idle == null) { idle = profile.FindClip("Idle"); scale = 1f; }
-                IdlePhase += input.deltaTime * 1.6f;
+                IdlePhase += input.deltaTime * RabbitAnimationProfile.IdleBaseFps;
                 // Without any Idle clip frames 0 and 1 alternate, as the default Idle clip does.
                 frame = idle != null ? idle.FrameAt((int)(IdlePhase * scale)) : (int)IdlePhase % 2;
             }

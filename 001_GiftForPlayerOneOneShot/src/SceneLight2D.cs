@@ -73,7 +73,7 @@ namespace GiftForPlayerOne.OneShot
         // Re-derives the lights in BATCHES rather than asking every light every frame, and only those near
         // the camera, so the cost is capped regardless of how many lights a world has.
         const float BatchInterval = 0.05f;
-        const int MaxBeamsPerBatch = 600;
+        const int MaxLightsPerBatch = 600;
         static float nextBatch; static int cursor;
 
         public static void Tick(float cameraX)
@@ -84,7 +84,7 @@ namespace GiftForPlayerOne.OneShot
             nextBatch = Time.unscaledTime + BatchInterval;
             // The cap is 600 lights per batch; with more registered, each light is reached once
             // every several batches.
-            int budget = Mathf.Min(all.Count, MaxBeamsPerBatch);
+            int budget = Mathf.Min(all.Count, MaxLightsPerBatch);
             // Round-robin from where the last batch stopped, so over enough batches every light is asked.
             for (int i = 0; i < budget; i++)
             {
