@@ -92,12 +92,12 @@ namespace GiftForPlayerOne.OneShot
             particleBase = null;
         }
 
-        public static UnityEngine.Material BakedMaterial
+        public static Material BakedMaterial
         {
             // A failed load leaves the field null, so the next access tries Resources.Load again.
             get { return bakedBase != null ? bakedBase : (bakedBase = Resources.Load<Material>(BakedMaterialPath)); }
         }
-        public static UnityEngine.Material DepthLitMaterial
+        public static Material DepthLitMaterial
         {
             get { return depthLitBase != null ? depthLitBase
                     : (depthLitBase = Resources.Load<Material>(DepthLitMaterialPath)); }
@@ -108,7 +108,7 @@ namespace GiftForPlayerOne.OneShot
         { return m != null && (m == BakedMaterial || m == DepthLitMaterial); }
 
         /// <summary>A clone's recorded base, the material itself if it is a family root, otherwise null.</summary>
-        public static UnityEngine.Material BaseOf(UnityEngine.Material m)
+        public static Material BaseOf(Material m)
         {
             if (m == null) return null;
             if (cloneToBase.TryGetValue(m, out var b)) return b;
@@ -146,7 +146,7 @@ namespace GiftForPlayerOne.OneShot
             return runtimeSets[b] = MakeSet(b, b);
         }
 
-        static RuntimeSet MakeSet(UnityEngine.Material b, UnityEngine.Material source)
+        static RuntimeSet MakeSet(Material b, Material source)
         {
             string tag = b != null ? b.name : "fallback";
             var set = new RuntimeSet
@@ -194,8 +194,7 @@ namespace GiftForPlayerOne.OneShot
             get
             {
                 if (lightMaterial != null) return lightMaterial;
-                var m = new Material(Shader.Find("Sprites/Default")) { name = "OneShot Light (runtime)" };
-                return lightMaterial = m;
+                return lightMaterial = new Material(Shader.Find("Sprites/Default")) { name = "OneShot Light (runtime)" };
             }
         }
 
@@ -215,7 +214,7 @@ namespace GiftForPlayerOne.OneShot
         public static Material BackgroundMaterial { get { return SetFor(null).Background; } }
 
         /// <summary>ForDepth on the default set.</summary>
-        public static Material ForDepth(float z) { return ForDepth((Material)null, z); }
+        public static Material ForDepth(float z) { return ForDepth(null, z); }
 
         /// <summary>Sheet(name) — a named folder's frames sorted by the numeric suffix of the sprite
         /// name (name_0, name_1...); a single texture is sliced into fixed-size frames instead

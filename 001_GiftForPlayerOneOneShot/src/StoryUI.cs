@@ -205,7 +205,7 @@ namespace GiftForPlayerOne.OneShot
             // still open when the limit is reached get closed in reverse order. For example,
             // Typed("ab<size=20>cd</size>", 3) gives "ab<size=20>c</size>".
             var sb = new System.Text.StringBuilder();
-            var open = new System.Collections.Generic.Stack<string>();
+            var open = new Stack<string>();
             int shown = 0;
             for (int i = 0; i < rich.Length && shown < visible; i++)
             {
