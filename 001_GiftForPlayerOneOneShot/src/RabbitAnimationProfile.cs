@@ -109,8 +109,7 @@ namespace GiftForPlayerOne.OneShot
         /// <summary>
         /// Call after editing the lists in code. The Inspector path doesn't need it:
         /// Unity re-runs OnValidate whenever something here is serialized
-        /// (<c>docs/unity-engineering-contract.md</c> rule 4 — code edits stop at save,
-        /// and so does a per-frame rebuild nobody asked for).
+        /// (code edits stop at save, and so does a per-frame rebuild nobody asked for).
         /// </summary>
         public void RebuildLookup()
         {
@@ -143,9 +142,8 @@ namespace GiftForPlayerOne.OneShot
         void OnValidate()
         {
             RebuildLookup();
-            // Editor-time integrity belongs on the asset, next to the problem
-            // (unity-engineering-contract.md rule 6). Same findings the import
-            // pipeline and the Sprite Lab tab see — one list, one voice.
+            // Editor-time integrity belongs on the asset, next to the problem. Same findings the
+            // import pipeline and the Sprite Lab tab see — one list, one voice.
             var findings = Validate();
             // Each finding becomes its own warning with the asset as context, so clicking it
             // selects the asset.

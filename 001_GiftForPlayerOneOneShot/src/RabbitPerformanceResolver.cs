@@ -5,11 +5,11 @@ namespace GiftForPlayerOne.OneShot
 {
     /// <summary>
     /// Where the stage has decided the rabbit's performance, as a function — no
-    /// scene access, no state (docs/rabbit-performance-cueing.md "The resolver").
+    /// scene access, no state.
     ///
     /// Zones answer first; inside zones the higher priority wins, then the smallest;
     /// triggers order by x-position, which is why per-rail cueing needs no per-rail
-    /// knowledge anywhere (insight 1). With nothing at the rabbit's x it's Normal.
+    /// knowledge anywhere. With nothing at the rabbit's x it's Normal.
     /// </summary>
     public static class RabbitPerformanceResolver
     {

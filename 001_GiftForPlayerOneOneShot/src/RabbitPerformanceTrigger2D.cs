@@ -5,8 +5,7 @@ namespace GiftForPlayerOne.OneShot
 {
     /// <summary>
     /// A marker where the rabbit's performance changes: from here, until the next
-    /// one, she's that performance. An ONESHOT_Performance child (rails/performance
-    /// §"Beats").
+    /// one, she's that performance. An ONESHOT_Performance child.
     /// </summary>
     [ExecuteAlways]
     [AddComponentMenu("Gift For Player One/Rabbit Performance Trigger 2D")]

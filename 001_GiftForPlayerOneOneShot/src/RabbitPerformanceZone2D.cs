@@ -6,7 +6,7 @@ namespace GiftForPlayerOne.OneShot
     /// <summary>
     /// An area where the rabbit's performance changes while she's inside: one is
     /// one stretch of act (the Chickenshop, the tower, a cliff). An
-    /// ONESHOT_Performance child (rails/performance §"Zones").
+    /// ONESHOT_Performance child.
     /// </summary>
     [ExecuteAlways]
     [AddComponentMenu("Gift For Player One/Rabbit Performance Zone 2D")]
