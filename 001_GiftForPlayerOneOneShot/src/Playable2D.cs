@@ -351,7 +351,7 @@ namespace GiftForPlayerOne.OneShot
 
                 // A pivot with a Bouncer2D animates itself through Kick; Squash leaves such a
                 // pivot alone.
-                if (pivot != null && pivot.TryGetComponent<Bouncer2D>(out var g)) g.Kick();
+                if (pivot != null && pivot.TryGetComponent<Bouncer2D>(out var bouncer)) bouncer.Kick();
                 yield return new WaitForSeconds(0.06f);
             }
 

@@ -56,11 +56,11 @@ namespace GiftForPlayerOne.OneShot
             float t = Time.time + phase;
             // The spin angle is absolute (rate × time), not accumulated, so the rotation is
             // recomputed from baseRot every frame and never drifts.
-            Quaternion sway = Quaternion.Euler(
+            Quaternion turn = Quaternion.Euler(
                 0f, 0f,
                 spinDegreesPerSecond * t
                 + Mathf.Sin(t * swayHz * Mathf.PI * 2f) * swayDegrees);
-            transform.localRotation = baseRot * sway;
+            transform.localRotation = baseRot * turn;
 
             // With breathe = 0.1, the scale swings between 0.9 and 1.1 of its base. A value above
             // 1 passes through zero and inverts the scale.

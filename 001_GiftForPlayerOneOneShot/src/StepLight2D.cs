@@ -40,10 +40,10 @@ namespace GiftForPlayerOne.OneShot
         /// </summary>
         private float litAt = -1f;
 
-        public void Configure(Light l, float i, int noteIndex, SpriteRenderer[] grey, bool bird)
+        public void Configure(Light light, float lampIntensity, int noteIndex, SpriteRenderer[] grey, bool bird)
         {
-            lamp = l;
-            intensity = i;
+            lamp = light;
+            intensity = lampIntensity;
             note = noteIndex;
             bloom = grey;
             birthBird = bird;
