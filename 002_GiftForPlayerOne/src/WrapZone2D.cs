@@ -85,13 +85,13 @@ namespace GiftForPlayerOne
         private void OnTriggerEnter2D(Collider2D other)
         {
             // The collider that entered may sit on a child of the player's object.
-            PlayerMotor2D m = other.GetComponentInParent<PlayerMotor2D>();
-            if (m != null)
+            PlayerMotor2D candidate = other.GetComponentInParent<PlayerMotor2D>();
+            if (candidate != null)
             {
                 // Kept after the player leaves the trigger and never cleared, which is why
                 // FixedUpdate tests the band edges by position instead of relying on trigger
                 // contact.
-                motor = m;
+                motor = candidate;
             }
         }
 
@@ -112,14 +112,14 @@ namespace GiftForPlayerOne
             float   bandTop  = center.y + band.size.y * 0.5f;
 
             bool inBand   = pos.y >= bandBot && pos.y <= bandTop;
-            bool inBand_x = pos.x >= left && pos.x <= right;
+            bool inBandX  = pos.x >= left && pos.x <= right;
 
             // The camera follows the player, so the view is only remembered while the player is standing
             // on something inside the band and not climbing out of it. Otherwise the last good reading is used.
             bool standing = motor.IsGrounded && body.linearVelocity.y <= 0.01f;
             // A grounded player moving upward faster than 0.01 u/s is not treated as standing, so
             // the view is not re-read mid-climb.
-            if (standing && inBand && inBand_x)
+            if (standing && inBand && inBandX)
             {
                 RememberView(pos);
                 bottomWrapsInAir = 0;
@@ -141,7 +141,7 @@ namespace GiftForPlayerOne
 
             // Fallen out the bottom: come back in above the view, and let the camera stay put.
             // Only while in the air, and not forever.
-            if (wrapBottom && hasView && inBand_x && !motor.IsGrounded
+            if (wrapBottom && hasView && inBandX && !motor.IsGrounded
                 && pos.y < viewBottom - belowViewMargin && bottomWrapsInAir < maxBottomWrapsInAir)
             {
                 // With viewBottom -5, margin 1 and viewTop 5, falling below -6 puts the player at
@@ -159,7 +159,7 @@ namespace GiftForPlayerOne
         private void Teleport(Rigidbody2D body, Vector2 to, bool shiftCameras)
         {
             // How far the player moved — the camera moves by the same amount so the framing holds.
-            Vector3 delta = (Vector3)(to - body.position);
+            Vector3 delta = to - body.position;
 
             body.position = to;
             motor.transform.position = new Vector3(to.x, to.y, motor.transform.position.z);
@@ -199,11 +199,11 @@ namespace GiftForPlayerOne
 
             // Read the view off the camera rather than guessing from an orthographic size, so the band
             // is right for a perspective camera too, and keeps being right when the camera follows.
-            Vector3 p  = view.WorldToViewportPoint(new Vector3(at.x, at.y, 0f));
+            Vector3 viewportPoint = view.WorldToViewportPoint(new Vector3(at.x, at.y, 0f));
             // Uses the player's viewport column, so a perspective view's edges are read straight
             // above and below the player.
-            viewBottom = PlaneY(view, new Vector2(p.x, 0f), at.y - 8f);
-            viewTop    = PlaneY(view, new Vector2(p.x, 1f), at.y + 8f);
+            viewBottom = PlaneY(view, new Vector2(viewportPoint.x, 0f), at.y - 8f);
+            viewTop    = PlaneY(view, new Vector2(viewportPoint.x, 1f), at.y + 8f);
         }
 
         /// <summary>World Y at which a point in the viewport meets the level's z=0 plane. For an orthographic
