@@ -1,8 +1,3 @@
-using UnityEngine;
-using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.EnhancedTouch;
-using UnityEngine.InputSystem.UI;
-
 namespace GiftForPlayerOne
 {
     /// <summary>

@@ -1,7 +1,3 @@
-using UnityEngine;
-using UnityEngine.InputSystem.UI;
-using UnityEngine.UI;
-
 namespace GiftForPlayerOne
 {
     /// <summary>

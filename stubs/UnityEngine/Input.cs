@@ -74,13 +74,3 @@ namespace UnityEngine.InputSystem
     }
 }
 
-// The files only name these namespaces; one empty type keeps each of them declared.
-namespace UnityEngine.InputSystem.EnhancedTouch
-{
-    public static class EnhancedTouchSupport { }
-}
-
-namespace UnityEngine.InputSystem.UI
-{
-    public static class InputSystemUIInputModule { }
-}
