@@ -156,7 +156,7 @@ namespace GiftForPlayerOne
             {
                 // Parent or canvas hidden: enabling here would only trigger OnEnable later and
                 // start the coroutine then — Started and LevelSelect.Applying would stay blocked.
-                UnityEngine.Debug.LogWarning(name + ": ending presentation cannot start, its canvas / parent is inactive.", this);
+                Debug.LogWarning(name + ": ending presentation cannot start, its canvas / parent is inactive.", this);
                 Started = false;
                 return;
             }

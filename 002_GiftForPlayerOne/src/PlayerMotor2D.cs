@@ -223,7 +223,7 @@ namespace GiftForPlayerOne
             {
                 // Cut only the remaining launch component while preserving
                 // all other vertical velocity.
-                float reduction = (activeJumpVelocityReference - activeJumpVelocityReference * jumpCutMultiplier);
+                float reduction = activeJumpVelocityReference - activeJumpVelocityReference * jumpCutMultiplier;
                 float cutVelocity = body.linearVelocity.y - reduction;
                 body.linearVelocity = new Vector2(body.linearVelocity.x, cutVelocity);
                 activeJump = false;
