@@ -10,8 +10,8 @@ namespace GiftForPlayerOne.OneShot
 
         public static List<Cue> Build()
         {
-            // Each anchor position comes from OneShotDirector.AnchorX by name, with the number as the
-            // fallback x when that anchor is not resolved.
+            // Each anchor position comes from OneShotDirector.AnchorX by name, with the number as
+            // the fallback x when that anchor is not resolved.
             float midStart = AnchorX("TRG_MiddleSchoolStart", 300f), collegeStart = AnchorX("TRG_CollegeLostStart", 800f),
                   abyssCam = AnchorX("TRG_FallStart", 1180f), reality = AnchorX("TRG_RealityEnter", 1607f);
             var cues = new List<Cue>();
